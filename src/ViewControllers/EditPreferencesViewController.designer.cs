@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace VectorEditor.Mac.ViewControllers
+{
+	[Register ("EditPreferencesViewController")]
+	partial class EditPreferencesViewController
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}
