@@ -270,7 +270,7 @@ namespace VectorEditor.Mac
         void InitializeBindings()
         {
             // viewmodel.UndoDescription -> undomanager.actionname
-            DataBinding undoDesc_binding = dataBindingManager.Bind (
+            DataBinding.DataBinding undoDesc_binding = dataBindingManager.Bind (
                                               viewModel, "UndoDescription",
                                               HandleUndoDescriptionChange
                                           );

@@ -7,7 +7,7 @@ using VectorEditor.Core.Service;
 
 namespace VectorEditor.Mac.PlatformServices
 {
-    public class DialogOpener : IDialogOpener
+    public partial class DialogOpener : IDialogOpener
     {
         /// <summary>
         /// Returns the chosen path, or an empty string on cancel. The initial directory and file

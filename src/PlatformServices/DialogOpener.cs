@@ -12,7 +12,7 @@ namespace VectorEditor.Mac.PlatformServices
     /// Wraps NSSavePanel for opening, saving and folder picking, plus modal NSAlert warnings. Every
     /// method blocks until the user answers.
     /// </summary>
-    public class DialogOpener : IDialogOpener
+    public partial class DialogOpener : IDialogOpener
     {
         public void ShowFilePickerForImport(string title, string prompt, Action<string> callback)
         {

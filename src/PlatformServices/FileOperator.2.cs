@@ -9,7 +9,7 @@ namespace VectorEditor.Mac.PlatformServices
     /// <summary>
     /// IFileOperator backed by System.IO.
     /// </summary>
-    public class FileOperator : IFileOperator
+    public partial class FileOperator : IFileOperator
     {
         public char DirectorySeparatorChar => Path.DirectorySeparatorChar;
 

@@ -9,7 +9,7 @@ namespace VectorEditor.Mac.PlatformServices
     /// Recursive delete, copy and chmod through POSIX calls. The Try variants return false with the
     /// exception; the others throw a generic exception that drops the cause.
     /// </summary>
-    public class FileOperator : IFileOperator
+    public partial class FileOperator : IFileOperator
     {
         public void RecursiveMurder(string path)
         {
@@ -42,14 +42,6 @@ namespace VectorEditor.Mac.PlatformServices
 
             e = null;
             return true;
-        }
-
-        public void RecursiveCopy(string sourcePath, string destPath)
-        {
-            if (!TryRecursiveCopy(sourcePath, destPath, out _))
-            {
-                throw new Exception("Could not copy data structures from " + sourcePath + " to " + destPath);
-            }
         }
 
         public bool TryRecursiveCopy(string sourcePath, string destPath, out Exception e)

@@ -8,7 +8,7 @@ namespace VectorEditor.Mac.PlatformServices
     /// Runs the LaTeX and dvisvgm binaries from a TeX installation and manages their temp and cache
     /// files.
     /// </summary>
-    public class LatexExeRunner : ILatexExeRunner
+    public partial class LatexExeRunner : ILatexExeRunner
     {
         const string dvisvgmCacheDirName = ".dvisvgm.cache";
 

@@ -11,7 +11,7 @@ namespace VectorEditor.Mac.PlatformServices
     /// cancellation or failure through the handlers passed to each run. A second run overwrites the
     /// handlers and the tracked process, so CancelProcess only reaches the most recent one.
     /// </summary>
-    public class LatexExeRunner : ILatexExeRunner
+    public partial class LatexExeRunner : ILatexExeRunner
     {
         /// <summary>
         /// Every TeX variable is rooted at one installation directory, substituted for {0}, so the

@@ -14,10 +14,8 @@ using UIKit;
 
 namespace VectorEditor.Mac.PlatformServices
 {
-    public class LuaInterface : AbstractLuaInterface
+    public partial class LuaInterface : AbstractLuaInterface
     {
-
-        private Lua luaState = new Lua();
 
         public LuaInterface() : base()
         {

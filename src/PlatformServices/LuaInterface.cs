@@ -7,7 +7,7 @@ namespace VectorEditor.Mac.PlatformServices
     /// <summary>
     /// Runs one Lua plugin per call in a fresh Lua state, so globals never carry over between runs.
     /// </summary>
-    public class LuaInterface : AbstractLuaInterface
+    public partial class LuaInterface : AbstractLuaInterface
     {
         public override void Execute(PluginActionLuaViewModel plugin, ApplicationViewModel appVm)
         {

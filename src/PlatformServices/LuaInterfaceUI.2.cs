@@ -17,7 +17,7 @@ using UIKit;
 
 namespace VectorEditor.Mac.PlatformServices
 {
-    public class LuaInterfaceUI : ILuaInterfaceUI
+    public partial class LuaInterfaceUI : ILuaInterfaceUI
     {
 
         #region Lua Actions

@@ -15,10 +15,9 @@ namespace VectorEditor.Mac.PlatformServices
     /// UI hooks for Lua plugins. The callbacks are set by the app; ShowDialog throws if
     /// OpenDialogCallback was never assigned.
     /// </summary>
-    public class LuaInterfaceUI : ILuaInterfaceUI
+    public partial class LuaInterfaceUI : ILuaInterfaceUI
     {
         public Action<PluginDialogViewModel, Action<object>> OpenDialogCallback { get; set; }
-        public Action RenderActiveDrawingCallback { get; set; }
 
         public void HandleCoroutineUI(Action modalHandle, Action<object> handleResult)
         {

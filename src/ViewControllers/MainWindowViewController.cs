@@ -557,7 +557,7 @@ namespace VectorEditor.Mac.ViewControllers
         private void AddQuickColorButton(SKColor color)
         {
             var colorSwatchButton = new ColorSwatchButton();
-            colorSwatchButton.Color = (CGColor)SKColorToCGColorConverter.Convert(color);
+            colorSwatchButton.Color = (CGColor)ValueConverters.SKColorToCGColorConverter.Convert(color);
             colorSwatchButton.Activated += (sender, e) =>
             {
                 viewModel.SetFromQuickColor(color);

@@ -247,7 +247,7 @@ namespace VectorEditor.Mac.ViewControllers {
         private void AddDashStyle(DashStyleType dashStyle)
         {
             var dashStyleMenuItem = new NSMenuItem("");
-            dashStyleMenuItem.Image = (NSImage) DashStyleTypeToNSImageConverter.Convert(dashStyle);
+            dashStyleMenuItem.Image = (NSImage) ValueConverters.DashStyleTypeToNSImageConverter.Convert(dashStyle);
 
             this.dashingStylePopUp.Menu.AddItem(dashStyleMenuItem);
 
@@ -354,7 +354,7 @@ namespace VectorEditor.Mac.ViewControllers {
         [Export("colorPickerAction:")]
         private void colorPickerAction(NSColorPanel panel)
         {
-            SKColor newColor = (SKColor) SKColorToCGColorConverter.ConvertBack(panel.Color.CGColor);
+            SKColor newColor = (SKColor) ValueConverters.SKColorToCGColorConverter.ConvertBack(panel.Color.CGColor);
             
             if (this.pickingLineColor) {
                 this.Drawing.SelectionManager.SelectionStrokeColor = newColor;

@@ -5,6 +5,7 @@ using System.CodeDom.Compiler;
 
 using VectorEditor.Core.ViewModels;
 using VectorEditor.Core.Service;
+using VectorEditor.Mac.Support;
 
 
 namespace VectorEditor.Mac.ViewControllers

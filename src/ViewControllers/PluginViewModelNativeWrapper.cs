@@ -2,7 +2,7 @@ using Foundation;
 
 using VectorEditor.Core.ViewModels;
 
-namespace VectorEditor.Mac.ViewControllers
+namespace VectorEditor.Mac.Support
 {
     /// <summary>
     /// This wraps the view model in an NSObject so a table data source can return it as a row's

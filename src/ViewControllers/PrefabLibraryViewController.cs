@@ -278,7 +278,7 @@ namespace VectorEditor.Mac.ViewControllers
                                     deletePrefabButton,
                                     "Enabled",
                                     DataBindingMode.OneWay,
-                                    converter: null);
+                                    conv: null);
             cleanupOnCategoryChange += () =>
             {
                 dataBindingManager.RemoveBinding(deleteEnabled_binding);
@@ -289,7 +289,7 @@ namespace VectorEditor.Mac.ViewControllers
                                     editPrefabLabel,
                                     "Hidden",
                                     DataBindingMode.OneWay,
-                                    converter: ValueConverters.InvertedBooleanConverter);
+                                    conv: ValueConverters.InvertedBooleanConverter);
             cleanupOnCategoryChange += () =>
             {
                 dataBindingManager.RemoveBinding(editLabelVisible_binding);
@@ -300,7 +300,7 @@ namespace VectorEditor.Mac.ViewControllers
                                     editPrefabNameTextField,
                                     "Hidden",
                                     DataBindingMode.OneWay,
-                                    converter: ValueConverters.InvertedBooleanConverter);
+                                    conv: ValueConverters.InvertedBooleanConverter);
             cleanupOnCategoryChange += () =>
             {
                 dataBindingManager.RemoveBinding(editFieldVisible_binding);

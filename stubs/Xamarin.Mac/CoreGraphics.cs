@@ -227,6 +227,8 @@ namespace UniformTypeIdentifiers
 		public string PreferredFilenameExtension { get; }
 
 		internal static UTType Create (string identifier, string extension) { return new UTType (identifier, extension); }
+
+		public static UTType CreateFromIdentifier (string identifier) { return new UTType (identifier, null); }
 	}
 
 	public static class UTTypes

@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NLua;
+using SkiaSharp;
+using VectorEditor.Core.Drawing;
+using VectorEditor.Core.Scripting.UI;
+using VectorEditor.Core.ViewModels;
+using DrawingModel = VectorEditor.Core.Drawing.Drawing;
+using Path = VectorEditor.Core.Drawing.Path;
+
+namespace VectorEditor.Core.Service
+{
+    /// <summary>
+    /// The Lua side of program mode and plugins. Programs and plugins draw with one function per
+    /// kind of object (rect, ellipse, arc, polygon, path, text) in the current style (stroke,
+    /// fill, strokeWidth); plugins also build their window (addRow, addLabel, addTextBox,
+    /// addCheckBox, addButton, addSwatch, addRadioGroup, addRadioOption, addSlider, get, set) and
+    /// print to their output window.
+    /// </summary>
+    public abstract class AbstractLuaInterface
+    {
+        /// <summary>A compiled chunk, ready to run.</summary>
+        public class LuaExecutable
+        {
+            public LuaExecutable(object luaObj)
+            {
+                LuaObj = luaObj;
+            }
+
+            public object LuaObj { get; }
+        }
+
+        /// <summary>The Lua names of the interface, one per method named Lua*.</summary>
+        static readonly string[] interfaceNames = typeof(AbstractLuaInterface)
+            .GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Where(m => m.Name.StartsWith("Lua", StringComparison.Ordinal))
+            .Select(m => char.ToLowerInvariant(m.Name[3]) + m.Name.Substring(4)).ToArray();
+
+        /// <summary>Each name calls its registered function, looked up when called.</summary>
+        static readonly string aliases = string.Join("\n", interfaceNames.Select(n => $"function {n}(...) return _{n}(...) end"));
+
+        protected Lua luaState;
+        protected PluginActionLuaViewModel plugin;
+        protected ApplicationViewModel appVm;
+        DrawingModel drawing;
+        readonly Path style = new Path();
+
+        protected AbstractLuaInterface()
+        {
+            luaState = new Lua();
+        }
+
+        /// <summary>Runs the plugin's entry file in a fresh state with the whole interface.</summary>
+        public abstract void Execute(PluginActionLuaViewModel plugin, ApplicationViewModel appVm);
+        public abstract void Close();
+        public abstract void Reset();
+        public abstract void ExecuteString(string lua);
+        public abstract object ExecuteFunction(string name, bool throwOnUndefined);
+        public abstract object ExecuteFunction(string name, bool throwOnUndefined, params object[] args);
+        protected abstract void PopulateListFromTableValue(string tableName, string key, List<string> result);
+        public abstract LuaExecutable LoadStringForExecution(string lua);
+        public abstract void ExecuteLuaExecutable(LuaExecutable exe);
+        protected abstract string GetTableValueOrDefault(string tableName, string key, string defaultValue);
+        protected abstract void AddGlobal(string name, object value);
+
+        /// <summary>Registers the drawing functions and print in the state.</summary>
+        protected void Setup()
+        {
+            SetGlobalCallback(luaState);
+            RegisterCommonDelegates(luaState);
+        }
+
+        /// <summary>The drawing that the drawing functions add to.</summary>
+        public void UseDrawing(DrawingModel drawing)
+        {
+            this.drawing = drawing;
+            style.ApplyDefaultStyle();
+        }
+
+        /// <summary>Makes the drawing functions callable by their plain names.</summary>
+        public void InstallImmediateModeAliases()
+        {
+            luaState.DoString(aliases, "aliases");
+        }
+
+        /// <summary>A text field of a global table, or the default.</summary>
+        public string ReadTableValue(string tableName, string key, string defaultValue) => GetTableValueOrDefault(tableName, key, defaultValue) ?? defaultValue;
+
+        protected void SetGlobalCallback(Lua lua)
+        {
+            lua.RegisterFunction("print", this, GetType().GetMethod(nameof(Print), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+        }
+
+        protected void LoadCommonInterface(Lua lua)
+        {
+            lua.DoString(aliases, "interface");
+        }
+
+        protected void RegisterCommonDelegates(Lua lua)
+        {
+            foreach (var name in interfaceNames)
+            {
+                lua.RegisterFunction("_" + name, this, typeof(AbstractLuaInterface).GetMethod("Lua" + char.ToUpperInvariant(name[0]) + name.Substring(1),
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            }
+        }
+
+        protected virtual void LoadMacInterface(Lua lua)
+        {
+            lua.DoString("function showDialog(dialog, onClose) _showDialog(dialog, onClose) end", "mac");
+        }
+
+        /// <summary>Shows a plugin's dialog, described by a table with title and message.</summary>
+        protected void ShowDialog(LuaTable dialog, LuaFunction onClose)
+        {
+            var vm = new PluginDialogViewModel
+            {
+                Title = dialog["title"] as string ?? "",
+                Message = dialog["message"] as string ?? ""
+            };
+            GlobalServices.LuaInterfaceUI.ShowDialog(vm, result => onClose?.Call(result));
+        }
+
+        void Print(params object[] values)
+        {
+            var line = string.Join("\t", values.Select(v => v?.ToString() ?? "nil"));
+            if (plugin?.EchoCallback != null)
+            {
+                plugin.EchoCallback(line + "\n");
+            }
+            else
+            {
+                Console.Out.WriteLine(line);
+            }
+        }
+
+        #region Drawing functions
+
+        DrawableTreeNode Add(DrawableTreeNode o, double x, double y)
+        {
+            if (drawing == null)
+            {
+                throw new InvalidOperationException("No drawing to draw on.");
+            }
+            if (!GlobalServices.LicenseManager.ApplicationLicenseLimits.CanAddObjects(drawing.ObjectCount, o.ObjectCount))
+            {
+                throw new InvalidOperationException($"The trial version allows only {ApplicationLicenseLimits.MaxObjectsPerDrawing} objects in a drawing.");
+            }
+            o.CopyStyleFrom(style);
+            if (o is Text)
+            {
+                o.StrokeWidth = 0;
+            }
+            o.Translate((float)x, (float)y);
+            drawing.ActiveLayer.AddChild(o);
+            drawing.RaiseChanged("Program");
+            return o;
+        }
+
+        DrawableTreeNode LuaRect(double x, double y, double w, double h) => Add(new Rect { Width = (float)w, Height = (float)h }, x, y);
+
+        DrawableTreeNode LuaEllipse(double cx, double cy, double rx, double ry) => Add(new Ellipse { RadiusX = (float)rx, RadiusY = (float)ry }, cx, cy);
+
+        DrawableTreeNode LuaArc(double cx, double cy, double rx, double ry, double start, double sweep) =>
+            Add(new Arc { RadiusX = (float)rx, RadiusY = (float)ry, StartAngle = (float)start, SweepAngle = (float)sweep }, cx, cy);
+
+        DrawableTreeNode LuaPolygon(double cx, double cy, double rx, double ry, double sides) =>
+            Add(new Polygon { RadiusX = (float)rx, RadiusY = (float)ry, NumSides = (int)sides }, cx, cy);
+
+        /// <summary>SVG path data, in drawing coordinates.</summary>
+        DrawableTreeNode LuaPath(string data)
+        {
+            using (var p = SKPath.ParseSvgPathData(data) ?? throw new ArgumentException("Bad path data: " + data))
+            {
+                return Add(new Path(p), 0, 0);
+            }
+        }
+
+        DrawableTreeNode LuaText(double x, double y, string content, double size = 24) =>
+            Add(new Text { Content = content ?? "", FontSize = size > 0 ? (float)size : 24 }, x, y);
+
+        /// <summary>Channels 0–255; the alpha may be left out.</summary>
+        void LuaStroke(double r, double g, double b, double a = 255) => style.StrokeColor = Color(r, g, b, a);
+
+        void LuaFill(double r, double g, double b, double a = 255) => style.FillColor = Color(r, g, b, a);
+
+        void LuaStrokeWidth(double w) => style.StrokeWidth = (float)Math.Max(0, w);
+
+        void LuaClear()
+        {
+            drawing.ActiveLayer.Children.Clear();
+            drawing.RaiseChanged("Program");
+        }
+
+        static SKColor Color(double r, double g, double b, double a) =>
+            new SKColor((byte)Math.Clamp(r, 0, 255), (byte)Math.Clamp(g, 0, 255), (byte)Math.Clamp(b, 0, 255), (byte)Math.Clamp(a, 0, 255));
+
+        #endregion
+
+        #region Plugin window functions
+
+        object Window => plugin?.Window ?? throw new InvalidOperationException("Only a plugin has a window.");
+        static ILuaInterfaceUI UI => GlobalServices.LuaInterfaceUI;
+
+        int LuaAddRow(double height = -1) => UI.WindowAddRow(Window, height > 0 ? (int)height : -1);
+
+        T Place<T>(T element, Func<object> make) where T : UIElement
+        {
+            element.NativeObject = make();
+            return element;
+        }
+
+        Label LuaAddLabel(string text, double row, double col = 0, double span = 1) =>
+            Place(new Label(), () => UI.WindowAddLabel(Window, text ?? "", (int)row, (int)col, Span(span)));
+
+        Textbox LuaAddTextBox(double row, double col = 0, double span = 1) =>
+            Place(new Textbox(), () => UI.WindowAddTextBox(Window, (int)row, (int)col, Span(span)));
+
+        Checkbox LuaAddCheckBox(string label, LuaFunction callback, double row, double col = 0, double span = 1)
+        {
+            var c = new Checkbox { callback = callback };
+            return Place(c, () => UI.WindowAddCheckBox(Window, label ?? "", c, (int)row, (int)col, Span(span)));
+        }
+
+        Button LuaAddButton(string label, LuaFunction callback, double row, double col = 0, double span = 1)
+        {
+            var b = new Button { callback = callback };
+            return Place(b, () => UI.WindowAddButton(Window, label ?? "", b, (int)row, (int)col, Span(span)));
+        }
+
+        Swatch LuaAddSwatch(double r, double g, double b, double row, double col = 0, double span = 1)
+        {
+            var s = new Swatch { r = (int)r, g = (int)g, b = (int)b };
+            return Place(s, () => UI.WindowAddSwatch(Window, s, (int)row, (int)col, Span(span)));
+        }
+
+        RadioGroup LuaAddRadioGroup(bool vertical, LuaFunction callback, double row, double col = 0, double span = 1)
+        {
+            var g = new RadioGroup { selectionChangedCallback = callback };
+            return Place(g, () => UI.WindowAddRadioGroup(Window, vertical, (int)row, (int)col, Span(span)));
+        }
+
+        void LuaAddRadioOption(RadioGroup group, double id, string label) => UI.RadioGroupAddOption(group.NativeObject, group, (int)id, label ?? "");
+
+        void LuaSelectRadioOption(RadioGroup group, double id) => UI.RadioGroupSelectOption(group.NativeObject, group, (int)id);
+
+        Slider LuaAddSlider(double min, double max, double step, LuaFunction callback, double row, double col = 0, double span = 1)
+        {
+            var s = new Slider { callback = callback };
+            return Place(s, () => UI.WindowAddSlider(Window, s, (float)min, (float)max, step > 0 ? (float)step : 1, (int)row, (int)col, Span(span)));
+        }
+
+        /// <summary>A property of a control, or of the window when the control is nil.</summary>
+        object LuaGet(UIElement element, string name) => UI.GetNativeObjectProperty<object>(element, element?.NativeObject ?? Window, name);
+
+        void LuaSet(UIElement element, string name, object value)
+        {
+            if (value is double d && (name == "min" || name == "max" || name == "value"))
+            {
+                value = (float)d;
+            }
+            UI.SetNativeObjectProperty(element, element?.NativeObject ?? Window, name, value);
+        }
+
+        void LuaRedraw() => UI.CallRenderActiveDrawingCallback();
+
+        static int Span(double span) => span >= 1 ? (int)span : 1;
+
+        #endregion
+    }
+}

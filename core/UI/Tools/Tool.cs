@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using SkiaSharp;
+using VectorEditor.Core.Drawing.Tools;
+using VectorEditor.Core.Input;
+using VectorEditor.Core.ViewModels;
+
+namespace VectorEditor.Core.UI.Tools
+{
+    /// <summary>
+    /// A tool of the palette. It gets the mouse in drawing coordinates and the keys, and answers
+    /// whether it used them; it draws its own marks over the drawing.
+    /// </summary>
+    public class Tool
+    {
+        public Tool(DrawingViewModel drawing)
+        {
+            Drawing = drawing;
+        }
+
+        public DrawingViewModel Drawing { get; }
+
+        /// <summary>What the status bar says while the tool waits.</summary>
+        public virtual string HelpText => "";
+
+        public virtual Input.MouseCursorType Cursor => Input.MouseCursorType.Arrow;
+
+        /// <summary>True while the tool shows a preview that the mouse wheel adjusts.</summary>
+        public virtual bool PreviewIsVisible => false;
+
+        /// <summary>How far from an object a click still hits it, in drawing units.</summary>
+        protected float HitTolerance => 4 / Drawing.Camera.Scale;
+
+        public virtual void Activate()
+        {
+            Drawing.StatusHelpText = HelpText;
+            Drawing.MouseCursorType = Cursor;
+        }
+
+        /// <summary>Drops the operation in progress.</summary>
+        public virtual void Cancel()
+        {
+        }
+
+        /// <summary>Finishes the operation in progress.</summary>
+        public virtual void Commit()
+        {
+        }
+
+        public virtual bool MouseDown(MouseButton button, SKPoint p) => false;
+        public virtual bool MouseUp(MouseButton button, SKPoint p) => false;
+        public virtual bool MouseMove(SKPoint p) => false;
+        public virtual bool MouseDoubleClick(MouseButton button, SKPoint p) => false;
+        public virtual bool MouseWheel(int delta, SKPoint p) => false;
+
+        /// <summary>Escape cancels, Delete and Backspace delete the selection, arrows nudge it.</summary>
+        public virtual bool KeyDown(Keys key)
+        {
+            switch (key)
+            {
+                case Keys.Escape:
+                    Cancel();
+                    Drawing.Invalidate();
+                    return true;
+                case Keys.Delete:
+                case Keys.Backspace:
+                    Drawing.DeleteSelection();
+                    return true;
+                case Keys.Left:
+                case Keys.Right:
+                case Keys.Up:
+                case Keys.Down:
+                    var step = Service.GlobalServices.KeyboardState.IsKeyDown(Keys.Shift) ? 10 : 1;
+                    var dx = key == Keys.Left ? -step : key == Keys.Right ? step : 0;
+                    var dy = key == Keys.Up ? -step : key == Keys.Down ? step : 0;
+                    Drawing.SelectionManager.MoveSelection(dx, dy, "Nudge");
+                    return Drawing.SelectionManager.SelectionNonEmpty;
+            }
+            return false;
+        }
+
+        public virtual bool KeyUp(Keys key) => false;
+        public virtual void TextInput(string text)
+        {
+        }
+
+        public virtual void Render(SKCanvas canvas, float scale)
+        {
+        }
+
+        /// <summary>One tool of each type for the drawing.</summary>
+        public static Dictionary<ToolType, Tool> CreateAll(DrawingViewModel drawing)
+        {
+            var tools = new Dictionary<ToolType, Tool>();
+            foreach (ToolType type in System.Enum.GetValues(typeof(ToolType)))
+            {
+                tools[type] = new Tool(drawing);
+            }
+            return tools;
+        }
+    }
+}
