@@ -89,7 +89,7 @@ namespace VectorEditor.Core.Service
 
         protected void SetGlobalCallback(Lua lua)
         {
-            lua.RegisterFunction("print", this, GetType().GetMethod(nameof(Print), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            lua.RegisterFunction("print", this, typeof(AbstractLuaInterface).GetMethod(nameof(Print), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
         }
 
         protected void LoadCommonInterface(Lua lua)

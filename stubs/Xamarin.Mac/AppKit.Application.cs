@@ -159,7 +159,10 @@ namespace AppKit
 						done.Set ();
 					}
 				});
-				done.Wait ();
+				while (!done.Wait (100)) {
+					if (!mainThread.IsAlive)
+						throw new InvalidOperationException ("The application's main loop has ended.");
+				}
 			}
 			if (error != null)
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error).Throw ();
@@ -227,10 +230,10 @@ namespace AppKit
 			return ResponderChain ().FirstOrDefault (o => Runtime.FindExport (o.GetType (), action.Name) != null);
 		}
 
+		/// <summary>The key window's responders, then the main window's, then the application's.</summary>
 		internal IEnumerable<NSObject> ResponderChain ()
 		{
-			var window = KeyWindow ?? MainWindow;
-			if (window != null) {
+			foreach (var window in new [] { KeyWindow, MainWindow }.Where (w => w != null).Distinct ()) {
 				for (NSResponder r = window.FirstResponder; r != null && r != window; r = r.NextResponder)
 					yield return r;
 				yield return window;

@@ -74,6 +74,8 @@ namespace AppKit
 		internal void Appear ()
 		{
 			var v = View;
+			if (v.Superview == null && ParentViewController is NSTabViewController tabs)
+				tabs.TabView.AddSubview (v);
 			ViewWillAppear ();
 			ViewDidAppear ();
 			foreach (var child in VisibleChildren.ToList ())
@@ -116,6 +118,7 @@ namespace AppKit
 	public class NSTabViewController : NSViewController
 	{
 		readonly List<NSTabViewItem> items = new List<NSTabViewItem> ();
+		internal int InitialSelection;
 
 		public NSTabViewController () { }
 		protected NSTabViewController (IntPtr handle) : base (handle) { }
@@ -129,12 +132,16 @@ namespace AppKit
 			set => TabView.Select (items [(int)value]);
 		}
 
+		/// <summary>The tab view shows the items; the selected item's view loads with it.</summary>
 		public override void LoadView ()
 		{
 			var tabView = new NSTabView ();
 			tabView.Controller = this;
 			View = tabView;
-			base.ViewLoader?.Invoke (this);
+			foreach (var item in items)
+				tabView.Add (item, false);
+			if (items.Count > 0)
+				tabView.Select (items [Math.Clamp (InitialSelection, 0, items.Count - 1)]);
 			ViewDidLoad ();
 		}
 
@@ -143,7 +150,8 @@ namespace AppKit
 			items.Add (item);
 			if (item.ViewController != null)
 				AddChildViewController (item.ViewController);
-			TabView.Add (item);
+			if (ViewLoaded)
+				TabView.Add (item);
 		}
 
 		public virtual bool ShouldSelectTabViewItem (NSTabView tabView, NSTabViewItem item) { return true; }

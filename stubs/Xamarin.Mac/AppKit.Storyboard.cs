@@ -97,6 +97,9 @@ namespace AppKit
 				scene.Awake ();
 				wc.WindowDidLoad ();
 			} else {
+				// A tab view controller has its tabs from the start, as when AppKit decodes it.
+				if (controller is NSTabViewController tabs)
+					CreateTabs (tabs, scene, element);
 				scene.Awake ();
 			}
 			return controller;
@@ -104,26 +107,26 @@ namespace AppKit
 
 		static XElement ConnectionsOf (XElement e) { return e.Element ("connections") ?? new XElement ("connections"); }
 
-		/// <summary>Builds the controller's view, performs its embed and relationship segues.</summary>
+		/// <summary>A tab view controller's items and their controllers, made with it.</summary>
+		void CreateTabs (NSTabViewController tabs, Scene scene, XElement element)
+		{
+			var items = element.Element ("tabViewItems")?.Elements ().Select (e => (NSTabViewItem)scene.Objects [(string)e.Attribute ("id")]).ToList ()
+				?? new List<NSTabViewItem> ();
+			int i = 0;
+			foreach (var segue in ConnectionsOf (element).Elements ("segue").Where (s => (string)s.Attribute ("relationship") == "tabItems")) {
+				var item = i < items.Count ? items [i] : new NSTabViewItem ();
+				i++;
+				item.ViewController = (NSViewController)Instantiate (elementsById [(string)segue.Attribute ("destination")]);
+				item.Label = item.Label ?? item.ViewController.Title;
+				tabs.AddTabViewItem (item);
+			}
+			tabs.InitialSelection = (int?)element.Attribute ("selectedTabViewItemIndex") ?? 0;
+		}
+
+		/// <summary>Builds the controller's view and performs its embed segues.</summary>
 		void LoadView (NSViewController controller, Scene scene, XElement element)
 		{
 			var viewElement = element.Elements ().FirstOrDefault (e => (string)e.Attribute ("key") == "view");
-			if (controller is NSTabViewController tabs) {
-				var items = element.Element ("tabViewItems")?.Elements ().Select (e => (NSTabViewItem)scene.Objects [(string)e.Attribute ("id")]).ToList ()
-					?? new List<NSTabViewItem> ();
-				int i = 0;
-				foreach (var segue in ConnectionsOf (element).Elements ("segue").Where (s => (string)s.Attribute ("relationship") == "tabItems")) {
-					var item = i < items.Count ? items [i] : new NSTabViewItem ();
-					i++;
-					item.ViewController = (NSViewController)Instantiate (elementsById [(string)segue.Attribute ("destination")]);
-					item.Label = item.Label ?? item.ViewController.Title;
-					tabs.AddTabViewItem (item);
-				}
-				var index = (int?)element.Attribute ("selectedTabViewItemIndex") ?? 0;
-				if (index > 0 && index < tabs.TabViewItems.Length)
-					tabs.TabView.Select (tabs.TabViewItems [index]);
-				return;
-			}
 			controller.View = viewElement == null ? new NSView () : (NSView)scene.Objects [(string)viewElement.Attribute ("id")];
 			foreach (var container in viewElement?.DescendantsAndSelf () ?? Enumerable.Empty<XElement> ())
 				foreach (var segue in ConnectionsOf (container).Elements ("segue").Where (s => (string)s.Attribute ("kind") == "embed")) {
@@ -236,7 +239,8 @@ namespace AppKit
 					var viewElement = e.Elements ().FirstOrDefault (c => (string)c.Attribute ("key") == "view");
 					if (viewElement != null)
 						Build (viewElement);
-					vc.ViewLoader = c => storyboard.LoadView (c, this, e);
+					if (!(vc is NSTabViewController))
+						vc.ViewLoader = c => storyboard.LoadView (c, this, e);
 				} else {
 					foreach (var child in e.Elements ())
 						BuildChild (obj, child);
@@ -398,19 +402,27 @@ namespace AppKit
 				}
 			}
 
+			/// <summary>The property of that name (exact case first), else the field.</summary>
 			static void SetProperty (object target, string name, object value)
 			{
-				var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase;
-				for (var t = target.GetType (); t != null; t = t.BaseType) {
-					var prop = t.GetProperty (name, flags | BindingFlags.DeclaredOnly);
-					if (prop != null && prop.CanWrite && prop.PropertyType.IsInstanceOfType (value)) {
-						prop.SetValue (target, value);
-						return;
-					}
-					var field = t.GetField (name, flags | BindingFlags.DeclaredOnly);
-					if (field != null && field.FieldType.IsInstanceOfType (value)) {
-						field.SetValue (target, value);
-						return;
+				foreach (var useField in new [] { false, true }) {
+					foreach (var comparison in new [] { StringComparison.Ordinal, StringComparison.OrdinalIgnoreCase }) {
+						for (var t = target.GetType (); t != null; t = t.BaseType) {
+							var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+							if (!useField) {
+								var prop = t.GetProperties (flags).FirstOrDefault (p => string.Equals (p.Name, name, comparison) && p.CanWrite && p.PropertyType.IsInstanceOfType (value));
+								if (prop != null) {
+									prop.SetValue (target, value);
+									return;
+								}
+							} else {
+								var field = t.GetFields (flags).FirstOrDefault (f => string.Equals (f.Name, name, comparison) && f.FieldType.IsInstanceOfType (value));
+								if (field != null) {
+									field.SetValue (target, value);
+									return;
+								}
+							}
+						}
 					}
 				}
 				throw new InvalidOperationException ($"{target.GetType ().Name} has no outlet {name} of type {value?.GetType ().Name}");
@@ -454,6 +466,13 @@ namespace AppKit
 						} else if (owner is NSMenuItem item) {
 							item.Target = target;
 							item.Action = selector;
+						}
+						break;
+					case "segue":
+						// A control's segue is performed by its controller when the control is clicked.
+						if (owner is NSControl trigger && Ancestor<NSViewController> (c) is NSViewController source) {
+							var identifier = (string)c.Attribute ("identifier");
+							trigger.Activated += (sender, args) => source.PerformSegue (identifier, trigger);
 						}
 						break;
 					}

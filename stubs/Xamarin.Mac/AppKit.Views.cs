@@ -530,11 +530,13 @@ namespace AppKit
 		public NSTabViewItem Selected { get; private set; }
 		public CGRect ContentRect => Bounds;
 
-		public void Add (NSTabViewItem item)
+		public void Add (NSTabViewItem item) { Add (item, true); }
+
+		internal void Add (NSTabViewItem item, bool selectFirst)
 		{
 			items.Add (item);
 			item.TabView = this;
-			if (Selected == null)
+			if (Selected == null && selectFirst)
 				Select (item);
 		}
 
@@ -758,7 +760,9 @@ namespace AppKit
 
 		public NSCollectionViewItem MakeItem (string identifier, NSIndexPath indexPath)
 		{
-			return (NSCollectionViewItem)Activator.CreateInstance (itemClasses [identifier]);
+			var item = (NSCollectionViewItem)Activator.CreateInstance (itemClasses [identifier]);
+			var loaded = item.View;
+			return item;
 		}
 
 		public void ReloadData ()

@@ -214,7 +214,7 @@ namespace Foundation
 		/// <summary>Reads an XML property list file whose root is a dict.</summary>
 		public NSDictionary (string fileName)
 		{
-			var root = XDocument.Load (fileName).Root.Elements ().First ();
+			var root = XDocument.Load (AppKit.StubFiles.Resolve (fileName) ?? fileName).Root.Elements ().First ();
 			foreach (var kv in ((NSDictionary)Plist.Parse (root)).Items)
 				Items [kv.Key] = kv.Value;
 		}
