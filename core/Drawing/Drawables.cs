@@ -73,6 +73,7 @@ namespace VectorEditor.Core.Drawing
             ApplyTransform(SKMatrix.CreateTranslation(dx, dy));
         }
 
+        [JsonIgnore]
         public BoundingBox Bounds
         {
             get
@@ -85,6 +86,7 @@ namespace VectorEditor.Core.Drawing
         }
 
         /// <summary>The bounds with the stroke's half width around them.</summary>
+        [JsonIgnore]
         public BoundingBox VisualBounds
         {
             get
@@ -196,6 +198,7 @@ namespace VectorEditor.Core.Drawing
         }
 
         /// <summary>The number of objects this node counts as for the trial limit.</summary>
+        [JsonIgnore]
         public virtual int ObjectCount => 1;
     }
 

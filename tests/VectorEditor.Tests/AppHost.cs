@@ -70,7 +70,7 @@ namespace VectorEditor.Tests
         /// The app starts once per process; the tests start it many times, so what it keeps for
         /// the process is cleared first.
         /// </summary>
-        static void ResetProcessState()
+        internal static void ResetProcessState()
         {
             var statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
             foreach (var field in typeof(AppResources).GetFields(statics).Where(f => f.GetValue(null) is System.Collections.IDictionary))

@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using AppKit;
+using Foundation;
+using SkiaSharp;
+using VectorEditor.Core.Drawing;
+using VectorEditor.Core.ViewModels;
+using VectorEditor.Mac;
+using VectorEditor.Mac.Views;
+using VectorEditor.Mac.ViewControllers;
+using DrawingModel = VectorEditor.Core.Drawing.Drawing;
+using Path = System.IO.Path;
+
+namespace VectorEditor.Tests
+{
+    /// <summary>Drawings as documents: open, save, SVG, undo, import, the command line and rendering.</summary>
+    public class DocumentTests
+    {
+        internal static string TempDir() => Directory.CreateTempSubdirectory().FullName;
+
+        /// <summary>A native drawing file holding one red 40 × 30 rectangle at (10, 20).</summary>
+        internal static string MakeDrawingFile(string dir, string name = "drawing.vex")
+        {
+            var drawing = new DrawingModel();
+            var rect = new Rect { Width = 40, Height = 30, FillColor = SKColors.Red, StrokeWidth = 0 };
+            rect.Translate(10, 20);
+            drawing.ActiveLayer.AddChild(rect);
+            var path = Path.Combine(dir, name);
+            File.WriteAllText(path, drawing.ToJson());
+            return path;
+        }
+
+        internal static EvbevelDocument Document(AppHost app, int index) => app.Run(() => (EvbevelDocument)NSDocumentController.SharedDocumentController.Documents[index]);
+
+        internal static DrawingViewModel DrawingOf(AppHost app, EvbevelDocument doc) =>
+            app.Run(() => ((MainWindowViewController)doc.WindowControllers[0].ContentViewController).ViewModel.ActiveDrawing);
+
+        /// <summary>Opens the file through File > Open and makes its window the key window.</summary>
+        internal static EvbevelDocument Open(AppHost app)
+        {
+            app.Menu("openDocument:");
+            var doc = app.Run(() => (EvbevelDocument)NSDocumentController.SharedDocumentController.Documents.Last());
+            app.Run(() => doc.WindowControllers[0].Window.MakeKeyAndOrderFront(null));
+            return doc;
+        }
+
+        internal static T Find<T>(NSView view) where T : NSView =>
+            view as T ?? view.Subviews.Select(Find<T>).FirstOrDefault(v => v != null);
+
+        /// <summary>The image's pixels, top row first.</summary>
+        internal static SKBitmap Pixels(CoreGraphics.CGImage image)
+        {
+            var bitmap = new SKBitmap((int)image.Width, (int)image.Height, SKColorType.Rgba8888, SKAlphaType.Premul);
+            using (var context = new CoreGraphics.CGBitmapContext(bitmap.GetPixels(), image.Width, image.Height, 8, bitmap.RowBytes,
+                CoreGraphics.CGColorSpace.CreateDeviceRGB(), CoreGraphics.CGBitmapFlags.PremultipliedLast | CoreGraphics.CGBitmapFlags.ByteOrder32Big))
+            {
+                context.DrawImage(new CoreGraphics.CGRect(0, 0, image.Width, image.Height), image);
+            }
+            return bitmap;
+        }
+
+        [Fact]
+        public void ADrawingOpensAndSavesAgainUnchanged()
+        {
+            var dir = TempDir();
+            var file = MakeDrawingFile(dir);
+            var copy = Path.Combine(dir, "copy.vex");
+            using (var app = new AppHost(input: file + "\n" + copy + "\n"))
+            {
+                var doc = Open(app);
+                Assert.Equal("drawing", app.Run(() => doc.DisplayName));
+                app.Menu("saveDocumentAs:");
+                Assert.Equal(File.ReadAllText(file), File.ReadAllText(copy));
+                Assert.Equal("copy", app.Run(() => doc.DisplayName));
+            }
+        }
+
+        [Fact]
+        public void AnSvgCopyOpensWithTheSameObjects()
+        {
+            var dir = TempDir();
+            var svg = Path.Combine(dir, "copy.svg");
+            using (var app = new AppHost(input: MakeDrawingFile(dir) + "\n" + svg + "\n" + svg + "\n"))
+            {
+                var doc = Open(app);
+                app.Menu("saveDocumentTo:");
+                Assert.Equal("drawing", app.Run(() => doc.DisplayName));
+                var opened = Open(app);
+                var rect = app.Run(() => DrawingOf(app, opened).Drawing.AllObjects.Single());
+                Assert.IsType<Rect>(rect);
+                Assert.Equal(new SKRect(10, 20, 50, 50), rect.Bounds.Rect);
+                Assert.Equal(SKColors.Red, rect.FillColor);
+                Assert.Null(app.Run(() => opened.FileUrl));
+            }
+        }
+
+        [Fact]
+        public void UndoAndRedoStepThroughAnEdit()
+        {
+            using (var app = new AppHost(input: MakeDrawingFile(TempDir()) + "\n"))
+            {
+                var doc = Open(app);
+                var drawing = DrawingOf(app, doc);
+                app.Menu("selectAll:");
+                app.Menu("delete:");
+                Assert.Empty(app.Run(() => drawing.Drawing.AllObjects.ToList()));
+                Assert.True(app.Run(() => doc.IsDocumentEdited));
+                Assert.Equal("Delete", app.Run(() => doc.UndoManager.UndoActionName));
+
+                app.Menu("undo:");
+                Assert.Single(app.Run(() => drawing.Drawing.AllObjects.ToList()));
+                Assert.False(app.Run(() => doc.IsDocumentEdited));
+                app.Menu("redo:");
+                Assert.Empty(app.Run(() => drawing.Drawing.AllObjects.ToList()));
+            }
+        }
+
+        [Fact]
+        public void ImportAddsTheSvgsObjectsAtTheViewsCentre()
+        {
+            var dir = TempDir();
+            var svg = Path.Combine(dir, "shapes.svg");
+            File.WriteAllText(svg, "<svg xmlns='http://www.w3.org/2000/svg'><ellipse cx='5' cy='5' rx='5' ry='5' fill='blue'/><path d='M 0 0 L 10 10'/></svg>");
+            using (var app = new AppHost(input: svg + "\n"))
+            {
+                var drawing = app.Run(() => app.Editor.ViewModel.ActiveDrawing);
+                app.Menu("ImportDocument:");
+                var objects = app.Run(() => drawing.Drawing.AllObjects.ToList());
+                Assert.Equal(new[] { typeof(Ellipse), typeof(Core.Drawing.Path) }, objects.Select(o => o.GetType()));
+                var centre = app.Run(() => drawing.Camera.InverseTransformPoint(drawing.Camera.ScreenWidth / 2, drawing.Camera.ScreenHeight / 2));
+                var bounds = app.Run(() => drawing.SelectionManager.SelectionBounds);
+                Assert.Equal(centre.X, bounds.Center.X, 0.5);
+                Assert.Equal(centre.Y, bounds.Center.Y, 0.5);
+            }
+        }
+
+        [Fact]
+        public void TheViewDrawsARectangleWhereTheCameraPutsIt()
+        {
+            using (var app = new AppHost(input: MakeDrawingFile(TempDir()) + "\n"))
+            {
+                var doc = Open(app);
+                var pixels = app.Run(() =>
+                {
+                    var camera = DrawingOf(app, doc).Camera;
+                    camera.Scale = 2;
+                    camera.OffsetX = 5;
+                    var view = Find<DrawingView>(doc.WindowControllers[0].Window.ContentView);
+                    view.Display();
+                    return Pixels(view.DisplayedImage);
+                });
+                // (10, 20)–(50, 50) in the drawing is (10, 40)–(90, 100) on the screen, from its top left.
+                Assert.Equal(SKColors.Red, pixels.GetPixel(50, 70));
+                Assert.Equal(SKColors.White, pixels.GetPixel(5, 70));
+                Assert.Equal(SKColors.White, pixels.GetPixel(50, 35));
+                Assert.Equal(SKColors.White, pixels.GetPixel(50, 105));
+            }
+        }
+
+        [Fact]
+        public void AMalformedFileIsRefusedWithAReadError()
+        {
+            var file = Path.Combine(TempDir(), "broken.vex");
+            File.WriteAllText(file, "{ not a drawing");
+            using (var app = new AppHost())
+            {
+                var (doc, error) = app.Run(() =>
+                {
+                    var d = NSDocumentController.SharedDocumentController.OpenDocument(NSUrl.FromFilename(file), true, out NSError e);
+                    return (d, e);
+                });
+                Assert.Null(doc);
+                Assert.Equal(256, (int)error.Code);
+                Assert.Single(app.Run(() => NSDocumentController.SharedDocumentController.Documents));
+            }
+        }
+    }
+}
