@@ -46,6 +46,7 @@ namespace VectorEditor.Core.ViewModels
             LicenseEnforcementInfo = new LicenseEnforcementInfo(this);
             SyncLayers();
             this.drawing.Changed += (s, e) => ProgramDidRun();
+            Camera.PropertyChanged += (s, e) => Invalidate();
         }
 
         public MainWindowViewModel MainWindowVM { get; internal set; }
@@ -187,6 +188,19 @@ namespace VectorEditor.Core.ViewModels
         {
             var before = drawing.CreateCheckpoint();
             edit();
+            undoStack.Push(before);
+            redoStack.Clear();
+            Dirty = true;
+            LicenseEnforcementInfo.TouchObjectsRemaining();
+            Invalidate();
+            UndoDescription = description;
+        }
+
+        /// <summary>
+        /// Records an edit that a tool already made while the mouse moved, from the state before it.
+        /// </summary>
+        public void RecordEdit(string description, DrawingCheckpoint before)
+        {
             undoStack.Push(before);
             redoStack.Clear();
             Dirty = true;

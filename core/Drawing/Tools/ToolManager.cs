@@ -36,7 +36,7 @@ namespace VectorEditor.Core.Drawing.Tools
             ActiveTool.Activate();
         }
 
-        /// <summary>Raises PropertyChanged on every assignment; a change ends the old tool's work.</summary>
+        /// <summary>Raises PropertyChanged on every assignment; a change finishes the old tool's work.</summary>
         public ToolType ActiveToolType
         {
             get => activeToolType;
@@ -45,7 +45,7 @@ namespace VectorEditor.Core.Drawing.Tools
                 var changed = value != activeToolType;
                 if (changed)
                 {
-                    ActiveTool.Cancel();
+                    ActiveTool.Commit();
                 }
                 activeToolType = value;
                 ActiveTool.Activate();

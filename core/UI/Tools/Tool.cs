@@ -10,7 +10,7 @@ namespace VectorEditor.Core.UI.Tools
     /// A tool of the palette. It gets the mouse in drawing coordinates and the keys, and answers
     /// whether it used them; it draws its own marks over the drawing.
     /// </summary>
-    public class Tool
+    public abstract class Tool
     {
         public Tool(DrawingViewModel drawing)
         {
@@ -41,10 +41,14 @@ namespace VectorEditor.Core.UI.Tools
         {
         }
 
-        /// <summary>Finishes the operation in progress.</summary>
+        /// <summary>Finishes the operation in progress; by default, what is unfinished is dropped.</summary>
         public virtual void Commit()
         {
+            Cancel();
         }
+
+        /// <summary>The point moved onto what is near it, by the drawing's enabled snaps.</summary>
+        protected SKPoint Snap(SKPoint p, ICollection<Drawing.DrawableTreeNode> exclude = null) => Snapper.Snap(Drawing, p, HitTolerance * 2, exclude);
 
         public virtual bool MouseDown(MouseButton button, SKPoint p) => false;
         public virtual bool MouseUp(MouseButton button, SKPoint p) => false;
@@ -90,12 +94,22 @@ namespace VectorEditor.Core.UI.Tools
         /// <summary>One tool of each type for the drawing.</summary>
         public static Dictionary<ToolType, Tool> CreateAll(DrawingViewModel drawing)
         {
-            var tools = new Dictionary<ToolType, Tool>();
-            foreach (ToolType type in System.Enum.GetValues(typeof(ToolType)))
+            return new Dictionary<ToolType, Tool>
             {
-                tools[type] = new Tool(drawing);
-            }
-            return tools;
+                [ToolType.SelectAndMove] = new SelectAndMoveTool(drawing),
+                [ToolType.EditPaths] = new EditPathsTool(drawing),
+                [ToolType.Polyline] = new PolylineTool(drawing, false),
+                [ToolType.Arc] = new ArcTool(drawing),
+                [ToolType.Bezier] = new PolylineTool(drawing, true),
+                [ToolType.Rectangle] = new RectangleTool(drawing),
+                [ToolType.Ellipse] = new EllipseTool(drawing),
+                [ToolType.Polygon] = new PolygonTool(drawing),
+                [ToolType.Text] = new TextTool(drawing),
+                [ToolType.RadialArray] = new ArrayTool(drawing, false),
+                [ToolType.CircularArray] = new ArrayTool(drawing, true),
+                [ToolType.AutoLine] = new AutoLineTool(drawing),
+                [ToolType.Equation] = new EquationTool(drawing)
+            };
         }
     }
 }
