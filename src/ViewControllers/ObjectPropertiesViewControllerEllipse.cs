@@ -43,7 +43,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionEllipseRadiusX),
                 this.ellipseXRadiusTextField,
-                nameof(this.ellipseXRadiusTextField.FloatValue)
+                nameof(this.ellipseXRadiusTextField.FloatValue), DataBindingMode.TwoWay
             );
             // The removal is recorded so the base class can detach this binding when the drawing
             // changes.
@@ -53,7 +53,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionEllipseRadiusX),
                 this.ellipseXRadiusStepper,
-                nameof(this.ellipseXRadiusStepper.FloatValue)
+                nameof(this.ellipseXRadiusStepper.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(ellipseXRadiusStepper_binding);
 
@@ -62,7 +62,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionEllipseRadiusY),
                 this.ellipseYRadiusTextField,
-                nameof(this.ellipseYRadiusTextField.FloatValue)
+                nameof(this.ellipseYRadiusTextField.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(ellipseYRadiusTextField_binding);
 
@@ -70,7 +70,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionEllipseRadiusY),
                 this.ellipseYRadiusStepper,
-                nameof(this.ellipseYRadiusStepper.FloatValue)
+                nameof(this.ellipseYRadiusStepper.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(ellipseYRadiusStepper_binding);
         }

@@ -43,7 +43,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionRectWidth),
                 this.rectWidthTextField,
-                nameof(this.rectWidthTextField.FloatValue)
+                nameof(this.rectWidthTextField.FloatValue), DataBindingMode.TwoWay
             );
             // Each binding records its own removal so a drawing change detaches it from the old
             // selection manager.
@@ -53,7 +53,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionRectWidth),
                 this.rectWidthStepper,
-                nameof(this.rectWidthStepper.FloatValue)
+                nameof(this.rectWidthStepper.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(rectWidthStepper_binding);
 
@@ -62,7 +62,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionRectHeight),
                 this.rectHeightTextField,
-                nameof(this.rectHeightTextField.FloatValue)
+                nameof(this.rectHeightTextField.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(rectHeightTextField_binding);
 
@@ -70,7 +70,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionRectHeight),
                 this.rectHeightStepper,
-                nameof(this.rectHeightStepper.FloatValue)
+                nameof(this.rectHeightStepper.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(rectHeightStepper_binding);
 
@@ -79,7 +79,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionRectCornerRadius),
                 this.rectCornerRadiusTextField,
-                nameof(this.rectCornerRadiusTextField.FloatValue)
+                nameof(this.rectCornerRadiusTextField.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(rectCornerRadiusTextField_binding);
 
@@ -87,7 +87,7 @@ namespace VectorEditor.Mac.ViewControllers
                 this.Drawing.SelectionManager,
                 nameof(this.Drawing.SelectionManager.SelectionRectCornerRadius),
                 this.rectCornerRadiusStepper,
-                nameof(this.rectCornerRadiusStepper.FloatValue)
+                nameof(this.rectCornerRadiusStepper.FloatValue), DataBindingMode.TwoWay
             );
             this.cleanupOnDrawingChange += () => this.dataBindingManager.RemoveBinding(rectCornerRadiusStepper_binding);
         }

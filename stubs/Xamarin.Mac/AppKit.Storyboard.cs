@@ -177,6 +177,7 @@ namespace AppKit
 		{
 			readonly NSStoryboard storyboard;
 			public readonly Dictionary<string, object> Objects = new Dictionary<string, object> ();
+			readonly Dictionary<XElement, object> byElement = new Dictionary<XElement, object> ();
 			readonly List<NSObject> made = new List<NSObject> ();
 
 			public Scene (NSStoryboard storyboard) { this.storyboard = storyboard; }
@@ -227,6 +228,7 @@ namespace AppKit
 				var id = (string)e.Attribute ("id");
 				if (id != null)
 					Objects [id] = obj;
+				byElement [e] = obj;
 				if (obj is NSObject nso) {
 					made.Add (nso);
 					storyboard.scenesOf.AddOrUpdate (nso, id);
@@ -443,7 +445,7 @@ namespace AppKit
 
 			public void Connect (XElement e)
 			{
-				var owner = Resolve ((string)e.Attribute ("id"));
+				var owner = Resolve ((string)e.Attribute ("id")) ?? (byElement.TryGetValue (e, out var o) ? o : null);
 				if (owner == null)
 					return;
 				if (owner is NSLayoutConstraint constraint) {
