@@ -388,13 +388,15 @@ namespace AppKit
 			Resign ();
 		}
 
+		/// <summary>A window that goes away hands key and main status to its parent, else to the last shown.</summary>
 		void Resign ()
 		{
 			var app = NSApplication.SharedApplication;
+			var next = ParentWindow != null && ParentWindow.IsVisible ? ParentWindow : null;
 			if (app.KeyWindow == this)
-				app.KeyWindow = app.Windows.LastOrDefault (w => w != this && w.IsVisible);
+				app.KeyWindow = next ?? app.Windows.LastOrDefault (w => w != this && w.IsVisible);
 			if (app.MainWindow == this)
-				app.MainWindow = app.Windows.LastOrDefault (w => w != this && w.IsVisible && w.Level == NSWindowLevel.Normal && !w.IsSheet);
+				app.MainWindow = next ?? app.Windows.LastOrDefault (w => w != this && w.IsVisible && w.Level == NSWindowLevel.Normal && !w.IsSheet);
 		}
 
 		[Export ("performClose:")]
