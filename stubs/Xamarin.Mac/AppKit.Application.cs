@@ -90,7 +90,8 @@ namespace AppKit
 		bool terminated;
 		int modalDepth;
 		readonly Stack<NSWindow> modalWindows = new Stack<NSWindow> ();
-		internal readonly List<NSWindow> Windows = new List<NSWindow> ();
+		internal readonly List<NSWindow> WindowList = new List<NSWindow> ();
+		public NSWindow [] Windows => WindowList.ToArray ();
 
 		public static NSApplication SharedApplication { get; private set; } = new NSApplication ();
 
@@ -343,8 +344,8 @@ namespace AppKit
 		void Show (bool makeKey)
 		{
 			var app = NSApplication.SharedApplication;
-			if (!app.Windows.Contains (this))
-				app.Windows.Add (this);
+			if (!app.WindowList.Contains (this))
+				app.WindowList.Add (this);
 			bool appearing = !IsVisible;
 			IsVisible = true;
 			if (makeKey) {
@@ -394,9 +395,9 @@ namespace AppKit
 			var app = NSApplication.SharedApplication;
 			var next = ParentWindow != null && ParentWindow.IsVisible ? ParentWindow : null;
 			if (app.KeyWindow == this)
-				app.KeyWindow = next ?? app.Windows.LastOrDefault (w => w != this && w.IsVisible);
+				app.KeyWindow = next ?? app.WindowList.LastOrDefault (w => w != this && w.IsVisible);
 			if (app.MainWindow == this)
-				app.MainWindow = next ?? app.Windows.LastOrDefault (w => w != this && w.IsVisible && w.Level == NSWindowLevel.Normal && !w.IsSheet);
+				app.MainWindow = next ?? app.WindowList.LastOrDefault (w => w != this && w.IsVisible && w.Level == NSWindowLevel.Normal && !w.IsSheet);
 		}
 
 		[Export ("performClose:")]
@@ -404,7 +405,7 @@ namespace AppKit
 
 		public virtual void Close ()
 		{
-			if (!NSApplication.SharedApplication.Windows.Contains (this) && !IsVisible)
+			if (!NSApplication.SharedApplication.WindowList.Contains (this) && !IsVisible)
 				return;
 			Delegate?.WillClose (Notify ("NSWindowWillCloseNotification"));
 			WillClose?.Invoke (this, EventArgs.Empty);
@@ -415,7 +416,7 @@ namespace AppKit
 				child.Close ();
 			ParentWindow?.childWindows.Remove (this);
 			Resign ();
-			NSApplication.SharedApplication.Windows.Remove (this);
+			NSApplication.SharedApplication.WindowList.Remove (this);
 			WindowController?.WindowDidClose ();
 		}
 

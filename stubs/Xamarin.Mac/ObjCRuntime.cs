@@ -54,7 +54,9 @@ namespace ObjCRuntime
 			var m = target == null ? null : FindExport (target.GetType (), selector);
 			if (m == null)
 				return false;
-			var args = m.GetParameters ().Length == 0 ? new object [0] : new [] { argument };
+			var parameters = m.GetParameters ();
+			// A sender of another class than the method declares arrives as nil.
+			var args = parameters.Length == 0 ? new object [0] : new [] { parameters [0].ParameterType.IsInstanceOfType (argument) ? argument : null };
 			try {
 				result = m.Invoke (m.IsStatic ? null : target, args);
 			} catch (TargetInvocationException ex) {
