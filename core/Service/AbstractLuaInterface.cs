@@ -84,6 +84,19 @@ namespace VectorEditor.Core.Service
             luaState.DoString(aliases, "aliases");
         }
 
+        /// <summary>
+        /// Calls the function of a global table, when the table has it; its first result, or
+        /// null.
+        /// </summary>
+        public object CallTableFunction(string tableName, string functionName)
+        {
+            if (luaState[tableName] is LuaTable table && table[functionName] is LuaFunction function)
+            {
+                return function.Call()?.FirstOrDefault();
+            }
+            return null;
+        }
+
         /// <summary>A text field of a global table, or the default.</summary>
         public string ReadTableValue(string tableName, string key, string defaultValue) => GetTableValueOrDefault(tableName, key, defaultValue) ?? defaultValue;
 

@@ -109,12 +109,12 @@ namespace VectorEditor.Core.ViewModels
         /// <summary>True unless the plugin's shouldSetupUI function says otherwise.</summary>
         public override bool ShouldSetupUI()
         {
-            return !(lua.ExecuteFunction("plugin.shouldSetupUI", false) is bool b) || b;
+            return !(lua.CallTableFunction("plugin", "shouldSetupUI") is bool b) || b;
         }
 
         public override void SetupUI()
         {
-            lua.ExecuteString("if plugin and plugin.setupUI then plugin.setupUI() end");
+            lua.CallTableFunction("plugin", "setupUI");
             GlobalServices.LuaInterfaceUI.WindowShow(Window);
         }
 
