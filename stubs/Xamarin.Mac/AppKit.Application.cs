@@ -119,7 +119,21 @@ namespace AppKit
 			app.Delegate?.DidFinishLaunching (new NSNotification (new NSString ("NSApplicationDidFinishLaunchingNotification"), app));
 			if (!app.terminated)
 				NSDocumentController.SharedDocumentController.NewDocument (app);
-			app.Run (() => app.terminated);
+			var previousContext = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext (new MainLoopContext ());
+			try {
+				app.Run (() => app.terminated);
+			} finally {
+				SynchronizationContext.SetSynchronizationContext (previousContext);
+			}
+		}
+
+		/// <summary>Awaits on the main thread resume there, through the main loop.</summary>
+		sealed class MainLoopContext : SynchronizationContext
+		{
+			public override void Post (SendOrPostCallback d, object state) { Enqueue (() => d (state)); }
+			public override void Send (SendOrPostCallback d, object state) { RunOnMainThread (() => d (state), true); }
+			public override SynchronizationContext CreateCopy () { return this; }
 		}
 
 		/// <summary>Runs queued actions until the condition holds.</summary>
@@ -140,13 +154,7 @@ namespace AppKit
 				return;
 			}
 			if (!wait) {
-				queue.Add (() => {
-					try {
-						action ();
-					} catch (Exception ex) {
-						Console.Error.WriteLine (ex);
-					}
-				});
+				Enqueue (action);
 				return;
 			}
 			Exception error = null;
@@ -167,6 +175,19 @@ namespace AppKit
 			}
 			if (error != null)
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error).Throw ();
+		}
+
+		/// <summary>Runs the action later on the main loop; what it throws is reported as an uncaught exception.</summary>
+		static void Enqueue (Action action)
+		{
+			queue.Add (() => {
+				try {
+					action ();
+				} catch (Exception ex) {
+					Console.Error.WriteLine (ex);
+					Runtime.RaiseException (new NSException (ex.GetType ().Name, ex.Message));
+				}
+			});
 		}
 
 		[Export ("terminate:")]
@@ -390,10 +411,11 @@ namespace AppKit
 		}
 
 		/// <summary>A window that goes away hands key and main status to its parent, else to the last shown.</summary>
-		void Resign ()
+		void Resign (NSWindow parent = null)
 		{
 			var app = NSApplication.SharedApplication;
-			var next = ParentWindow != null && ParentWindow.IsVisible ? ParentWindow : null;
+			parent = parent ?? ParentWindow;
+			var next = parent != null && parent.IsVisible ? parent : null;
 			if (app.KeyWindow == this)
 				app.KeyWindow = next ?? app.WindowList.LastOrDefault (w => w != this && w.IsVisible);
 			if (app.MainWindow == this)
@@ -407,6 +429,7 @@ namespace AppKit
 		{
 			if (!NSApplication.SharedApplication.WindowList.Contains (this) && !IsVisible)
 				return;
+			var parent = ParentWindow;
 			Delegate?.WillClose (Notify ("NSWindowWillCloseNotification"));
 			WillClose?.Invoke (this, EventArgs.Empty);
 			if (hasAppeared)
@@ -415,7 +438,7 @@ namespace AppKit
 			foreach (var child in childWindows.ToList ())
 				child.Close ();
 			ParentWindow?.childWindows.Remove (this);
-			Resign ();
+			Resign (parent);
 			NSApplication.SharedApplication.WindowList.Remove (this);
 			WindowController?.WindowDidClose ();
 		}
