@@ -320,8 +320,40 @@ namespace VectorEditor.Core.Drawing
         }
     }
 
+    /// <summary>
+    /// Glyphs: filled with the text colour, the stroke colour, and hit anywhere in their bounds.
+    /// </summary>
+    public abstract class GlyphsDrawable : DrawableTreeNode
+    {
+        protected GlyphsDrawable()
+        {
+            StrokeWidth = 0;
+        }
+
+        /// <summary>The glyphs are filled with the text colour, the stroke colour.</summary>
+        public override void Render(SKCanvas canvas)
+        {
+            if (Hidden)
+            {
+                return;
+            }
+            using (var path = GetPath())
+            using (var paint = new SKPaint { Color = StrokeColor, Style = SKPaintStyle.Fill, IsAntialias = true })
+            {
+                canvas.DrawPath(path, paint);
+            }
+        }
+
+        public override bool HitTest(SKPoint p, float tolerance)
+        {
+            var r = Bounds.Rect;
+            r.Inflate(tolerance, tolerance);
+            return !Hidden && r.Contains(p);
+        }
+    }
+
     /// <summary>Text with its baseline's left end at the origin.</summary>
-    public class Text : DrawableTreeNode
+    public class Text : GlyphsDrawable
     {
         public string Content { get; set; } = "";
         public string FontFamily { get; set; } = "";
@@ -331,11 +363,6 @@ namespace VectorEditor.Core.Drawing
         public bool Underline { get; set; }
         public bool Superscript { get; set; }
         public bool Subscript { get; set; }
-
-        public Text()
-        {
-            StrokeWidth = 0;
-        }
 
         SKTypeface Typeface()
         {
@@ -369,63 +396,19 @@ namespace VectorEditor.Core.Drawing
             return path;
         }
 
-        /// <summary>The glyphs are filled with the text colour, the stroke colour.</summary>
-        public override void Render(SKCanvas canvas)
-        {
-            if (Hidden)
-            {
-                return;
-            }
-            using (var path = GetPath())
-            using (var paint = new SKPaint { Color = StrokeColor, Style = SKPaintStyle.Fill, IsAntialias = true })
-            {
-                canvas.DrawPath(path, paint);
-            }
-        }
-
-        public override bool HitTest(SKPoint p, float tolerance)
-        {
-            var r = Bounds.Rect;
-            r.Inflate(tolerance, tolerance);
-            return !Hidden && r.Contains(p);
-        }
     }
 
     /// <summary>A LaTeX expression and the vector outline LaTeX made of it.</summary>
-    public class Equation : DrawableTreeNode
+    public class Equation : GlyphsDrawable
     {
         public string Source { get; set; } = "";
         public string OutlineData { get; set; } = "";
-
-        public Equation()
-        {
-            StrokeWidth = 0;
-        }
 
         protected override SKPath CreateLocalPath()
         {
             return SKPath.ParseSvgPathData(OutlineData ?? "") ?? new SKPath();
         }
 
-        public override void Render(SKCanvas canvas)
-        {
-            if (Hidden)
-            {
-                return;
-            }
-            using (var path = GetPath())
-            using (var paint = new SKPaint { Color = StrokeColor, Style = SKPaintStyle.Fill, IsAntialias = true })
-            {
-                canvas.DrawPath(path, paint);
-            }
-        }
-
-        public override bool HitTest(SKPoint p, float tolerance)
-        {
-            var r = Bounds.Rect;
-            r.Inflate(tolerance, tolerance);
-            return !Hidden && r.Contains(p);
-        }
     }
 
     /// <summary>A bitmap, kept in the drawing as PNG data.</summary>

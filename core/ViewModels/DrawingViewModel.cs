@@ -188,12 +188,7 @@ namespace VectorEditor.Core.ViewModels
         {
             var before = drawing.CreateCheckpoint();
             edit();
-            undoStack.Push(before);
-            redoStack.Clear();
-            Dirty = true;
-            LicenseEnforcementInfo.TouchObjectsRemaining();
-            Invalidate();
-            UndoDescription = description;
+            RecordEdit(description, before);
         }
 
         /// <summary>

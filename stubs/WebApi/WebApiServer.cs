@@ -118,7 +118,10 @@ namespace WebApi
                     break;
                 case "/api/bugreport":
                     Directory.CreateDirectory(reportDir);
-                    File.WriteAllText(Path.Combine(reportDir, $"report-{DateTime.UtcNow:yyyyMMdd-HHmmss-fffffff}.txt"), fields.TryGetValue("report", out var report) ? report : "");
+                    // Written aside and moved in, so a report in the folder is always whole.
+                    var partial = Path.GetTempFileName();
+                    File.WriteAllText(partial, fields.TryGetValue("report", out var report) ? report : "");
+                    File.Move(partial, Path.Combine(reportDir, $"report-{DateTime.UtcNow:yyyyMMdd-HHmmss-fffffff}.txt"));
                     Write(context.Response, 200, new Dictionary<string, string>());
                     break;
                 case "/api/activate":
