@@ -221,12 +221,9 @@ namespace VectorEditor.Core.ViewModels
                 return;
             }
             to.Push(drawing.CreateCheckpoint());
-            drawing.RestoreCheckpoint(from.Pop());
-            SelectionManager.DeselectAll();
-            SyncLayers();
+            RestoreCheckpoint(from.Pop());
             Dirty = true;
             LicenseEnforcementInfo.TouchObjectsRemaining();
-            Invalidate();
         }
 
         /// <summary>
@@ -296,7 +293,6 @@ namespace VectorEditor.Core.ViewModels
         public void ZoomToAll()
         {
             drawing.ZoomToAll();
-            Camera.Scale = Camera.Scale;
             Invalidate();
         }
 

@@ -69,20 +69,7 @@ namespace VectorEditor.Core.ViewModels
             {
                 return;
             }
-            var children = new List<DrawableTreeNode>();
-            drawing.RecordUndo("Ungroup", () =>
-            {
-                foreach (var g in groups)
-                {
-                    var parts = Ungrouped(g);
-                    var layer = drawing.Drawing.Layers.First(l => l.Children.Contains(g));
-                    var index = layer.Children.IndexOf(g);
-                    layer.Children.RemoveAt(index);
-                    layer.Children.InsertRange(index, parts);
-                    children.AddRange(parts);
-                }
-            });
-            Select(children);
+            ReplaceEach(groups.ToDictionary(g => (DrawableTreeNode)g, Ungrouped), "Ungroup");
         }
 
         static List<DrawableTreeNode> Ungrouped(DrawableGroup g)
@@ -105,18 +92,8 @@ namespace VectorEditor.Core.ViewModels
         /// </summary>
         void ReplaceSelection(List<DrawableTreeNode> old, IList<DrawableTreeNode> replacements, string description)
         {
-            drawing.RecordUndo(description, () =>
-            {
-                var top = old.Last();
-                var layer = drawing.Drawing.Layers.First(l => l.Children.Contains(top));
-                var index = layer.Children.IndexOf(top);
-                layer.Children.InsertRange(index + 1, replacements);
-                foreach (var l in drawing.Drawing.Layers)
-                {
-                    l.Children.RemoveAll(old.Contains);
-                }
-            });
-            Select(replacements);
+            var top = old.Last();
+            ReplaceEach(old.ToDictionary(o => o, o => o == top ? replacements.ToList() : new List<DrawableTreeNode>()), description);
         }
 
         /// <summary>Makes an array group of the selection (grouped first when several).</summary>
@@ -154,12 +131,12 @@ namespace VectorEditor.Core.ViewModels
             {
                 return;
             }
-            var replacements = new Dictionary<DrawableTreeNode, DrawableTreeNode>();
+            var replacements = new Dictionary<DrawableTreeNode, List<DrawableTreeNode>>();
             foreach (var o in targets)
             {
                 using (var g = o.GetPath())
                 {
-                    replacements[o] = ToPath(o, g);
+                    replacements[o] = new List<DrawableTreeNode> { ToPath(o, g) };
                 }
             }
             ReplaceEach(replacements, "Convert to paths");
@@ -169,15 +146,14 @@ namespace VectorEditor.Core.ViewModels
         public void SelectedStrokeToPaths()
         {
             var targets = SelectedObjects.Where(IsShape).ToList();
-            var replacements = new Dictionary<DrawableTreeNode, DrawableTreeNode>();
+            var replacements = new Dictionary<DrawableTreeNode, List<DrawableTreeNode>>();
             foreach (var o in targets)
             {
                 using (var g = o.GetPath())
                 using (var paint = o.CreateStrokePaint())
                 using (var outline = paint.GetFillPath(g))
                 {
-                    var p = new Path(outline) { FillColor = o.StrokeColor, StrokeWidth = 0, StrokeColor = o.StrokeColor };
-                    replacements[o] = p;
+                    replacements[o] = new List<DrawableTreeNode> { new Path(outline) { FillColor = o.StrokeColor, StrokeWidth = 0, StrokeColor = o.StrokeColor } };
                 }
             }
             if (replacements.Count > 0)
@@ -194,25 +170,12 @@ namespace VectorEditor.Core.ViewModels
             {
                 return;
             }
-            var parts = new List<DrawableTreeNode>();
-            drawing.RecordUndo("Break apart", () =>
+            ReplaceEach(targets.ToDictionary(p => (DrawableTreeNode)p, p => SplitContours(p.Data).Select(d =>
             {
-                foreach (var p in targets)
-                {
-                    var layer = drawing.Drawing.Layers.First(l => l.Children.Contains(p));
-                    var index = layer.Children.IndexOf(p);
-                    layer.Children.RemoveAt(index);
-                    var pieces = SplitContours(p.Data).Select(d =>
-                    {
-                        var piece = (Path)p.Clone();
-                        piece.Data = d;
-                        return (DrawableTreeNode)piece;
-                    }).ToList();
-                    layer.Children.InsertRange(index, pieces);
-                    parts.AddRange(pieces);
-                }
-            });
-            Select(parts);
+                var piece = (Path)p.Clone();
+                piece.Data = d;
+                return (DrawableTreeNode)piece;
+            }).ToList()), "Break apart");
         }
 
         /// <summary>The separate parts of SVG path data, each starting with its move.</summary>
@@ -225,22 +188,20 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        void ReplaceEach(Dictionary<DrawableTreeNode, DrawableTreeNode> replacements, string description)
+        /// <summary>
+        /// Puts each object's replacements (none, one or several) at its place, as one edit, and
+        /// selects them.
+        /// </summary>
+        void ReplaceEach(Dictionary<DrawableTreeNode, List<DrawableTreeNode>> replacements, string description)
         {
             drawing.RecordUndo(description, () =>
             {
                 foreach (var layer in drawing.Drawing.Layers)
                 {
-                    for (int i = 0; i < layer.Children.Count; i++)
-                    {
-                        if (replacements.TryGetValue(layer.Children[i], out var r))
-                        {
-                            layer.Children[i] = r;
-                        }
-                    }
+                    layer.Children = layer.Children.SelectMany(c => replacements.TryGetValue(c, out var r) ? r : new List<DrawableTreeNode> { c }).ToList();
                 }
             });
-            Select(replacements.Values);
+            Select(replacements.Values.SelectMany(r => r));
         }
 
         /// <summary>
@@ -278,7 +239,7 @@ namespace VectorEditor.Core.ViewModels
             }
             var members = SelectedObjects.ToList();
             var top = members.Last();
-            var replacements = new Dictionary<DrawableTreeNode, DrawableTreeNode>();
+            var replacements = new Dictionary<DrawableTreeNode, List<DrawableTreeNode>> { [top] = new List<DrawableTreeNode>() };
             using (var cutter = top.GetPath())
             {
                 foreach (var o in members.Take(members.Count - 1))
@@ -286,25 +247,11 @@ namespace VectorEditor.Core.ViewModels
                     using (var g = o.GetPath())
                     using (var cut = g.Op(cutter, SKPathOp.Difference) ?? new SKPath())
                     {
-                        replacements[o] = ToPath(o, cut);
+                        replacements[o] = new List<DrawableTreeNode> { ToPath(o, cut) };
                     }
                 }
             }
-            drawing.RecordUndo("Subtract topmost", () =>
-            {
-                foreach (var layer in drawing.Drawing.Layers)
-                {
-                    layer.Children.Remove(top);
-                    for (int i = 0; i < layer.Children.Count; i++)
-                    {
-                        if (replacements.TryGetValue(layer.Children[i], out var r))
-                        {
-                            layer.Children[i] = r;
-                        }
-                    }
-                }
-            });
-            Select(replacements.Values);
+            ReplaceEach(replacements, "Subtract topmost");
         }
 
         /// <summary>True when two open paths are selected, whose nearest ends can be joined.</summary>

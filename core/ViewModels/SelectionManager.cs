@@ -527,9 +527,7 @@ namespace VectorEditor.Core.ViewModels
             {
                 return;
             }
-            var m = SKMatrix.CreateRotation(radians, b.Center.X, b.Center.Y);
-            drawing.RecordUndo("Rotate", () => selected.ForEach(o => o.ApplyTransform(m)));
-            FireSelectionChanged();
+            TransformSelection(SKMatrix.CreateRotation(radians, b.Center.X, b.Center.Y), "Rotate");
         }
 
         /// <summary>Flips the selection about its centre: horizontally mirrors left and right.</summary>
@@ -541,14 +539,17 @@ namespace VectorEditor.Core.ViewModels
                 return;
             }
             var m = SKMatrix.CreateScale(horizontally ? -1 : 1, horizontally ? 1 : -1, b.Center.X, b.Center.Y);
-            drawing.RecordUndo(horizontally ? "Flip horizontally" : "Flip vertically", () => selected.ForEach(o => o.ApplyTransform(m)));
-            FireSelectionChanged();
+            TransformSelection(m, horizontally ? "Flip horizontally" : "Flip vertically");
         }
 
         /// <summary>Scales the selection from the fixed point.</summary>
         public void ScaleSelection(float sx, float sy, SKPoint fixedPoint, string description)
         {
-            var m = SKMatrix.CreateScale(sx, sy, fixedPoint.X, fixedPoint.Y);
+            TransformSelection(SKMatrix.CreateScale(sx, sy, fixedPoint.X, fixedPoint.Y), description);
+        }
+
+        void TransformSelection(SKMatrix m, string description)
+        {
             drawing.RecordUndo(description, () => selected.ForEach(o => o.ApplyTransform(m)));
             FireSelectionChanged();
         }
