@@ -309,10 +309,10 @@ namespace VectorEditor.Core.Drawing
             {
                 return;
             }
-            base.Render(canvas);
-            if ((ArrowheadStart != ArrowheadType.None || ArrowheadEnd != ArrowheadType.None) && HasStroke)
+            using (var path = GetPath())
             {
-                using (var path = GetPath())
+                FillAndStroke(canvas, path);
+                if ((ArrowheadStart != ArrowheadType.None || ArrowheadEnd != ArrowheadType.None) && HasStroke)
                 {
                     Arrowheads.Draw(canvas, this, path);
                 }
@@ -395,7 +395,6 @@ namespace VectorEditor.Core.Drawing
             }
             return path;
         }
-
     }
 
     /// <summary>A LaTeX expression and the vector outline LaTeX made of it.</summary>
@@ -408,7 +407,6 @@ namespace VectorEditor.Core.Drawing
         {
             return SKPath.ParseSvgPathData(OutlineData ?? "") ?? new SKPath();
         }
-
     }
 
     /// <summary>A bitmap, kept in the drawing as PNG data.</summary>
@@ -515,11 +513,10 @@ namespace VectorEditor.Core.Drawing
             }
             using (var p = Item.GetPath())
             {
-                foreach (var m in Placements())
+                foreach (var placement in Placements())
                 {
-                    var copy = new SKPath(p);
-                    copy.Transform(m);
-                    path.AddPath(copy);
+                    var m = placement;
+                    path.AddPath(p, ref m);
                 }
             }
             return path;

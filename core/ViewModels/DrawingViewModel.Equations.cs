@@ -32,10 +32,7 @@ namespace VectorEditor.Core.ViewModels
             {
                 var equation = new Equation { Source = latex, OutlineData = outline.ToSvgPathData(), StrokeColor = GlobalServices.Settings.DefaultStrokeColor };
                 equation.Translate(at.X, at.Y);
-                if (AddObjects(new[] { equation }, "Equation"))
-                {
-                    SelectionManager.NewSelection(equation);
-                }
+                AddAndSelectObjects(new[] { equation }, "Equation");
             }
         }
     }

@@ -171,10 +171,7 @@ namespace VectorEditor.Core.ViewModels
             {
                 o.Translate(x - bounds.Center.X, y - bounds.Center.Y);
             }
-            if (AddObjects(objects, "Import " + System.IO.Path.GetFileName(filePath)))
-            {
-                SelectionManager.Select(objects);
-            }
+            AddAndSelectObjects(objects, "Import " + System.IO.Path.GetFileName(filePath));
         }
 
         #endregion
@@ -241,6 +238,15 @@ namespace VectorEditor.Core.ViewModels
             }
             RecordUndo(description, () => drawing.ActiveLayer.Children.AddRange(objects));
             return true;
+        }
+
+        /// <summary>Adds objects as one edit, as AddObjects, and selects them.</summary>
+        public void AddAndSelectObjects(IList<DrawableTreeNode> objects, string description)
+        {
+            if (AddObjects(objects, description))
+            {
+                SelectionManager.Select(objects);
+            }
         }
 
         /// <summary>Makes the layer view models match the model's layers.</summary>

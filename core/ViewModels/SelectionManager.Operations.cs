@@ -30,18 +30,15 @@ namespace VectorEditor.Core.ViewModels
             }
             var copies = source.Objects.Select(o => o.Clone()).ToList();
             copies.ForEach(o => o.Translate(PasteOffset, PasteOffset));
-            if (drawing.AddObjects(copies, "Paste"))
-            {
-                Select(copies);
-            }
+            drawing.AddAndSelectObjects(copies, "Paste");
         }
 
         public void DuplicateInPlace()
         {
             var copies = SelectedObjects.Select(o => o.Clone()).ToList();
-            if (copies.Count > 0 && drawing.AddObjects(copies, "Duplicate"))
+            if (copies.Count > 0)
             {
-                Select(copies);
+                drawing.AddAndSelectObjects(copies, "Duplicate");
             }
         }
 

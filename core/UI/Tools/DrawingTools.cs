@@ -64,10 +64,7 @@ namespace VectorEditor.Core.UI.Tools
             }
             var o = Make(from, end);
             o.ApplyDefaultStyle();
-            if (Drawing.AddObjects(new[] { o }, Name))
-            {
-                Drawing.SelectionManager.NewSelection(o);
-            }
+            Drawing.AddAndSelectObjects(new[] { o }, Name);
             return true;
         }
 
@@ -269,10 +266,7 @@ namespace VectorEditor.Core.UI.Tools
                     var o = new Path(path);
                     o.ApplyDefaultStyle();
                     o.FillColor = SKColors.Transparent;
-                    if (Drawing.AddObjects(new[] { o }, curves ? "Bezier" : "Polyline"))
-                    {
-                        Drawing.SelectionManager.NewSelection(o);
-                    }
+                    Drawing.AddAndSelectObjects(new[] { o }, curves ? "Bezier" : "Polyline");
                 }
             }
             Cancel();
@@ -292,7 +286,7 @@ namespace VectorEditor.Core.UI.Tools
                 return;
             }
             using (var path = Build(true))
-            using (var paint = new SKPaint { Color = GlobalServices.Settings.DefaultStrokeColor, Style = SKPaintStyle.Stroke, StrokeWidth = Math.Max(1 / scale, GlobalServices.Settings.DefaultStrokeWidth), IsAntialias = true })
+            using (var paint = CreatePreviewPaint(scale))
             {
                 canvas.DrawPath(path, paint);
             }
@@ -367,11 +361,7 @@ namespace VectorEditor.Core.UI.Tools
         {
             if (at != null && typed.Length > 0)
             {
-                var t = Make();
-                if (Drawing.AddObjects(new[] { t }, "Text"))
-                {
-                    Drawing.SelectionManager.NewSelection(t);
-                }
+                Drawing.AddAndSelectObjects(new[] { Make() }, "Text");
             }
             Cancel();
         }
@@ -452,9 +442,6 @@ namespace VectorEditor.Core.UI.Tools
         public override string HelpText => "Click an object or a point, then another; the mouse wheel bends the line.";
         public override bool PreviewIsVisible => start != null;
 
-        DrawableTreeNode ObjectAt(SKPoint p) =>
-            Drawing.Drawing.Layers.Where(l => l.Visible).SelectMany(l => l.Children).Reverse().FirstOrDefault(o => o.HitTest(p, HitTolerance));
-
         public override bool MouseDown(MouseButton button, SKPoint p)
         {
             if (button != MouseButton.Left)
@@ -476,10 +463,7 @@ namespace VectorEditor.Core.UI.Tools
                 var o = new Path(path);
                 o.ApplyDefaultStyle();
                 o.FillColor = SKColors.Transparent;
-                if (Drawing.AddObjects(new[] { o }, "Auto line"))
-                {
-                    Drawing.SelectionManager.NewSelection(o);
-                }
+                Drawing.AddAndSelectObjects(new[] { o }, "Auto line");
             }
             Cancel();
             return true;
@@ -543,7 +527,7 @@ namespace VectorEditor.Core.UI.Tools
                 return;
             }
             using (var path = Build(start.Value, startObject, hover, null))
-            using (var paint = new SKPaint { Color = GlobalServices.Settings.DefaultStrokeColor, Style = SKPaintStyle.Stroke, StrokeWidth = Math.Max(1 / scale, GlobalServices.Settings.DefaultStrokeWidth), IsAntialias = true })
+            using (var paint = CreatePreviewPaint(scale))
             {
                 canvas.DrawPath(path, paint);
             }

@@ -69,11 +69,6 @@ namespace VectorEditor.Core.UI.Tools
             return -1;
         }
 
-        DrawableTreeNode ObjectAt(SKPoint p)
-        {
-            return Drawing.Drawing.Layers.Where(l => l.Visible).SelectMany(l => l.Children).Reverse().FirstOrDefault(o => o.HitTest(p, HitTolerance));
-        }
-
         public override bool MouseDown(MouseButton button, SKPoint p)
         {
             if (button != MouseButton.Left)

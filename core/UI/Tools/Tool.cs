@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using SkiaSharp;
 using VectorEditor.Core.Drawing.Tools;
 using VectorEditor.Core.Input;
@@ -49,6 +51,19 @@ namespace VectorEditor.Core.UI.Tools
 
         /// <summary>The point moved onto what is near it, by the drawing's enabled snaps.</summary>
         protected SKPoint Snap(SKPoint p, ICollection<Drawing.DrawableTreeNode> exclude = null) => Snapper.Snap(Drawing, p, HitTolerance * 2, exclude);
+
+        /// <summary>The topmost object of the visible layers under the point, or null.</summary>
+        protected Drawing.DrawableTreeNode ObjectAt(SKPoint p) =>
+            Drawing.Drawing.Layers.Where(l => l.Visible).SelectMany(l => l.Children).Reverse().FirstOrDefault(o => o.HitTest(p, HitTolerance));
+
+        /// <summary>The line a preview is drawn with: the new objects' stroke, a hairline at the least.</summary>
+        protected static SKPaint CreatePreviewPaint(float scale) => new SKPaint
+        {
+            Color = Service.GlobalServices.Settings.DefaultStrokeColor,
+            Style = SKPaintStyle.Stroke,
+            StrokeWidth = Math.Max(1 / scale, Service.GlobalServices.Settings.DefaultStrokeWidth),
+            IsAntialias = true
+        };
 
         public virtual bool MouseDown(MouseButton button, SKPoint p) => false;
         public virtual bool MouseUp(MouseButton button, SKPoint p) => false;
