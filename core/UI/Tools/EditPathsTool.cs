@@ -109,29 +109,30 @@ namespace VectorEditor.Core.UI.Tools
                 var pts = new SKPoint[4];
                 int n = 0;
                 SKPathVerb verb;
-                SKPoint P(int i) => n + i == index ? local : pts[i];
+                // The point pts[i] is node k of the path: the one moved takes its new place.
+                SKPoint Pt(int i, int k) => k == index ? local : pts[i];
                 while ((verb = it.Next(pts)) != SKPathVerb.Done)
                 {
                     switch (verb)
                     {
                         case SKPathVerb.Move:
-                            rebuilt.MoveTo(P(0));
+                            rebuilt.MoveTo(Pt(0, n));
                             n += 1;
                             break;
                         case SKPathVerb.Line:
-                            rebuilt.LineTo(Shift(pts, 1, n, index, local));
+                            rebuilt.LineTo(Pt(1, n));
                             n += 1;
                             break;
                         case SKPathVerb.Quad:
-                            rebuilt.QuadTo(Shift(pts, 1, n, index, local), Shift(pts, 2, n + 1, index, local));
+                            rebuilt.QuadTo(Pt(1, n), Pt(2, n + 1));
                             n += 2;
                             break;
                         case SKPathVerb.Conic:
-                            rebuilt.ConicTo(Shift(pts, 1, n, index, local), Shift(pts, 2, n + 1, index, local), it.ConicWeight());
+                            rebuilt.ConicTo(Pt(1, n), Pt(2, n + 1), it.ConicWeight());
                             n += 2;
                             break;
                         case SKPathVerb.Cubic:
-                            rebuilt.CubicTo(Shift(pts, 1, n, index, local), Shift(pts, 2, n + 1, index, local), Shift(pts, 3, n + 2, index, local));
+                            rebuilt.CubicTo(Pt(1, n), Pt(2, n + 1), Pt(3, n + 2));
                             n += 3;
                             break;
                         case SKPathVerb.Close:
@@ -142,9 +143,6 @@ namespace VectorEditor.Core.UI.Tools
                 path.Data = rebuilt.ToSvgPathData();
             }
         }
-
-        /// <summary>A raw iterator's points after the first are the verb's own points.</summary>
-        static SKPoint Shift(SKPoint[] pts, int i, int n, int index, SKPoint local) => n == index ? local : pts[i];
 
         public override void Render(SKCanvas canvas, float scale)
         {
