@@ -238,11 +238,11 @@ namespace VectorEditor.Core.Serialization
             }
         }
 
-        static float Number(string s)
-        {
-            var m = Regex.Match(s ?? "", @"-?[\d.]+(e-?\d+)?");
-            return m.Success ? float.Parse(m.Value, inv) : 0;
-        }
+        static readonly Regex number = new Regex(@"-?[\d.]+(e-?\d+)?");
+
+        static float[] Numbers(string s) => number.Matches(s ?? "").Select(m => float.Parse(m.Value, inv)).ToArray();
+
+        static float Number(string s) => Numbers(s).FirstOrDefault();
 
         static float Attr(XElement e, string name) => Number((string)e.Attribute(name));
 
@@ -277,10 +277,10 @@ namespace VectorEditor.Core.Serialization
                     break;
                 case "polygon":
                 case "polyline":
-                    var numbers = Regex.Matches((string)e.Attribute("points") ?? "", @"-?[\d.]+(e-?\d+)?").Select(m => float.Parse(m.Value, inv)).ToList();
+                    var numbers = Numbers((string)e.Attribute("points"));
                     using (var p = new SKPath())
                     {
-                        for (int i = 0; i + 1 < numbers.Count; i += 2)
+                        for (int i = 0; i + 1 < numbers.Length; i += 2)
                         {
                             if (i == 0) p.MoveTo(numbers[0], numbers[1]); else p.LineTo(numbers[i], numbers[i + 1]);
                         }
@@ -377,7 +377,7 @@ namespace VectorEditor.Core.Serialization
             var result = SKMatrix.Identity;
             foreach (Match m in Regex.Matches(value ?? "", @"(\w+)\s*\(([^)]*)\)"))
             {
-                var a = Regex.Matches(m.Groups[2].Value, @"-?[\d.]+(e-?\d+)?").Select(n => float.Parse(n.Value, inv)).ToArray();
+                var a = Numbers(m.Groups[2].Value);
                 SKMatrix t;
                 switch (m.Groups[1].Value)
                 {

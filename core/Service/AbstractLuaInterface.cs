@@ -81,7 +81,7 @@ namespace VectorEditor.Core.Service
         /// <summary>Makes the drawing functions callable by their plain names.</summary>
         public void InstallImmediateModeAliases()
         {
-            luaState.DoString(aliases, "aliases");
+            LoadCommonInterface(luaState);
         }
 
         /// <summary>

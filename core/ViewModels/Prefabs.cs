@@ -63,13 +63,14 @@ namespace VectorEditor.Core.ViewModels
             IsReloading = IsProcessing = true;
             PrefabsByCategory.Clear();
             Directory.CreateDirectory(LibraryDir);
-            var folders = Directory.GetDirectories(LibraryDir).OrderBy(f => f).ToList();
-            var files = folders.Sum(f => Directory.GetFiles(f, "*" + SupportedFileFormatsHelpers.EvbevelExtension).Length);
+            var folders = Directory.GetDirectories(LibraryDir).OrderBy(f => f)
+                .Select(f => (folder: f, files: Directory.GetFiles(f, "*" + SupportedFileFormatsHelpers.EvbevelExtension).OrderBy(p => p).ToList())).ToList();
+            var files = folders.Sum(f => f.files.Count);
             var done = 0;
-            foreach (var folder in folders)
+            foreach (var (folder, folderFiles) in folders)
             {
                 var category = new PrefabCategoryViewModel(this, folder);
-                foreach (var file in Directory.GetFiles(folder, "*" + SupportedFileFormatsHelpers.EvbevelExtension).OrderBy(f => f))
+                foreach (var file in folderFiles)
                 {
                     try
                     {
@@ -183,8 +184,7 @@ namespace VectorEditor.Core.ViewModels
                         allImported = false;
                         continue;
                     }
-                    var obj = objects.Count == 1 ? objects[0] : new DrawableGroup { Children = objects };
-                    allImported &= AddPrefab(obj, System.IO.Path.GetFileNameWithoutExtension(path)) != null;
+                    allImported &= AddPrefab(PrefabViewModel.AsOneObject(objects), System.IO.Path.GetFileNameWithoutExtension(path)) != null;
                 }
                 catch (Exception)
                 {
@@ -250,9 +250,11 @@ namespace VectorEditor.Core.ViewModels
         {
             Category = category;
             Path = path;
-            var objects = DrawingSerializer.ReadFile(path).AllObjects.ToList();
-            PrefabObj = objects.Count == 1 ? objects[0] : new DrawableGroup { Children = objects };
+            PrefabObj = AsOneObject(DrawingSerializer.ReadFile(path).AllObjects.ToList());
         }
+
+        /// <summary>The one object, or a group of them when there are several.</summary>
+        internal static DrawableTreeNode AsOneObject(List<DrawableTreeNode> objects) => objects.Count == 1 ? objects[0] : new DrawableGroup { Children = objects };
 
         public PrefabCategoryViewModel Category { get; }
         public string Path { get; private set; }

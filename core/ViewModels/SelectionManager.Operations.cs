@@ -424,8 +424,7 @@ namespace VectorEditor.Core.ViewModels
             {
                 return;
             }
-            var obj = members.Count == 1 ? members[0].Clone() : new DrawableGroup { Children = members.Select(m => m.Clone()).ToList() };
-            library.AddPrefab(obj);
+            library.AddPrefab(PrefabViewModel.AsOneObject(members.Select(m => m.Clone()).ToList()));
         }
     }
 }
