@@ -157,18 +157,14 @@ namespace VectorEditor.Core.ViewModels
                 return;
             }
             var area = DrawingExporter.DrawingArea(drawing, 10);
-            int width = (int)Math.Ceiling(area.Width), height = (int)Math.Ceiling(area.Height);
-            using (var stream = File.Create(args.ExportPath))
+            ExportDrawingViewModel.Write(drawing, new Document.ExportSettings
             {
-                if (ext == ".pdf")
-                {
-                    DrawingExporter.WritePdf(drawing, area, width, height, stream);
-                }
-                else
-                {
-                    DrawingExporter.WritePng(drawing, area, width, height, stream);
-                }
-            }
+                Format = ext == ".pdf" ? ExportDrawingViewModel.ExportFormatType.Pdf : ExportDrawingViewModel.ExportFormatType.Png,
+                Region = area,
+                Width = (int)Math.Ceiling(area.Width),
+                Height = (int)Math.Ceiling(area.Height),
+                FilePath = args.ExportPath
+            });
         }
 
         #endregion
