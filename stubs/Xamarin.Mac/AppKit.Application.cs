@@ -88,8 +88,6 @@ namespace AppKit
 		static Thread mainThread;
 		static readonly BlockingCollection<Action> queue = new BlockingCollection<Action> ();
 		bool terminated;
-		int modalDepth;
-		readonly Stack<NSWindow> modalWindows = new Stack<NSWindow> ();
 		internal readonly List<NSWindow> WindowList = new List<NSWindow> ();
 		public NSWindow [] Windows => WindowList.ToArray ();
 
@@ -99,7 +97,6 @@ namespace AppKit
 		public NSWindow KeyWindow { get; internal set; }
 		public NSWindow MainWindow { get; internal set; }
 		public NSMenu MainMenu { get; set; }
-		public bool IsTerminated => terminated;
 
 		public static void Init () { }
 
@@ -199,24 +196,13 @@ namespace AppKit
 			Delegate?.WillTerminate (new NSNotification (new NSString ("NSApplicationWillTerminateNotification"), this));
 		}
 
+		/// <summary>Runs the main loop until the application terminates.</summary>
 		public nint RunModalForWindow (NSWindow window)
 		{
-			modalWindows.Push (window);
-			int depth = ++modalDepth;
 			window.MakeKeyAndOrderFront (this);
-			Run (() => terminated || modalDepth < depth);
+			Run (() => terminated);
 			return 0;
 		}
-
-		public void StopModal ()
-		{
-			if (modalDepth > 0) {
-				modalDepth--;
-				modalWindows.Pop ();
-			}
-		}
-
-		public NSWindow ModalWindow => modalWindows.Count > 0 ? modalWindows.Peek () : null;
 
 		public IntPtr BeginModalSession (NSWindow window)
 		{
@@ -325,8 +311,6 @@ namespace AppKit
 		public NSToolbar Toolbar { get; set; } = new NSToolbar ();
 		public NSWindowController WindowController { get; internal set; }
 		public NSButtonCell DefaultButtonCell { get; } = new NSButtonCell ();
-		public bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
-		public bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
 		public override NSUndoManager UndoManager => Delegate?.WillReturnUndoManager (this) ?? WindowController?.Document?.UndoManager;
 
 		public NSViewController ContentViewController {
@@ -351,15 +335,6 @@ namespace AppKit
 						value.Frame = new CGRect (0, 0, Frame.Width, Frame.Height);
 				}
 			}
-		}
-
-		public bool MakeFirstResponder (NSResponder responder)
-		{
-			if (responder != null && responder != this && !responder.AcceptsFirstResponder ())
-				return false;
-			FirstResponder = responder ?? this;
-			responder?.BecomeFirstResponder ();
-			return true;
 		}
 
 		void Show (bool makeKey)

@@ -102,7 +102,6 @@ namespace AppKit
 
 		public NSPasteboardItem () { }
 		public bool SetStringForType (string str, string type) { Strings [type] = str; return true; }
-		public string GetStringForType (string type) { return Strings.TryGetValue (type, out var s) ? s : null; }
 		public string [] Types => Strings.Keys.ToArray ();
 	}
 
@@ -179,7 +178,6 @@ namespace AppKit
 	public class NSColorSpace : NSObject
 	{
 		public static NSColorSpace GenericRGBColorSpace { get; } = new NSColorSpace ();
-		public static NSColorSpace DeviceRGBColorSpace { get; } = new NSColorSpace ();
 	}
 
 	public class NSColor : NSObject
@@ -233,7 +231,6 @@ namespace AppKit
 		NSFont (string family, nfloat size, NSFontTraitMask traits) { FamilyName = family; PointSize = size; Traits = traits; }
 
 		public string FamilyName { get; }
-		public string FontName => FamilyName;
 		public nfloat PointSize { get; }
 		internal NSFontTraitMask Traits { get; }
 
@@ -244,7 +241,6 @@ namespace AppKit
 
 		public static NSFont SystemFontOfSize (nfloat size) { return new NSFont (DefaultFamily, size, 0); }
 		public static NSFont UserFontOfSize (nfloat size) { return new NSFont (DefaultFamily, size, 0); }
-		public static NSFont BoldSystemFontOfSize (nfloat size) { return new NSFont (DefaultFamily, size, NSFontTraitMask.Bold); }
 
 		public static NSFont UserFixedPitchFontOfSize (nfloat size)
 		{
@@ -456,7 +452,6 @@ namespace AppKit
 		public NSEventType Type { get; set; }
 		public ushort KeyCode { get; set; }
 		public string Characters { get; set; } = "";
-		public string CharactersIgnoringModifiers => Characters;
 		public NSEventModifierMask ModifierFlags { get; set; }
 		public CGPoint LocationInWindow { get; set; }
 		public nint ClickCount { get; set; } = 1;
@@ -501,7 +496,6 @@ namespace AppKit
 		public NSView AccessoryView { get; set; }
 		public NSAlertStyle AlertStyle { get; set; }
 		public NSWindow Window { get; } = new NSWindow ();
-		public NSButton [] Buttons => buttons.ToArray ();
 
 		public NSButton AddButton (string title)
 		{
@@ -555,7 +549,6 @@ namespace AppKit
 
 		public bool CanChooseFiles { get; set; } = true;
 		public bool CanChooseDirectories { get; set; }
-		public bool AllowsMultipleSelection { get; set; }
 		public NSUrl [] Urls => Url == null ? new NSUrl [0] : new [] { Url };
 	}
 }

@@ -88,7 +88,6 @@ namespace AppKit
 		public void RemoveFromSuperviewWithoutNeedingDisplay () { RemoveFromSuperview (); }
 
 		public void SetFrameOrigin (CGPoint origin) { Frame = new CGRect (origin, frame.Size); }
-		public void SetFrameSize (CGSize size) { Frame = new CGRect (frame.Location, size); }
 
 		public virtual void DrawRect (CGRect dirtyRect) { }
 		public virtual void ViewDidMoveToWindow () { }
@@ -234,7 +233,6 @@ namespace AppKit
 		public override NSMenu Menu { get; set; } = new NSMenu ();
 		public NSMenuItem SelectedItem => selected != null && Menu.Items.Contains (selected) ? selected : Menu.Items.FirstOrDefault ();
 		public string TitleOfSelectedItem => SelectedItem?.Title;
-		public nint IndexOfSelectedItem => SelectedItem == null ? -1 : Menu.Items.IndexOf (SelectedItem);
 
 		public void SelectItem (NSMenuItem item) { selected = item; }
 		public void SelectItem (nint index) { selected = Menu.Items [(int)index]; }
@@ -258,7 +256,6 @@ namespace AppKit
 		public bool DrawsBackground { get; set; }
 		public bool Selectable { get; set; } = true;
 		public NSTextFieldDelegate Delegate { get; set; }
-		public string PlaceholderString { get; set; }
 
 		/// <summary>The person typed: Changed fires with the NSNotification as its sender.</summary>
 		public void TextDidChange (NSNotification notification)
@@ -299,7 +296,6 @@ namespace AppKit
 		public NSStepper (NSCoder coder) : base (coder) { }
 		public double MinValue { get; set; }
 		public double MaxValue { get; set; } = 100;
-		public double Increment { get; set; } = 1;
 	}
 
 	public class NSSlider : NSControl
@@ -327,7 +323,6 @@ namespace AppKit
 		public double DoubleValue { get; set; }
 		public double MinValue { get; set; }
 		public double MaxValue { get; set; } = 100;
-		public bool Indeterminate { get; set; }
 		public bool IsAnimating { get; private set; }
 		public void StartAnimation (NSObject sender) { IsAnimating = true; }
 		public void StopAnimation (NSObject sender) { IsAnimating = false; }
@@ -374,7 +369,6 @@ namespace AppKit
 	{
 		internal readonly List<(NSString key, NSObject value, NSRange range)> TemporaryAttributes = new List<(NSString, NSObject, NSRange)> ();
 		public void AddTemporaryAttribute (NSString attributeName, NSObject value, NSRange range) { TemporaryAttributes.Add ((attributeName, value, range)); }
-		public void RemoveTemporaryAttribute (NSString attributeName, NSRange range) { TemporaryAttributes.RemoveAll (a => a.key.Equals (attributeName)); }
 	}
 
 	public class NSTextView : NSText
@@ -567,7 +561,6 @@ namespace AppKit
 			}
 		}
 
-		public void SelectAt (nint index) { Select (items [(int)index]); }
 	}
 
 	public class NSTableColumn : NSObject
@@ -685,7 +678,6 @@ namespace AppKit
 
 		public nint GetChildIndex (NSObject item) { return rowItems.IndexOf (item); }
 		public NSObject ItemAtRow (nint row) { return row >= 0 && row < rowItems.Count ? rowItems [(int)row] : null; }
-		public nint RowForItem (NSObject item) { return rowItems.IndexOf (item); }
 	}
 
 	public struct NSEdgeInsets

@@ -60,7 +60,6 @@ namespace CoreGraphics
 		public nfloat Green { get; }
 		public nfloat Blue { get; }
 		public nfloat Alpha { get; }
-		public nfloat [] Components => new [] { Red, Green, Blue, Alpha };
 
 		internal SKColor ToSK () { return new SKColor (B (Red), B (Green), B (Blue), B (Alpha)); }
 		static byte B (nfloat v) { return (byte)Math.Round (Math.Clamp ((double)v, 0, 1) * 255); }

@@ -103,9 +103,6 @@ namespace Foundation
 		public void InvokeOnMainThread (Action action) { AppKit.NSApplication.RunOnMainThread (action, true); }
 		public void BeginInvokeOnMainThread (Action action) { AppKit.NSApplication.RunOnMainThread (action, false); }
 
-		/// <summary>True when the object has a method exported under the selector.</summary>
-		public bool RespondsToSelector (Selector sel) { return Runtime.FindExport (GetType (), sel.Name) != null; }
-
 		internal sealed class Token : NSObject
 		{
 			readonly Action onDispose;
@@ -170,7 +167,6 @@ namespace Foundation
 		public nfloat NFloatValue => (nfloat)Value;
 		public int Int32Value => (int)Value;
 		public double DoubleValue => Value;
-		public bool BoolValue => Value != 0;
 
 		public override string ToString () { return Value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
 	}
@@ -342,10 +338,7 @@ namespace Foundation
 
 		public bool IsUndoing { get; private set; }
 		public bool IsRedoing { get; private set; }
-		public bool CanUndo => undoStack.Count > 0;
-		public bool CanRedo => redoStack.Count > 0;
 		public string UndoActionName => undoStack.Count > 0 ? undoStack.Peek ().Name : "";
-		public string RedoActionName => redoStack.Count > 0 ? redoStack.Peek ().Name : "";
 
 		public void RegisterUndo (NSObject target, Action<NSObject> undoOperation)
 		{
@@ -496,7 +489,6 @@ namespace Foundation
 		readonly Dictionary<string, object> values = new Dictionary<string, object> ();
 		public static NSUserDefaults StandardUserDefaults { get; } = new NSUserDefaults ();
 		public void SetInt (nint value, string defaultName) { values [defaultName] = value; }
-		public nint IntForKey (string defaultName) { return values.TryGetValue (defaultName, out var v) ? (nint)v : 0; }
 	}
 
 	public enum NSSearchPathDirectory : ulong { ApplicationSupportDirectory = 14 }
