@@ -30,8 +30,6 @@ namespace VectorEditor.Core.Drawing
 
         public SKMatrix Matrix => SKMatrix.CreateTranslation(-OffsetX, -OffsetY).PostConcat(SKMatrix.CreateScale(Scale, Scale));
 
-        public SKPoint TransformPoint(float x, float y) => new SKPoint((x - OffsetX) * Scale, (y - OffsetY) * Scale);
-
         /// <summary>Screen point to drawing point.</summary>
         public SKPoint InverseTransformPoint(float x, float y) => new SKPoint(x / Scale + OffsetX, y / Scale + OffsetY);
 

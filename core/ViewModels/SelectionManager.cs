@@ -542,12 +542,6 @@ namespace VectorEditor.Core.ViewModels
             TransformSelection(m, horizontally ? "Flip horizontally" : "Flip vertically");
         }
 
-        /// <summary>Scales the selection from the fixed point.</summary>
-        public void ScaleSelection(float sx, float sy, SKPoint fixedPoint, string description)
-        {
-            TransformSelection(SKMatrix.CreateScale(sx, sy, fixedPoint.X, fixedPoint.Y), description);
-        }
-
         void TransformSelection(SKMatrix m, string description)
         {
             drawing.RecordUndo(description, () => selected.ForEach(o => o.ApplyTransform(m)));
