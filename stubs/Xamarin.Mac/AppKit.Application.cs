@@ -182,7 +182,7 @@ namespace AppKit
 					action ();
 				} catch (Exception ex) {
 					Console.Error.WriteLine (ex);
-					Runtime.RaiseException (new NSException (ex.GetType ().Name, ex.Message));
+					Runtime.RaiseException (new NSException (ex.GetType ().Name, ex.Message) { CallStackSymbols = ex.StackTrace?.Split ('\n') ?? new string [0] });
 				}
 			});
 		}
@@ -190,7 +190,7 @@ namespace AppKit
 		[Export ("terminate:")]
 		public void Terminate (NSObject sender)
 		{
-			if (terminated)
+			if (terminated || NSDocumentController.SharedDocumentController.Documents.Any (d => !d.CanClose ()))
 				return;
 			terminated = true;
 			Delegate?.WillTerminate (new NSNotification (new NSString ("NSApplicationWillTerminateNotification"), this));
@@ -333,6 +333,7 @@ namespace AppKit
 					value.SetWindow (this);
 					if (value.Frame.Width == 0 && value.Frame.Height == 0)
 						value.Frame = new CGRect (0, 0, Frame.Width, Frame.Height);
+					value.MovedToWindow ();
 				}
 			}
 		}
@@ -397,8 +398,13 @@ namespace AppKit
 				app.MainWindow = next ?? app.WindowList.LastOrDefault (w => w != this && w.IsVisible && w.Level == NSWindowLevel.Normal && !w.IsSheet);
 		}
 
+		/// <summary>An edited document's window first asks whether to save the changes.</summary>
 		[Export ("performClose:")]
-		public void PerformClose (NSObject sender) { Close (); }
+		public void PerformClose (NSObject sender)
+		{
+			if (WindowController?.Document?.CanClose () != false)
+				Close ();
+		}
 
 		public virtual void Close ()
 		{

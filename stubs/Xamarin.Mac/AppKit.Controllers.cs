@@ -100,6 +100,7 @@ namespace AppKit
 		{
 			Presented.Add (destination);
 			destination.PresentingViewController = this;
+			new NSWindow ().ContentViewController = destination;
 			destination.Appear ();
 		}
 
@@ -273,6 +274,8 @@ namespace AppKit
 			if (!ReadFromUrl (url, typeName, out outError))
 				return false;
 			changeCount = 0;
+			foreach (var wc in windowControllers)
+				wc.SynchronizeWindowTitleWithDocumentName ();
 			return true;
 		}
 
@@ -313,6 +316,44 @@ namespace AppKit
 
 		[Export ("redo:")]
 		public void Redo (NSObject sender) { UndoManager.Redo (); }
+
+		/// <summary>Undo and Redo read "Undo Rectangle", "Redo Ellipse", and are disabled with nothing to undo or redo.</summary>
+		[Export ("validateMenuItem:")]
+		public bool ValidateMenuItem (NSMenuItem item)
+		{
+			switch (item.Action?.Name) {
+			case "undo:":
+				item.Title = ("Undo " + UndoManager.UndoActionName).Trim ();
+				return UndoManager.CanUndo;
+			case "redo:":
+				item.Title = ("Redo " + UndoManager.RedoActionName).Trim ();
+				return UndoManager.CanRedo;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// An edited document asks whether to save its changes: Save (through the save panel when
+		/// untitled), Cancel, or Don't Save. False when it stays open.
+		/// </summary>
+		internal bool CanClose ()
+		{
+			if (!IsDocumentEdited)
+				return true;
+			var alert = new NSAlert { MessageText = $"Do you want to save the changes made to the document “{DisplayName}”?", InformativeText = "Your changes will be lost if you don't save them." };
+			alert.AddButton ("Save");
+			alert.AddButton ("Cancel");
+			alert.AddButton ("Don't Save");
+			switch ((int)alert.RunModal ()) {
+			case 1000:
+				SaveDocument (this);
+				return !IsDocumentEdited;
+			case 1001:
+				return false;
+			default:
+				return true;
+			}
+		}
 
 		static void Report (bool ok, NSError error)
 		{

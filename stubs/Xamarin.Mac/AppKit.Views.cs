@@ -68,6 +68,14 @@ namespace AppKit
 
 		internal void SetWindow (NSWindow w) { window = w; }
 
+		/// <summary>The view and its subviews hear that they are now in a window.</summary>
+		internal void MovedToWindow ()
+		{
+			ViewDidMoveToWindow ();
+			foreach (var view in subviews.ToList ())
+				view.MovedToWindow ();
+		}
+
 		public virtual void AddSubview (NSView view)
 		{
 			view.RemoveFromSuperview ();

@@ -339,6 +339,9 @@ namespace Foundation
 		public bool IsUndoing { get; private set; }
 		public bool IsRedoing { get; private set; }
 		public string UndoActionName => undoStack.Count > 0 ? undoStack.Peek ().Name : "";
+		public string RedoActionName => redoStack.Count > 0 ? redoStack.Peek ().Name : "";
+		public bool CanUndo => undoStack.Count > 0;
+		public bool CanRedo => redoStack.Count > 0;
 
 		public void RegisterUndo (NSObject target, Action<NSObject> undoOperation)
 		{
@@ -512,7 +515,7 @@ namespace Foundation
 		public NSException (string name, string reason) { Name = name; Reason = reason; CallStackSymbols = Environment.StackTrace.Split ('\n'); }
 		public string Name { get; }
 		public string Reason { get; }
-		public string [] CallStackSymbols { get; }
+		public string [] CallStackSymbols { get; internal set; }
 		public override string ToString () { return Name + ": " + Reason; }
 	}
 

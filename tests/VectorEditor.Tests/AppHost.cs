@@ -105,6 +105,8 @@ namespace VectorEditor.Tests
         {
             if (thread.IsAlive)
             {
+                // The person quits and answers Don't Save for each edited drawing.
+                Console.SetIn(new System.IO.StringReader(string.Concat(Enumerable.Repeat("3\n", 10))));
                 Run(() => App.Terminate(null));
                 thread.Join(TimeSpan.FromSeconds(30));
             }

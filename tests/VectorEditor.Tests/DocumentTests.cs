@@ -125,6 +125,7 @@ namespace VectorEditor.Tests
             using (var app = new AppHost(input: svg + "\n"))
             {
                 var drawing = app.Run(() => app.Editor.ViewModel.ActiveDrawing);
+                Assert.Equal((800f, 680f), app.Run(() => (drawing.Camera.ScreenWidth, drawing.Camera.ScreenHeight)));
                 app.Menu("ImportDocument:");
                 var objects = app.Run(() => drawing.Drawing.AllObjects.ToList());
                 Assert.Equal(new[] { typeof(Ellipse), typeof(Core.Drawing.Path) }, objects.Select(o => o.GetType()));
@@ -132,6 +133,72 @@ namespace VectorEditor.Tests
                 var bounds = app.Run(() => drawing.SelectionManager.SelectionBounds);
                 Assert.Equal(centre.X, bounds.Center.X, 0.5);
                 Assert.Equal(centre.Y, bounds.Center.Y, 0.5);
+            }
+        }
+
+        [Fact]
+        public void ZoomToAllShowsObjectsFarApart()
+        {
+            using (var app = new AppHost())
+            {
+                var drawing = app.Run(() => app.Editor.ViewModel.ActiveDrawing);
+                var far = new Rect { Width = 40, Height = 30 };
+                far.Translate(3000, 2000);
+                app.Run(() => drawing.AddObjects(new[] { new Rect { Width = 40, Height = 30 }, far }, "Rectangle"));
+                app.Menu("ZoomToAll:");
+                var visible = app.Run(() => drawing.Camera.VisibleRect);
+                Assert.NotEqual(1f, app.Run(() => drawing.Camera.Scale));
+                Assert.True(visible.Contains(new SKRect(0, 0, 3040, 2030)), visible.ToString());
+            }
+        }
+
+        [Fact]
+        public void ClosingOrQuittingWithUnsavedChangesAsksFirst()
+        {
+            var file = Path.Combine(TempDir(), "kept.vex");
+            using (var app = new AppHost(input: "2\n2\n1\n" + file + "\n"))
+            {
+                var doc = Document(app, 0);
+                var window = app.Run(() => doc.WindowControllers[0].Window);
+                app.Run(() => app.Editor.ViewModel.ActiveDrawing.AddObjects(new[] { new Rect { Width = 40, Height = 30 } }, "Rectangle"));
+                app.Menu("performClose:");
+                Assert.True(app.Run(() => window.IsVisible));
+                app.Menu("terminate:");
+                Assert.False(app.Exited);
+                app.Menu("performClose:");
+                Assert.False(app.Run(() => window.IsVisible));
+                Assert.Contains("\"rect\"", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
+        public void TheEditMenuNamesWhatUndoAndRedoDo()
+        {
+            using (var app = new AppHost())
+            {
+                var edit = app.Run(() => AppHost.App.MainMenu.ItemArray().Single(i => i.Title == "Edit").Submenu);
+                var (undo, redo) = app.Run(() => (edit.ItemArray().Single(i => i.Action?.Name == "undo:"), edit.ItemArray().Single(i => i.Action?.Name == "redo:")));
+                app.Run(() => edit.Open());
+                Assert.False(app.Run(() => undo.Enabled));
+                app.Run(() => app.Editor.ViewModel.ActiveDrawing.AddObjects(new[] { new Ellipse { RadiusX = 5, RadiusY = 5 } }, "Ellipse"));
+                app.Run(() => edit.Open());
+                Assert.Equal(("Undo Ellipse", true), app.Run(() => (undo.Title, undo.Enabled)));
+                app.Menu("undo:");
+                app.Run(() => edit.Open());
+                Assert.Equal(("Redo Ellipse", true, false), app.Run(() => (redo.Title, redo.Enabled, undo.Enabled)));
+            }
+        }
+
+        [Fact]
+        public void RevertToSavedClearsTheEditedMarkFromTheTitle()
+        {
+            using (var app = new AppHost(input: MakeDrawingFile(TempDir()) + "\n"))
+            {
+                var doc = Open(app);
+                app.Run(() => DrawingOf(app, doc).AddObjects(new[] { new Rect { Width = 4, Height = 3 } }, "Rectangle"));
+                Assert.Equal("UNACTIVATED - Evbevel [* drawing]", app.Run(() => doc.WindowControllers[0].Window.Title));
+                app.Menu("revertDocumentToSaved:");
+                Assert.Equal("UNACTIVATED - Evbevel [drawing]", app.Run(() => doc.WindowControllers[0].Window.Title));
             }
         }
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using AppKit;
 using VectorEditor.Core.Drawing;
 using VectorEditor.Core.Service;
@@ -85,6 +86,10 @@ end
                 Assert.Equal("Stamp", app.Run(() => window.View.Window.Title));
                 var controls = app.Run(() => window.PluginGrid.Subviews.SelectMany(row => row.Subviews).ToArray());
                 Assert.Equal(new[] { "Size", "Stamp" }, controls.Select(c => c is NSButton b ? b.Title : ((NSTextField)c).StringValue));
+
+                app.Run(() => window.View.Subviews.OfType<NSButton>().Single(b => b.Title == "Info").PerformClick(null));
+                var info = app.Run(() => ((System.Collections.IList)typeof(NSViewController).GetField("Presented", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).OfType<PluginInfoPopoverViewController>().Single());
+                Assert.Equal("Stamp", app.Run(() => SelectionTests.Outlet<NSTextField>(info, "nameLabel").StringValue));
 
                 app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector("showOutputButtonClick:"), window, null));
                 app.Run(() => ((NSButton)controls[1]).PerformClick(null));

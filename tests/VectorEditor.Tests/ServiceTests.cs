@@ -166,7 +166,10 @@ namespace VectorEditor.Tests
                 AppHost.App.BeginInvokeOnMainThread(() => throw new InvalidOperationException("Test crash"));
                 Assert.True(Eventually(() => app.Run(() => Window<SendCrashViewController>()) != null));
                 var crash = app.Run(() => Window<SendCrashViewController>());
-                Assert.Contains("Test crash", app.Run(() => SelectionTests.Outlet<NSTextView>(crash, "reportContentsTextView").Value));
+                var report = app.Run(() => SelectionTests.Outlet<NSTextView>(crash, "reportContentsTextView").Value);
+                Assert.Contains("Test crash", report);
+                // The call stack is the thrower's.
+                Assert.Contains(nameof(ACrashReportReachesTheService), report);
                 Send(app, "sendButtonClick:", crash);
                 Assert.True(Eventually(() => Directory.GetFiles(service.Reports).Length == 1));
                 Assert.Contains("Test crash", File.ReadAllText(Directory.GetFiles(service.Reports)[0]));
