@@ -203,7 +203,8 @@ namespace VectorEditor.Mac
             GlobalServices.LuaInterface = GlobalServices.LuaInterfaceFactory.Invoke();
             GlobalServices.LuaInterfaceUI = new PlatformServices.LuaInterfaceUI
             {
-                RenderActiveDrawingCallback = ForceActiveDrawingReRender
+                RenderActiveDrawingCallback = ForceActiveDrawingReRender,
+                OpenDialogCallback = ShowPluginDialog
             };
 
             GlobalServices.Crypto = new PlatformServices.Crypto();
@@ -313,7 +314,21 @@ namespace VectorEditor.Mac
             GetActiveMainWindowViewController()?.ViewModel?.ActiveDrawing?.InvalidateViewCallback?.Invoke();
         }
 
-        private ApplicationInfo GetApplicationInfo()
+        /// <summary>
+        /// A plugin's dialog is an alert with its title and message; the button pressed (1000 for
+        /// the first) is handed to the plugin's onClose.
+        /// </summary>
+        private void ShowPluginDialog(PluginDialogViewModel dialog, Action<object> onClose)
+        {
+            NSAlert alert = new NSAlert();
+            alert.MessageText = dialog.Title;
+            alert.InformativeText = dialog.Message;
+            alert.AddButton(TranslationServer.Translate("OK"));
+
+            onClose((long)alert.RunModal());
+        }
+
+                private ApplicationInfo GetApplicationInfo()
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
 

@@ -112,9 +112,10 @@ namespace VectorEditor.Core.Drawing
             }
         }
 
-        /// <summary>Draws the visible layers through the camera.</summary>
+        /// <summary>Clears the canvas, then draws the visible layers through the camera.</summary>
         public void Render(SKCanvas canvas, int pixelWidth, int pixelHeight)
         {
+            canvas.Clear();
             canvas.Save();
             var m = Camera.Matrix;
             canvas.Concat(ref m);

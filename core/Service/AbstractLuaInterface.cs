@@ -100,9 +100,39 @@ namespace VectorEditor.Core.Service
         /// <summary>A text field of a global table, or the default.</summary>
         public string ReadTableValue(string tableName, string key, string defaultValue) => GetTableValueOrDefault(tableName, key, defaultValue) ?? defaultValue;
 
+        /// <summary>
+        /// Lua's io as the Scripting preferences allow it: none, or opening files for reading in
+        /// the input folder, by names relative to it.
+        /// </summary>
+        const string fileInput = @"
+local open, lines, path = io.open, io.lines, _inputFilePath
+_inputFilePath = nil
+io = path and {
+    open = function(name, mode) return open(path(name, mode or 'r'), mode) end,
+    lines = function(name, ...) return lines(path(name, 'r'), ...) end
+}";
+
         protected void SetGlobalCallback(Lua lua)
         {
             lua.RegisterFunction("print", this, typeof(AbstractLuaInterface).GetMethod(nameof(Print), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            if (GlobalServices.Settings.AllowLuaFileInput)
+            {
+                lua.RegisterFunction("_inputFilePath", this, typeof(AbstractLuaInterface).GetMethod(nameof(InputFilePath), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            }
+            lua.DoString(fileInput, "io");
+        }
+
+        /// <summary>The file of that name in the input folder (by default the data folder's plugin-input), opened for reading only.</summary>
+        string InputFilePath(string name, string mode)
+        {
+            var folder = GlobalServices.Settings.LuaFileInputDirectory;
+            folder = System.IO.Path.GetFullPath(string.IsNullOrEmpty(folder) ? System.IO.Path.Combine(GlobalServices.ApplicationInfo.DataDir, "plugin-input") : folder);
+            var file = System.IO.Path.GetFullPath(System.IO.Path.Combine(folder, name ?? ""));
+            if (!mode.StartsWith("r", StringComparison.Ordinal) || mode.Contains('+') || !file.StartsWith(folder + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+            {
+                throw new InvalidOperationException($"Only files in the input folder can be read: {name}");
+            }
+            return file;
         }
 
         protected void LoadCommonInterface(Lua lua)
@@ -269,9 +299,10 @@ namespace VectorEditor.Core.Service
 
         void LuaSet(UIElement element, string name, object value)
         {
-            if (value is double d && (name == "min" || name == "max" || name == "value"))
+            // Lua hands whole numbers as long, others as double; the controls take a float.
+            if ((value is double || value is long) && (name == "min" || name == "max" || name == "value"))
             {
-                value = (float)d;
+                value = Convert.ToSingle(value);
             }
             UI.SetNativeObjectProperty(element, element?.NativeObject ?? Window, name, value);
         }

@@ -415,10 +415,17 @@ namespace VectorEditor.Core.ViewModels
             Invalidate();
         }
 
-        /// <summary>After a program or plugin changed the model: the view shows the new objects.</summary>
+        /// <summary>
+        /// After a program or plugin changed the model: the view shows the new objects, and those
+        /// no longer in the drawing leave the selection.
+        /// </summary>
         void ProgramDidRun()
         {
             SyncLayers();
+            if (SelectionManager.SelectedObjects.Any(o => !drawing.AllObjects.Contains(o)))
+            {
+                SelectionManager.FireSelectionChanged();
+            }
             Dirty = true;
             LicenseEnforcementInfo.TouchObjectsRemaining();
             Invalidate();

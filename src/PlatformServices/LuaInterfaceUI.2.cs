@@ -337,7 +337,7 @@ namespace VectorEditor.Mac.PlatformServices
             ctrl.Font = NSFont.SystemFontOfSize(NSFont.SmallSystemFontSize);
             ctrl.MinValue = min;
             ctrl.MaxValue = max;
-            ctrl.TickMarksCount = (nint)(int)Math.Round((max - min + 1) / step);
+            ctrl.TickMarksCount = (nint)(int)Math.Round((max - min) / step + 1);
             ctrl.AllowsTickMarkValuesOnly = true;
             ctrl.Target = new NSSliderActionReceiver((LuaFunction)luaCtrl.callback, RenderActiveDrawing);
             ctrl.Action = new Selector("valueChanged:");

@@ -222,6 +222,14 @@ namespace VectorEditor.Tests
                 Assert.Equal(SKColors.White, pixels.GetPixel(5, 70));
                 Assert.Equal(SKColors.White, pixels.GetPixel(50, 35));
                 Assert.Equal(SKColors.White, pixels.GetPixel(50, 105));
+
+                // Each frame is drawn afresh: after a pan and a delete nothing is left.
+                app.Run(() => DrawingOf(app, doc).DirectPan(30, 0));
+                app.Menu("selectAll:");
+                app.Menu("delete:");
+                var view = app.Run(() => Find<DrawingView>(doc.WindowControllers[0].Window.ContentView));
+                app.Run(() => view.Display());
+                Assert.All(Pixels(app.Run(() => view.DisplayedImage)).Pixels, p => Assert.Equal(SKColors.White, p));
             }
         }
 

@@ -26,13 +26,38 @@ end
 ";
 
         /// <summary>A plugin folder with main.lua, in a plugin folder of its own.</summary>
-        static string MakePlugin(string pluginDir)
+        static string MakePlugin(string pluginDir, string source = PluginSource)
         {
             var folder = Path.Combine(pluginDir, "stamp");
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "main.lua"), PluginSource);
+            File.WriteAllText(Path.Combine(folder, "main.lua"), source);
             return folder;
         }
+
+        /// <summary>Chooses the plugin from the Plugins menu and opens its output window; its window.</summary>
+        static PluginWindowViewController RunPlugin(AppHost app, string name = "Stamp", string source = PluginSource)
+        {
+            var pluginDir = DocumentTests.TempDir();
+            MakePlugin(pluginDir, source);
+            app.Run(() => GlobalServices.ApplicationInfo.PluginDir = pluginDir);
+            app.Menu("ReloadPlugins:");
+            var plugins = app.Run(() => AppHost.App.MainMenu.ItemWithTag(27).Submenu);
+            var index = app.Run(() => plugins.ItemArray().ToList().FindIndex(i => i.Title == name));
+            Assert.True(index >= 0);
+            app.Run(() => plugins.PerformActionForItem(index));
+            var window = app.Run(() => app.Editor.View.Window.ChildWindows.Select(w => w.ContentViewController).OfType<PluginWindowViewController>().Single());
+            app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector("showOutputButtonClick:"), window, null));
+            return window;
+        }
+
+        static NSView[] Controls(AppHost app, PluginWindowViewController window) =>
+            app.Run(() => window.PluginGrid.Subviews.SelectMany(row => row.Subviews).ToArray());
+
+        static string Output(AppHost app) => app.Run(() => SelectionTests.Outlet<NSTextView>(
+            AppHost.App.Windows.Select(w => w.ContentViewController).OfType<PluginOutputWindowViewController>().Single(), "outputTextView").Value);
+
+        static void Click(AppHost app, NSView[] controls, string title) =>
+            app.Run(() => controls.OfType<NSButton>().Single(b => b.Title == title).PerformClick(null));
 
         [Fact]
         public void AProgramMakesTheDrawingsObjectsAndASyntaxErrorTurnsTheStatusRed()
@@ -73,29 +98,95 @@ end
         {
             using (var app = new AppHost())
             {
-                var pluginDir = DocumentTests.TempDir();
-                MakePlugin(pluginDir);
-                app.Run(() => GlobalServices.ApplicationInfo.PluginDir = pluginDir);
-                app.Menu("ReloadPlugins:");
-                var plugins = app.Run(() => AppHost.App.MainMenu.ItemWithTag(27).Submenu);
-                var index = app.Run(() => plugins.ItemArray().ToList().FindIndex(i => i.Title == "Stamp"));
-                Assert.True(index >= 0);
-                app.Run(() => plugins.PerformActionForItem(index));
-
-                var window = app.Run(() => app.Editor.View.Window.ChildWindows.Select(w => w.ContentViewController).OfType<PluginWindowViewController>().Single());
+                var window = RunPlugin(app);
                 Assert.Equal("Stamp", app.Run(() => window.View.Window.Title));
-                var controls = app.Run(() => window.PluginGrid.Subviews.SelectMany(row => row.Subviews).ToArray());
+                var controls = Controls(app, window);
                 Assert.Equal(new[] { "Size", "Stamp" }, controls.Select(c => c is NSButton b ? b.Title : ((NSTextField)c).StringValue));
 
                 app.Run(() => window.View.Subviews.OfType<NSButton>().Single(b => b.Title == "Info").PerformClick(null));
                 var info = app.Run(() => ((System.Collections.IList)typeof(NSViewController).GetField("Presented", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).OfType<PluginInfoPopoverViewController>().Single());
                 Assert.Equal("Stamp", app.Run(() => SelectionTests.Outlet<NSTextField>(info, "nameLabel").StringValue));
 
-                app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector("showOutputButtonClick:"), window, null));
-                app.Run(() => ((NSButton)controls[1]).PerformClick(null));
+                Click(app, controls, "Stamp");
                 Assert.IsType<Rect>(app.Run(() => app.Editor.ViewModel.ActiveDrawing.Drawing.AllObjects.Single()));
-                var output = app.Run(() => AppHost.App.Windows.Select(w => w.ContentViewController).OfType<PluginOutputWindowViewController>().Single());
-                Assert.Equal("stamped\n", app.Run(() => SelectionTests.Outlet<NSTextView>(output, "outputTextView").Value));
+                Assert.Equal("stamped\n", Output(app));
+            }
+        }
+
+        [Fact]
+        public void APluginsSliderHasATickPerStepAndTakesWholeNumbers()
+        {
+            using (var app = new AppHost())
+            {
+                var window = RunPlugin(app, "Slide", @"
+plugin = { name = 'Slide' }
+function plugin.setupUI()
+  addRow()
+  local s = addSlider(0, 100, 25, function() end, 0, 0, 1)
+  set(s, 'value', 50)
+end");
+                var slider = (NSSlider)Controls(app, window).Single();
+                Assert.Equal((5, 50.0), app.Run(() => ((int)slider.TickMarksCount, slider.DoubleValue)));
+            }
+        }
+
+        [Fact]
+        public void APluginsDialogHandsOnTheAnswerAndClearEmptiesTheSelection()
+        {
+            using (var app = new AppHost(input: "1\n"))
+            {
+                var window = RunPlugin(app, "Ask", @"
+plugin = { name = 'Ask' }
+function plugin.setupUI()
+  addRow()
+  addButton('Ask', function() showDialog({ title = 'T', message = 'M' }, function(r) print(r) end) end, 0, 0, 1)
+  addButton('Clear', function() clear() end, 0, 1, 1)
+end");
+                var drawing = app.Run(() => app.Editor.ViewModel.ActiveDrawing);
+                app.Run(() => drawing.AddObjects(new[] { new Rect { Width = 4, Height = 3 } }, "Rectangle"));
+                Click(app, Controls(app, window), "Clear");
+                Assert.Equal((0, false), app.Run(() => (drawing.Drawing.AllObjects.Count(), drawing.SelectionManager.SelectionNonEmpty)));
+                Click(app, Controls(app, window), "Ask");
+                Assert.Equal("1000\n", Output(app));
+            }
+        }
+
+        [Fact]
+        public void PluginsReadFilesFromTheInputFolderOnlyWhenTheSettingAllows()
+        {
+            var input = DocumentTests.TempDir();
+            File.WriteAllText(Path.Combine(input, "notes.txt"), "first line\nsecond");
+            var said = new StringWriter();
+            var console = System.Console.Out;
+            try
+            {
+                using (var app = new AppHost(input: "\n\n"))
+                {
+                    System.Console.SetOut(said);
+                    var window = RunPlugin(app, "Read", @"
+plugin = { name = 'Read' }
+function plugin.setupUI()
+  addRow()
+  addButton('Read', function() print(io.open('notes.txt'):read('l')) end, 0, 0, 1)
+  addButton('Escape', function() print(io.open('../notes.txt')) end, 0, 1, 1)
+end");
+                    Click(app, Controls(app, window), "Read");
+                    Assert.Contains("Error calling script function", said.ToString());
+                    Assert.Equal("", Output(app));
+
+                    GlobalServices.Settings.AllowLuaFileInput = true;
+                    GlobalServices.Settings.LuaFileInputDirectory = input;
+                    app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector("reloadButtonClick:"), window, null));
+                    Click(app, Controls(app, window), "Read");
+                    Assert.Equal("first line\n", Output(app));
+                    Click(app, Controls(app, window), "Escape");
+                    Assert.Contains("Only files in the input folder can be read", said.ToString());
+                }
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+                File.Delete(Path.Combine(GlobalServices.ApplicationInfo.DataDir, "settings.json"));
             }
         }
 

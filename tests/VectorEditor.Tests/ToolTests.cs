@@ -213,6 +213,24 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
+        public void AMovedObjectFollowsTheMouseAwayFromItsNeighbourAndSnapsBackNearIt()
+        {
+            AddRect(10, 10);
+            var r = AddRect(52, 10);
+            drawing.ToggleAllSnapping();
+            Use(ToolType.SelectAndMove);
+            drawing.MouseDown(MouseButton.Left, 70, 20);
+            for (int x = 72; x <= 100; x += 2)
+            {
+                drawing.MouseMove(x, 20);
+            }
+            Assert.Equal(new SKPoint(82, 10), r.Bounds.Rect.Location);
+            drawing.MouseMove(69, 20);
+            drawing.MouseUp(MouseButton.Left, 69, 20);
+            Assert.Equal(new SKPoint(50, 10), r.Bounds.Rect.Location);
+        }
+
+        [Fact]
         public void EscapeTakesBackADragAndKeysEditTheSelection()
         {
             var r = AddRect(10, 10);

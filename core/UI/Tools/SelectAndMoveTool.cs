@@ -104,6 +104,7 @@ namespace VectorEditor.Core.UI.Tools
                 {
                     Selection.NewSelection(hit);
                 }
+                startBounds = Selection.SelectionBounds.Rect;
                 mode = Mode.Moving;
                 Drawing.MouseCursorType = MouseCursorType.ClosedHand;
             }
@@ -123,8 +124,9 @@ namespace VectorEditor.Core.UI.Tools
                     Drawing.MouseCursorType = HoverCursor(p);
                     return false;
                 case Mode.Moving:
+                    // The corner follows the mouse from where the drag started, then snaps.
                     var bounds = Selection.SelectionBounds.Rect;
-                    var corner = new SKPoint(bounds.Left + p.X - last.X, bounds.Top + p.Y - last.Y);
+                    var corner = new SKPoint(startBounds.Left + p.X - start.X, startBounds.Top + p.Y - start.Y);
                     var snapped = Snap(corner, Selection.SelectedObjects.ToList());
                     Apply(SKMatrix.CreateTranslation(snapped.X - bounds.Left, snapped.Y - bounds.Top));
                     last = p;
