@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using System.Text.Json;
 using SkiaSharp;
 
 namespace VectorEditor.Core.Service
@@ -26,11 +28,43 @@ namespace VectorEditor.Core.Service
             ApplicationLicenseLimits = new ApplicationLicenseLimits(this);
         }
 
+        /// <summary>The verified activation answer, kept in the data folder for later starts.</summary>
+        public const string ActivationFileName = "activation.json";
+
+        static string ActivationFilePath => Path.Combine(GlobalServices.ApplicationInfo.DataDir, ActivationFileName);
+
         /// <summary>
         /// Registers the copy when the web service's answer carries a valid signature of the name
-        /// and key; false otherwise.
+        /// and key, and keeps the answer for later starts; false otherwise.
         /// </summary>
         public bool TryActivate(string name, string key, Dictionary<string, string> answer)
+        {
+            if (!Register(name, key, answer))
+            {
+                return false;
+            }
+            File.WriteAllText(ActivationFilePath, JsonSerializer.Serialize(new Dictionary<string, string>(answer) { ["name"] = name, ["key"] = key }));
+            return true;
+        }
+
+        /// <summary>Registers the copy again from the kept activation answer, when it still verifies.</summary>
+        public void LoadActivation()
+        {
+            try
+            {
+                var kept = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(ActivationFilePath));
+                if (kept != null && kept.TryGetValue("name", out var name) && kept.TryGetValue("key", out var key))
+                {
+                    Register(name, key, kept);
+                }
+            }
+            catch (Exception e) when (e is IOException || e is JsonException)
+            {
+            }
+        }
+
+        /// <summary>Registers the copy when the answer carries a valid signature of the name and key.</summary>
+        bool Register(string name, string key, Dictionary<string, string> answer)
         {
             if (ActivationPublicKeyXml == null || answer == null || !answer.TryGetValue("signature", out var signature))
             {

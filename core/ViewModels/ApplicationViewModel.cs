@@ -47,10 +47,11 @@ namespace VectorEditor.Core.ViewModels
             return File.ReadAllText(Path.Combine(GlobalServices.ApplicationInfo.StaticResourceDir, EulaFileName));
         }
 
-        /// <summary>Starts unregistered: only a successful activation registers the copy.</summary>
+        /// <summary>Starts unregistered unless the activation answer kept from an earlier start verifies.</summary>
         public void InitializeLicenseService()
         {
             GlobalServices.LicenseManager = new LicenseManager();
+            GlobalServices.LicenseManager.LoadActivation();
         }
 
         #endregion

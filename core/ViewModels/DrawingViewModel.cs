@@ -229,15 +229,24 @@ namespace VectorEditor.Core.ViewModels
         /// </summary>
         public bool AddObjects(IList<DrawableTreeNode> objects, string description)
         {
-            var count = objects.Sum(o => o.ObjectCount);
-            if (!GlobalServices.LicenseManager.ApplicationLicenseLimits.CanAddObjects(drawing.ObjectCount, count))
+            if (!CanAddObjects(objects.Sum(o => o.ObjectCount)))
             {
-                StatusHelpText = "The trial version allows only " + Service.ApplicationLicenseLimits.MaxObjectsPerDrawing + " objects in a drawing.";
-                GlobalServices.DialogOpener?.ShowWarningDialog(StatusHelpText);
                 return false;
             }
             RecordUndo(description, () => drawing.ActiveLayer.Children.AddRange(objects));
             return true;
+        }
+
+        /// <summary>False, after the trial warning, when that many more objects would take the drawing past the trial's limit.</summary>
+        internal bool CanAddObjects(int count)
+        {
+            if (GlobalServices.LicenseManager.ApplicationLicenseLimits.CanAddObjects(drawing.ObjectCount, count))
+            {
+                return true;
+            }
+            StatusHelpText = "The trial version allows only " + Service.ApplicationLicenseLimits.MaxObjectsPerDrawing + " objects in a drawing.";
+            GlobalServices.DialogOpener?.ShowWarningDialog(StatusHelpText);
+            return false;
         }
 
         /// <summary>Adds objects as one edit, as AddObjects, and selects them.</summary>

@@ -102,7 +102,10 @@ namespace VectorEditor.Core.ViewModels
                 return;
             }
             array.Children = members.Count == 1 ? members : new List<DrawableTreeNode> { new DrawableGroup { Children = members } };
-            ReplaceSelection(members, new DrawableTreeNode[] { array }, "Make array");
+            if (drawing.CanAddObjects(array.ObjectCount - members.Sum(o => o.ObjectCount)))
+            {
+                ReplaceSelection(members, new DrawableTreeNode[] { array }, "Make array");
+            }
         }
 
         #endregion

@@ -172,6 +172,21 @@ namespace VectorEditor.Core.ViewModels
             FireSelectionChanged();
         }
 
+        /// <summary>As Write, unless the copies it adds to the arrays would take the drawing past the trial's limit.</summary>
+        void WriteArray<T>(string description, Func<T, bool> differs, Action<T> set) where T : ArrayGroup
+        {
+            var adding = selected.OfType<T>().Where(differs).Sum(a =>
+            {
+                var changed = (T)a.Clone();
+                set(changed);
+                return changed.ObjectCount - a.ObjectCount;
+            });
+            if (drawing.CanAddObjects(adding))
+            {
+                Write(description, differs, set);
+            }
+        }
+
         void WriteFloat<T>(string description, Func<T, float> get, Action<T, float> set, float value) where T : DrawableTreeNode
         {
             if (!float.IsNaN(value))
@@ -427,13 +442,13 @@ namespace VectorEditor.Core.ViewModels
         public int SelectionGridArrayNumRows
         {
             get => Read<GridArrayGroup, int>(g => g.NumRows, 0);
-            set => Write<GridArrayGroup>("Array rows", g => g.NumRows != value, g => g.NumRows = Math.Max(1, value));
+            set => WriteArray<GridArrayGroup>("Array rows", g => g.NumRows != value, g => g.NumRows = Math.Max(1, value));
         }
 
         public int SelectionGridArrayNumColumns
         {
             get => Read<GridArrayGroup, int>(g => g.NumColumns, 0);
-            set => Write<GridArrayGroup>("Array columns", g => g.NumColumns != value, g => g.NumColumns = Math.Max(1, value));
+            set => WriteArray<GridArrayGroup>("Array columns", g => g.NumColumns != value, g => g.NumColumns = Math.Max(1, value));
         }
 
         public float SelectionGridArrayRowSpacing
@@ -451,7 +466,7 @@ namespace VectorEditor.Core.ViewModels
         public int SelectionCircularArrayNumObjects
         {
             get => Read<CircularArrayGroup, int>(g => g.NumObjects, 0);
-            set => Write<CircularArrayGroup>("Array copies", g => g.NumObjects != value, g => g.NumObjects = Math.Max(1, value));
+            set => WriteArray<CircularArrayGroup>("Array copies", g => g.NumObjects != value, g => g.NumObjects = Math.Max(1, value));
         }
 
         public float SelectionCircularArrayCenterX

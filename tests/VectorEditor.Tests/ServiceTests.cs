@@ -80,6 +80,32 @@ namespace VectorEditor.Tests
             }
         }
 
+        /// <summary>The person enters a name and key and clicks Activate; the service refuses and the error shows.</summary>
+        static void ActivationIsRefused(AppHost app, ActivationViewController activation)
+        {
+            app.Run(() =>
+            {
+                SelectionTests.Outlet<NSTextField>(activation, "registerNameTextField").StringValue = "A. Person";
+                for (int i = 1; i <= 5; i++)
+                {
+                    SelectionTests.Outlet<NSTextField>(activation, "registerKeyField" + i).StringValue = "ABCDE";
+                }
+            });
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Send(app, "registerActivateButtonClick:", activation);
+                Assert.True(Eventually(() => output.ToString().Contains("Activation not successful")));
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+            Assert.False(GlobalServices.LicenseManager.IsRegistered);
+        }
+
         [Fact]
         public void ActivationIsRefusedAndTheCopyStaysUnregistered()
         {
@@ -88,29 +114,37 @@ namespace VectorEditor.Tests
             {
                 service.Use();
                 app.Menu("ActivateEvbevel:");
-                var activation = app.Run(() => Window<ActivationViewController>());
-                app.Run(() =>
-                {
-                    SelectionTests.Outlet<NSTextField>(activation, "registerNameTextField").StringValue = "A. Person";
-                    for (int i = 1; i <= 5; i++)
-                    {
-                        SelectionTests.Outlet<NSTextField>(activation, "registerKeyField" + i).StringValue = "ABCDE";
-                    }
-                });
-                var output = new StringWriter();
-                var previous = Console.Out;
-                Console.SetOut(output);
-                try
-                {
-                    Send(app, "registerActivateButtonClick:", activation);
-                    Assert.True(Eventually(() => output.ToString().Contains("Activation not successful")));
-                }
-                finally
-                {
-                    Console.SetOut(previous);
-                }
-                Assert.False(GlobalServices.LicenseManager.IsRegistered);
+                ActivationIsRefused(app, app.Run(() => Window<ActivationViewController>()));
                 Assert.StartsWith("UNACTIVATED - ", app.Run(() => app.Editor.View.Window.Title));
+            }
+        }
+
+        [Fact]
+        public void TheTrialSheetTakesTheKeyAndAKeptAnswerThatDoesNotVerifyRegistersNothing()
+        {
+            var data = Path.Combine(NSBundle.MainBundle.ResourcePath, "data");
+            File.WriteAllText(Path.Combine(data, "settings.json"), "{ \"EulaAgreed\": true, \"ShowQuickstart\": false, \"UpdateCheckIntervalDays\": 0 }");
+            File.WriteAllText(Path.Combine(data, LicenseManager.ActivationFileName), "{ \"name\": \"A. Person\", \"key\": \"ABCDE-ABCDE-ABCDE-ABCDE-ABCDE\", \"signature\": \"AAAA\" }");
+            try
+            {
+                using (var service = new Service())
+                using (var app = new AppHost(input: "\n"))
+                {
+                    service.Use();
+                    var nag = app.Run(() => Window<ActivationNagViewController>());
+                    Assert.True(app.Run(() => nag.View.Window.IsSheet));
+                    Send(app, "enterLicenseKeyButtonClick:", nag);
+                    var activation = app.Run(() => nag.ChildViewControllers.OfType<ActivationViewController>().Single());
+                    Assert.True(app.Run(() => SelectionTests.Outlet<NSTextField>(activation, "registerKeyField5").Window == nag.View.Window));
+                    ActivationIsRefused(app, activation);
+                    Send(app, "registerCancelButtonClick:", activation);
+                    Assert.Null(app.Run(() => Window<ActivationNagViewController>()));
+                }
+            }
+            finally
+            {
+                File.Delete(Path.Combine(data, "settings.json"));
+                File.Delete(Path.Combine(data, LicenseManager.ActivationFileName));
             }
         }
 
@@ -125,6 +159,28 @@ namespace VectorEditor.Tests
                 Assert.Equal("0 objects remaining in trial version.", app.Run(() => SelectionTests.Outlet<NSTextField>(app.Editor.View.Window.WindowController, "trialObjectCountLabel").StringValue));
                 Assert.False(app.Run(() => drawing.AddObjects(new[] { new Rect { Width = 5, Height = 5 } }, "Rectangle")));
                 Assert.Equal(limit, app.Run(() => drawing.Drawing.ObjectCount));
+            }
+        }
+
+        [Fact]
+        public void AnArrayPastTheTrialsLimitIsRefused()
+        {
+            using (var app = new AppHost(input: "\n"))
+            {
+                var drawing = app.Run(() => app.Editor.ViewModel.ActiveDrawing);
+                app.Run(() => drawing.AddAndSelectObjects(new[] { new Rect { Width = 5, Height = 5 } }, "Rectangle"));
+                app.Run(() => drawing.SelectionManager.MakeArray(new GridArrayGroup()));
+                Assert.Equal(4, app.Run(() => drawing.Drawing.ObjectCount));
+                var tabs = app.Run(() => app.Editor.NormalModeRightPanelViewController.ChildViewControllers.OfType<ObjectPropertiesTabViewController>().Single());
+                var arrayTab = app.Run(() => tabs.TabView.Selected.ViewController);
+                var rows = SelectionTests.Outlet<NSTextField>(arrayTab, "arrayNumRowsTextField");
+                app.Run(() =>
+                {
+                    rows.StringValue = "50";
+                    rows.TextDidEndEditing(null);
+                });
+                Assert.Equal(4, app.Run(() => drawing.Drawing.ObjectCount));
+                Assert.StartsWith("The trial version allows only", app.Run(() => drawing.StatusHelpText));
             }
         }
 
