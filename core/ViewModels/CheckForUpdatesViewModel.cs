@@ -78,6 +78,9 @@ namespace VectorEditor.Core.ViewModels
                         ProgressBarText = $"{DownloadedSoFarMB:0.0} of {UpdateSizeMB:0.0} MB";
                     }, cts.Token);
                 }
+                // The update is started as a program: its owner, group and others may execute it
+                // (0755). The file itself is changed first; having no entries, it reports false.
+                GlobalServices.FileOperator.TryRecursiveChmod(path, 0x1ED, out _);
                 UpdateExePath = path;
                 return true;
             }

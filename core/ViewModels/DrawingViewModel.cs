@@ -132,8 +132,16 @@ namespace VectorEditor.Core.ViewModels
             return vm;
         }
 
+        /// <summary>
+        /// Writes the drawing. A native save whose text uses fonts this machine lacks asks first,
+        /// and "No" cancels it (OperationCanceledException) before anything is written.
+        /// </summary>
         public void SaveToStream(string path, TextWriter writer, SupportedFileFormats format)
         {
+            if (format == SupportedFileFormats.Evbevel && !ConfirmMissingFonts())
+            {
+                throw new OperationCanceledException("The save was cancelled.");
+            }
             writer.Write(DrawingSerializer.Write(drawing, format));
             if (format == SupportedFileFormats.Evbevel)
             {
@@ -141,6 +149,22 @@ namespace VectorEditor.Core.ViewModels
                 Dirty = false;
             }
         }
+
+        /// <summary>True when every text's font family is on this machine, or the person saves anyway.</summary>
+        bool ConfirmMissingFonts()
+        {
+            var missing = Texts(drawing.AllObjects).Select(t => t.FontFamily)
+                .Where(f => f != "" && !GlobalServices.FontManager.FontFaces.Contains(f)).Distinct().ToList();
+            var save = true;
+            if (missing.Count > 0)
+            {
+                GlobalServices.DialogOpener.ShowMissingFontsWarning(missing, yes => save = yes);
+            }
+            return save;
+        }
+
+        static IEnumerable<Text> Texts(IEnumerable<DrawableTreeNode> objects) =>
+            objects.OfType<Text>().Concat(objects.OfType<DrawableGroup>().SelectMany(g => Texts(g.Children)));
 
         /// <summary>The file the drawing was read from or last saved to, or "".</summary>
         public string FilePath { get; private set; } = "";

@@ -73,6 +73,7 @@ namespace VectorEditor.Mac.ViewControllers
             try
             {
                 var p = new System.Diagnostics.ProcessStartInfo(GlobalServices.ApplicationInfo.PluginDir);
+                p.UseShellExecute = true;
                 System.Diagnostics.Process.Start(p);
             }
             catch (Exception)

@@ -137,6 +137,40 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
+        public void SavingTextInAFontThisMachineLacksAsksFirst()
+        {
+            var dir = TempDir();
+            var svg = Path.Combine(dir, "text.svg");
+            File.WriteAllText(svg, "<svg xmlns='http://www.w3.org/2000/svg'><text x='0' y='20' font-family='No Such Font'>Hi</text></svg>");
+            var vex = Path.Combine(dir, "text.vex");
+            var said = new StringWriter();
+            var console = Console.Out;
+            using (var app = new AppHost(input: svg + "\n" + vex + "\n2\n" + vex + "\n1\n"))
+            {
+                Console.SetOut(said);
+                try
+                {
+                    var doc = Open(app);
+                    app.Menu("saveDocumentAs:");
+                    Assert.Contains("Missing fonts (No Such Font)", said.ToString());
+                    Assert.False(File.Exists(vex));
+                    app.Menu("saveDocumentAs:");
+                    Assert.True(File.Exists(vex));
+
+                    app.Run(() => DrawingOf(app, doc).Drawing.AllObjects.OfType<Text>().Single().FontFamily = "DejaVu Sans");
+                    said.GetStringBuilder().Clear();
+                    app.Menu("saveDocument:");
+                    Assert.DoesNotContain("Missing fonts", said.ToString());
+                    Assert.Contains("DejaVu Sans", File.ReadAllText(vex));
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+            }
+        }
+
+        [Fact]
         public void ZoomToAllShowsObjectsFarApart()
         {
             using (var app = new AppHost())

@@ -185,7 +185,7 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
-        public void TheUpdateCheckFindsAndDownloadsANewerVersionAndNoneWhenCurrent()
+        public void TheUpdateCheckFindsDownloadsAndInstallsANewerVersionAndNoneWhenCurrent()
         {
             using (var service = new Service())
             using (var app = new AppHost())
@@ -199,7 +199,8 @@ namespace VectorEditor.Tests
                 Assert.True(Eventually(() => app.Run(() => tabs.Selected.Label) == "None"));
                 Send(app, "noUpdatesCloseButtonClick:", check);
 
-                File.WriteAllText(Path.Combine(service.Updates, "Evbevel-9.1.0.zip"), "newer build");
+                var marker = Path.Combine(DocumentTests.TempDir(), "installed");
+                File.WriteAllText(Path.Combine(service.Updates, "Evbevel-9.1.0.sh"), "#!/bin/sh\ntouch " + marker + "\n");
                 app.Menu("CheckForUpdates:");
                 check = app.Run(() => Window<CheckForUpdatesViewController>());
                 tabs = SelectionTests.Outlet<NSTabView>(check, "mainTabView");
@@ -208,7 +209,8 @@ namespace VectorEditor.Tests
                 Send(app, "downloadUpdateButtonClick:", check);
                 var install = SelectionTests.Outlet<NSButton>(check, "installButton");
                 Assert.True(Eventually(() => app.Run(() => install.Enabled)));
-                Assert.Equal("newer build", File.ReadAllText(Path.Combine(GlobalServices.ApplicationInfo.DataDir, "_update_Evbevel-9.1.0.zip")));
+                Send(app, "installButtonClick:", check);
+                Assert.True(Eventually(() => File.Exists(marker) && app.Exited));
             }
         }
 
