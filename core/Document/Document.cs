@@ -55,7 +55,7 @@ namespace VectorEditor.Core.Document
     /// </summary>
     public class LicenseEnforcementInfo : ObservableObject
     {
-        readonly DrawingViewModel drawing;
+        private readonly DrawingViewModel drawing;
 
         public LicenseEnforcementInfo(DrawingViewModel drawing)
         {

@@ -12,7 +12,7 @@ namespace VectorEditor.Core.Drawing
         public const float MinScale = 0.01f;
         public const float MaxScale = 100f;
 
-        float scale = 1;
+        private float scale = 1;
 
         /// <summary>The zoom factor. Raises PropertyChanged on every assignment.</summary>
         public float Scale

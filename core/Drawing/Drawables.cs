@@ -364,7 +364,7 @@ namespace VectorEditor.Core.Drawing
         public bool Superscript { get; set; }
         public bool Subscript { get; set; }
 
-        SKTypeface Typeface()
+        private SKTypeface Typeface()
         {
             return SKTypeface.FromFamilyName(FontFamily,
                 Bold ? SKFontStyleWeight.Bold : SKFontStyleWeight.Normal, SKFontStyleWidth.Normal,
@@ -412,7 +412,7 @@ namespace VectorEditor.Core.Drawing
     /// <summary>A bitmap, kept in the drawing as PNG data.</summary>
     public class Image : DrawableTreeNode
     {
-        SKBitmap bitmap;
+        private SKBitmap bitmap;
 
         public float Width { get; set; }
         public float Height { get; set; }

@@ -42,7 +42,7 @@ namespace VectorEditor.Core.Drawing
     /// </summary>
     public class Drawing
     {
-        List<Layer> layers = new List<Layer> { new Layer() };
+        private List<Layer> layers = new List<Layer> { new Layer() };
 
         public Drawing()
         {

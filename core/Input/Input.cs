@@ -57,7 +57,7 @@ namespace VectorEditor.Core.Input
     /// </summary>
     public class KeyboardState
     {
-        readonly HashSet<Keys> down = new HashSet<Keys>();
+        private readonly HashSet<Keys> down = new HashSet<Keys>();
 
         public void KeyDown(Keys key) => down.Add(key);
 
@@ -73,7 +73,7 @@ namespace VectorEditor.Core.Input
     /// </summary>
     public class MouseState
     {
-        readonly HashSet<MouseButton> down = new HashSet<MouseButton>();
+        private readonly HashSet<MouseButton> down = new HashSet<MouseButton>();
 
         public void ButtonDown(MouseButton b) => down.Add(b);
 

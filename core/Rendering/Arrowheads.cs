@@ -30,7 +30,7 @@ namespace VectorEditor.Core.Rendering
             }
         }
 
-        static void DrawOne(SKCanvas canvas, Path owner, ArrowheadType type, SKPoint tip, SKPoint direction)
+        private static void DrawOne(SKCanvas canvas, Path owner, ArrowheadType type, SKPoint tip, SKPoint direction)
         {
             var length = Math.Max(6, owner.StrokeWidth * 4);
             var back = new SKPoint(tip.X - direction.X * length, tip.Y - direction.Y * length);

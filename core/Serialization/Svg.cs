@@ -18,10 +18,10 @@ namespace VectorEditor.Core.Serialization
     /// </summary>
     public static class SvgWriter
     {
-        static readonly XNamespace svg = "http://www.w3.org/2000/svg";
-        static readonly CultureInfo inv = CultureInfo.InvariantCulture;
+        private static readonly XNamespace svg = "http://www.w3.org/2000/svg";
+        private static readonly CultureInfo inv = CultureInfo.InvariantCulture;
 
-        static string F(float v) => v.ToString("0.###", inv);
+        private static string F(float v) => v.ToString("0.###", inv);
 
         public static string Write(DrawingModel drawing)
         {
@@ -44,7 +44,7 @@ namespace VectorEditor.Core.Serialization
             return new XDocument(new XDeclaration("1.0", "utf-8", null), root).ToString();
         }
 
-        static XElement Element(DrawableTreeNode o)
+        private static XElement Element(DrawableTreeNode o)
         {
             XElement e;
             switch (o)
@@ -111,7 +111,7 @@ namespace VectorEditor.Core.Serialization
             return Hidden(e, o);
         }
 
-        static XElement Hidden(XElement e, DrawableTreeNode o)
+        private static XElement Hidden(XElement e, DrawableTreeNode o)
         {
             if (o.Hidden)
             {
@@ -120,7 +120,7 @@ namespace VectorEditor.Core.Serialization
             return e;
         }
 
-        static void AddStyle(XElement e, DrawableTreeNode o)
+        private static void AddStyle(XElement e, DrawableTreeNode o)
         {
             bool textLike = o is Text || o is Equation;
             var fill = textLike ? o.StrokeColor : o.FillColor;
@@ -152,7 +152,7 @@ namespace VectorEditor.Core.Serialization
             }
         }
 
-        static string Color(SKColor c) => c.Alpha == 0 ? "none" : $"#{c.Red:x2}{c.Green:x2}{c.Blue:x2}";
+        private static string Color(SKColor c) => c.Alpha == 0 ? "none" : $"#{c.Red:x2}{c.Green:x2}{c.Blue:x2}";
     }
 
     /// <summary>
@@ -161,7 +161,7 @@ namespace VectorEditor.Core.Serialization
     /// </summary>
     public static class SvgReader
     {
-        static readonly CultureInfo inv = CultureInfo.InvariantCulture;
+        private static readonly CultureInfo inv = CultureInfo.InvariantCulture;
 
         public static DrawingModel Read(string text)
         {
@@ -194,7 +194,7 @@ namespace VectorEditor.Core.Serialization
             return drawing;
         }
 
-        class Style
+        private class Style
         {
             public static readonly Style Default = new Style();
             public string Fill = "#000000";
@@ -238,15 +238,15 @@ namespace VectorEditor.Core.Serialization
             }
         }
 
-        static readonly Regex number = new Regex(@"-?[\d.]+(e-?\d+)?");
+        private static readonly Regex number = new Regex(@"-?[\d.]+(e-?\d+)?");
 
-        static float[] Numbers(string s) => number.Matches(s ?? "").Select(m => float.Parse(m.Value, inv)).ToArray();
+        private static float[] Numbers(string s) => number.Matches(s ?? "").Select(m => float.Parse(m.Value, inv)).ToArray();
 
-        static float Number(string s) => Numbers(s).FirstOrDefault();
+        private static float Number(string s) => Numbers(s).FirstOrDefault();
 
-        static float Attr(XElement e, string name) => Number((string)e.Attribute(name));
+        private static float Attr(XElement e, string name) => Number((string)e.Attribute(name));
 
-        static DrawableTreeNode ReadElement(XElement e, Style parent)
+        private static DrawableTreeNode ReadElement(XElement e, Style parent)
         {
             var style = parent.With(e);
             DrawableTreeNode o;
@@ -336,7 +336,7 @@ namespace VectorEditor.Core.Serialization
             return o;
         }
 
-        static void ApplyStyle(DrawableTreeNode o, Style s)
+        private static void ApplyStyle(DrawableTreeNode o, Style s)
         {
             var fill = ParseColor(s.Fill, s.FillOpacity);
             if (o is Text || o is Equation)
@@ -357,7 +357,7 @@ namespace VectorEditor.Core.Serialization
             }
         }
 
-        static SKColor ParseColor(string value, float opacity)
+        private static SKColor ParseColor(string value, float opacity)
         {
             if (string.IsNullOrEmpty(value) || value == "none")
             {
@@ -372,7 +372,7 @@ namespace VectorEditor.Core.Serialization
         }
 
         /// <summary>An SVG transform list: matrix, translate, scale, rotate, skewX, skewY.</summary>
-        static SKMatrix ParseTransform(string value)
+        private static SKMatrix ParseTransform(string value)
         {
             var result = SKMatrix.Identity;
             foreach (Match m in Regex.Matches(value ?? "", @"(\w+)\s*\(([^)]*)\)"))

@@ -32,19 +32,19 @@ namespace VectorEditor.Core.Service
         }
 
         /// <summary>The Lua names of the interface, one per method named Lua*.</summary>
-        static readonly string[] interfaceNames = typeof(AbstractLuaInterface)
+        private static readonly string[] interfaceNames = typeof(AbstractLuaInterface)
             .GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .Where(m => m.Name.StartsWith("Lua", StringComparison.Ordinal))
             .Select(m => char.ToLowerInvariant(m.Name[3]) + m.Name.Substring(4)).ToArray();
 
         /// <summary>Each name calls its registered function, looked up when called.</summary>
-        static readonly string aliases = string.Join("\n", interfaceNames.Select(n => $"function {n}(...) return _{n}(...) end"));
+        private static readonly string aliases = string.Join("\n", interfaceNames.Select(n => $"function {n}(...) return _{n}(...) end"));
 
         protected Lua luaState;
         protected PluginActionLuaViewModel plugin;
         protected ApplicationViewModel appVm;
-        DrawingModel drawing;
-        readonly Path style = new Path();
+        private DrawingModel drawing;
+        private readonly Path style = new Path();
 
         protected AbstractLuaInterface()
         {
@@ -104,7 +104,7 @@ namespace VectorEditor.Core.Service
         /// Lua's io as the Scripting preferences allow it: none, or opening files for reading in
         /// the input folder, by names relative to it.
         /// </summary>
-        const string fileInput = @"
+        private const string fileInput = @"
 local open, lines, path = io.open, io.lines, _inputFilePath
 _inputFilePath = nil
 io = path and {
@@ -123,7 +123,7 @@ io = path and {
         }
 
         /// <summary>The file of that name in the input folder (by default the data folder's plugin-input), opened for reading only.</summary>
-        string InputFilePath(string name, string mode)
+        private string InputFilePath(string name, string mode)
         {
             var folder = GlobalServices.Settings.LuaFileInputDirectory;
             folder = System.IO.Path.GetFullPath(string.IsNullOrEmpty(folder) ? System.IO.Path.Combine(GlobalServices.ApplicationInfo.DataDir, "plugin-input") : folder);
@@ -165,7 +165,7 @@ io = path and {
             GlobalServices.LuaInterfaceUI.ShowDialog(vm, result => onClose?.Call(result));
         }
 
-        void Print(params object[] values)
+        private void Print(params object[] values)
         {
             var line = string.Join("\t", values.Select(v => v?.ToString() ?? "nil"));
             if (plugin?.EchoCallback != null)
@@ -180,7 +180,7 @@ io = path and {
 
         #region Drawing functions
 
-        DrawableTreeNode Add(DrawableTreeNode o, double x, double y)
+        private DrawableTreeNode Add(DrawableTreeNode o, double x, double y)
         {
             if (drawing == null)
             {
@@ -201,18 +201,18 @@ io = path and {
             return o;
         }
 
-        DrawableTreeNode LuaRect(double x, double y, double w, double h) => Add(new Rect { Width = (float)w, Height = (float)h }, x, y);
+        private DrawableTreeNode LuaRect(double x, double y, double w, double h) => Add(new Rect { Width = (float)w, Height = (float)h }, x, y);
 
-        DrawableTreeNode LuaEllipse(double cx, double cy, double rx, double ry) => Add(new Ellipse { RadiusX = (float)rx, RadiusY = (float)ry }, cx, cy);
+        private DrawableTreeNode LuaEllipse(double cx, double cy, double rx, double ry) => Add(new Ellipse { RadiusX = (float)rx, RadiusY = (float)ry }, cx, cy);
 
-        DrawableTreeNode LuaArc(double cx, double cy, double rx, double ry, double start, double sweep) =>
+        private DrawableTreeNode LuaArc(double cx, double cy, double rx, double ry, double start, double sweep) =>
             Add(new Arc { RadiusX = (float)rx, RadiusY = (float)ry, StartAngle = (float)start, SweepAngle = (float)sweep }, cx, cy);
 
-        DrawableTreeNode LuaPolygon(double cx, double cy, double rx, double ry, double sides) =>
+        private DrawableTreeNode LuaPolygon(double cx, double cy, double rx, double ry, double sides) =>
             Add(new Polygon { RadiusX = (float)rx, RadiusY = (float)ry, NumSides = (int)sides }, cx, cy);
 
         /// <summary>SVG path data, in drawing coordinates.</summary>
-        DrawableTreeNode LuaPath(string data)
+        private DrawableTreeNode LuaPath(string data)
         {
             using (var p = SKPath.ParseSvgPathData(data) ?? throw new ArgumentException("Bad path data: " + data))
             {
@@ -220,84 +220,84 @@ io = path and {
             }
         }
 
-        DrawableTreeNode LuaText(double x, double y, string content, double size = 24) =>
+        private DrawableTreeNode LuaText(double x, double y, string content, double size = 24) =>
             Add(new Text { Content = content ?? "", FontSize = size > 0 ? (float)size : 24 }, x, y);
 
         /// <summary>Channels 0–255; the alpha may be left out.</summary>
-        void LuaStroke(double r, double g, double b, double a = 255) => style.StrokeColor = Color(r, g, b, a);
+        private void LuaStroke(double r, double g, double b, double a = 255) => style.StrokeColor = Color(r, g, b, a);
 
-        void LuaFill(double r, double g, double b, double a = 255) => style.FillColor = Color(r, g, b, a);
+        private void LuaFill(double r, double g, double b, double a = 255) => style.FillColor = Color(r, g, b, a);
 
-        void LuaStrokeWidth(double w) => style.StrokeWidth = (float)Math.Max(0, w);
+        private void LuaStrokeWidth(double w) => style.StrokeWidth = (float)Math.Max(0, w);
 
-        void LuaClear()
+        private void LuaClear()
         {
             drawing.ActiveLayer.Children.Clear();
             drawing.RaiseChanged("Program");
         }
 
-        static SKColor Color(double r, double g, double b, double a) =>
+        private static SKColor Color(double r, double g, double b, double a) =>
             new SKColor((byte)Math.Clamp(r, 0, 255), (byte)Math.Clamp(g, 0, 255), (byte)Math.Clamp(b, 0, 255), (byte)Math.Clamp(a, 0, 255));
 
         #endregion
 
         #region Plugin window functions
 
-        object Window => plugin?.Window ?? throw new InvalidOperationException("Only a plugin has a window.");
-        static ILuaInterfaceUI UI => GlobalServices.LuaInterfaceUI;
+        private object Window => plugin?.Window ?? throw new InvalidOperationException("Only a plugin has a window.");
+        private static ILuaInterfaceUI UI => GlobalServices.LuaInterfaceUI;
 
-        int LuaAddRow(double height = -1) => UI.WindowAddRow(Window, height > 0 ? (int)height : -1);
+        private int LuaAddRow(double height = -1) => UI.WindowAddRow(Window, height > 0 ? (int)height : -1);
 
-        T Place<T>(T element, Func<object> make) where T : UIElement
+        private T Place<T>(T element, Func<object> make) where T : UIElement
         {
             element.NativeObject = make();
             return element;
         }
 
-        Label LuaAddLabel(string text, double row, double col = 0, double span = 1) =>
+        private Label LuaAddLabel(string text, double row, double col = 0, double span = 1) =>
             Place(new Label(), () => UI.WindowAddLabel(Window, text ?? "", (int)row, (int)col, Span(span)));
 
-        Textbox LuaAddTextBox(double row, double col = 0, double span = 1) =>
+        private Textbox LuaAddTextBox(double row, double col = 0, double span = 1) =>
             Place(new Textbox(), () => UI.WindowAddTextBox(Window, (int)row, (int)col, Span(span)));
 
-        Checkbox LuaAddCheckBox(string label, LuaFunction callback, double row, double col = 0, double span = 1)
+        private Checkbox LuaAddCheckBox(string label, LuaFunction callback, double row, double col = 0, double span = 1)
         {
             var c = new Checkbox { callback = callback };
             return Place(c, () => UI.WindowAddCheckBox(Window, label ?? "", c, (int)row, (int)col, Span(span)));
         }
 
-        Button LuaAddButton(string label, LuaFunction callback, double row, double col = 0, double span = 1)
+        private Button LuaAddButton(string label, LuaFunction callback, double row, double col = 0, double span = 1)
         {
             var b = new Button { callback = callback };
             return Place(b, () => UI.WindowAddButton(Window, label ?? "", b, (int)row, (int)col, Span(span)));
         }
 
-        Swatch LuaAddSwatch(double r, double g, double b, double row, double col = 0, double span = 1)
+        private Swatch LuaAddSwatch(double r, double g, double b, double row, double col = 0, double span = 1)
         {
             var s = new Swatch { r = (int)r, g = (int)g, b = (int)b };
             return Place(s, () => UI.WindowAddSwatch(Window, s, (int)row, (int)col, Span(span)));
         }
 
-        RadioGroup LuaAddRadioGroup(bool vertical, LuaFunction callback, double row, double col = 0, double span = 1)
+        private RadioGroup LuaAddRadioGroup(bool vertical, LuaFunction callback, double row, double col = 0, double span = 1)
         {
             var g = new RadioGroup { selectionChangedCallback = callback };
             return Place(g, () => UI.WindowAddRadioGroup(Window, vertical, (int)row, (int)col, Span(span)));
         }
 
-        void LuaAddRadioOption(RadioGroup group, double id, string label) => UI.RadioGroupAddOption(group.NativeObject, group, (int)id, label ?? "");
+        private void LuaAddRadioOption(RadioGroup group, double id, string label) => UI.RadioGroupAddOption(group.NativeObject, group, (int)id, label ?? "");
 
-        void LuaSelectRadioOption(RadioGroup group, double id) => UI.RadioGroupSelectOption(group.NativeObject, group, (int)id);
+        private void LuaSelectRadioOption(RadioGroup group, double id) => UI.RadioGroupSelectOption(group.NativeObject, group, (int)id);
 
-        Slider LuaAddSlider(double min, double max, double step, LuaFunction callback, double row, double col = 0, double span = 1)
+        private Slider LuaAddSlider(double min, double max, double step, LuaFunction callback, double row, double col = 0, double span = 1)
         {
             var s = new Slider { callback = callback };
             return Place(s, () => UI.WindowAddSlider(Window, s, (float)min, (float)max, step > 0 ? (float)step : 1, (int)row, (int)col, Span(span)));
         }
 
         /// <summary>A property of a control, or of the window when the control is nil.</summary>
-        object LuaGet(UIElement element, string name) => UI.GetNativeObjectProperty<object>(element, element?.NativeObject ?? Window, name);
+        private object LuaGet(UIElement element, string name) => UI.GetNativeObjectProperty<object>(element, element?.NativeObject ?? Window, name);
 
-        void LuaSet(UIElement element, string name, object value)
+        private void LuaSet(UIElement element, string name, object value)
         {
             // Lua hands whole numbers as long, others as double; the controls take a float.
             if ((value is double || value is long) && (name == "min" || name == "max" || name == "value"))
@@ -307,9 +307,9 @@ io = path and {
             UI.SetNativeObjectProperty(element, element?.NativeObject ?? Window, name, value);
         }
 
-        void LuaRedraw() => UI.CallRenderActiveDrawingCallback();
+        private void LuaRedraw() => UI.CallRenderActiveDrawingCallback();
 
-        static int Span(double span) => span >= 1 ? (int)span : 1;
+        private static int Span(double span) => span >= 1 ? (int)span : 1;
 
         #endregion
     }

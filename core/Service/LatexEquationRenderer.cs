@@ -15,7 +15,7 @@ namespace VectorEditor.Core.Service
     public static class LatexEquationRenderer
     {
         public const string ExpressionPlaceholder = "{0}";
-        const float UnitsPerPoint = 2;
+        private const float UnitsPerPoint = 2;
 
         /// <summary>The outline; throws with LaTeX's message when the expression does not typeset.</summary>
         public static SKPath Render(string expression)
@@ -48,7 +48,7 @@ namespace VectorEditor.Core.Service
         }
 
         /// <summary>The glyphs (used path definitions) and rules of dvisvgm's SVG as one path.</summary>
-        static SKPath Outline(string svgText)
+        private static SKPath Outline(string svgText)
         {
             var root = XDocument.Parse(svgText).Root;
             var glyphs = root.Descendants().Where(e => e.Name.LocalName == "path" && e.Attribute("id") != null)
@@ -75,6 +75,6 @@ namespace VectorEditor.Core.Service
             return path;
         }
 
-        static float Number(XElement e, string name) => float.Parse((string)e.Attribute(name) ?? "0", CultureInfo.InvariantCulture);
+        private static float Number(XElement e, string name) => float.Parse((string)e.Attribute(name) ?? "0", CultureInfo.InvariantCulture);
     }
 }

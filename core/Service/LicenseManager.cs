@@ -21,7 +21,7 @@ namespace VectorEditor.Core.Service
         /// The product's public key, which an activation answer must be signed for. It is not
         /// part of this repository, so no answer verifies here and every copy stays unregistered.
         /// </summary>
-        const string ActivationPublicKeyXml = null;
+        private const string ActivationPublicKeyXml = null;
 
         public LicenseManager()
         {
@@ -31,7 +31,7 @@ namespace VectorEditor.Core.Service
         /// <summary>The verified activation answer, kept in the data folder for later starts.</summary>
         public const string ActivationFileName = "activation.json";
 
-        static string ActivationFilePath => Path.Combine(GlobalServices.ApplicationInfo.DataDir, ActivationFileName);
+        private static string ActivationFilePath => Path.Combine(GlobalServices.ApplicationInfo.DataDir, ActivationFileName);
 
         /// <summary>
         /// Registers the copy when the web service's answer carries a valid signature of the name
@@ -64,7 +64,7 @@ namespace VectorEditor.Core.Service
         }
 
         /// <summary>Registers the copy when the answer carries a valid signature of the name and key.</summary>
-        bool Register(string name, string key, Dictionary<string, string> answer)
+        private bool Register(string name, string key, Dictionary<string, string> answer)
         {
             if (ActivationPublicKeyXml == null || answer == null || !answer.TryGetValue("signature", out var signature))
             {
@@ -88,7 +88,7 @@ namespace VectorEditor.Core.Service
         public const int MaxObjectsPerDrawing = 50;
         public const int MaxPrefabs = 10;
 
-        readonly LicenseManager licenseManager;
+        private readonly LicenseManager licenseManager;
 
         public ApplicationLicenseLimits(LicenseManager licenseManager)
         {
@@ -115,7 +115,7 @@ namespace VectorEditor.Core.Service
 
     public class ApplicationLicenseLimitsViewModel : ObservableObject
     {
-        int prefabCount;
+        private int prefabCount;
 
         internal int PrefabCount
         {

@@ -16,13 +16,13 @@ namespace VectorEditor.Core.UI
         public static readonly SKColor NumberColor = new SKColor(0x1C, 0x00, 0xCF);
         public static readonly SKColor CommentColor = new SKColor(0x00, 0x74, 0x00);
 
-        static readonly HashSet<string> keywords = new HashSet<string>
+        private static readonly HashSet<string> keywords = new HashSet<string>
         {
             "and", "break", "do", "else", "elseif", "end", "false", "for", "function", "goto", "if", "in",
             "local", "nil", "not", "or", "repeat", "return", "then", "true", "until", "while"
         };
 
-        static readonly Regex tokens = new Regex(
+        private static readonly Regex tokens = new Regex(
             @"(?<comment>--.*$)|(?<string>""(\\.|[^""\\])*""?|'(\\.|[^'\\])*'?)|(?<number>\b\d+(\.\d+)?([eE][-+]?\d+)?\b)|(?<word>[A-Za-z_]\w*)",
             RegexOptions.Multiline);
 

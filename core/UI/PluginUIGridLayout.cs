@@ -15,7 +15,7 @@ namespace VectorEditor.Core.UI
         public const float Padding = 8;
         public const float Spacing = 6;
 
-        class Row
+        private class Row
         {
             public object View;
             public float Height;
@@ -23,9 +23,9 @@ namespace VectorEditor.Core.UI
             public SKRect Rect;
         }
 
-        readonly Func<object, SKSize> measureChild;
-        readonly List<Row> rows = new List<Row>();
-        readonly Dictionary<object, SKRect> childRects = new Dictionary<object, SKRect>();
+        private readonly Func<object, SKSize> measureChild;
+        private readonly List<Row> rows = new List<Row>();
+        private readonly Dictionary<object, SKRect> childRects = new Dictionary<object, SKRect>();
 
         public PluginUIGridLayout(Func<object, SKSize> measureChild)
         {

@@ -98,7 +98,7 @@ namespace VectorEditor.Core.ViewModels
 
         #region Command line
 
-        const string Usage =
+        private const string Usage =
             "Usage:\n" +
             "  Evbevel                                   start the editor\n" +
             "  Evbevel --help                            show this help\n" +
@@ -136,7 +136,7 @@ namespace VectorEditor.Core.ViewModels
             return result;
         }
 
-        static bool IsExportFormat(string path)
+        private static bool IsExportFormat(string path)
         {
             var ext = Path.GetExtension(path).ToLowerInvariant();
             return ext == ".png" || ext == ".pdf" || ext == ".svg";

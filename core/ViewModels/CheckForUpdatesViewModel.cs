@@ -13,14 +13,14 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public class CheckForUpdatesViewModel : ObservableObject
     {
-        const double BytesPerMB = 1024 * 1024;
+        private const double BytesPerMB = 1024 * 1024;
 
-        CancellationTokenSource cts = new CancellationTokenSource();
-        string latestVersion = "";
-        string updateFileName = "";
-        double updateSizeMB;
-        double downloadedSoFarMB;
-        string progressBarText = "";
+        private CancellationTokenSource cts = new CancellationTokenSource();
+        private string latestVersion = "";
+        private string updateFileName = "";
+        private double updateSizeMB;
+        private double downloadedSoFarMB;
+        private string progressBarText = "";
 
         public string LatestVersion
         {

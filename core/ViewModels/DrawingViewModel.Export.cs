@@ -8,8 +8,8 @@ namespace VectorEditor.Core.ViewModels
 {
     public partial class DrawingViewModel
     {
-        SKPoint? regionStart;
-        SKRect regionBeingDragged;
+        private SKPoint? regionStart;
+        private SKRect regionBeingDragged;
 
         /// <summary>
         /// While set, a left drag on the canvas chooses an export region instead of using the tool;
@@ -33,7 +33,7 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        bool RegionMouseDown(MouseButton b, SKPoint p)
+        private bool RegionMouseDown(MouseButton b, SKPoint p)
         {
             if (RegionSelectionCallback == null || b != MouseButton.Left)
             {
@@ -44,7 +44,7 @@ namespace VectorEditor.Core.ViewModels
             return true;
         }
 
-        bool RegionMouseMove(SKPoint p)
+        private bool RegionMouseMove(SKPoint p)
         {
             if (regionStart == null)
             {
@@ -55,7 +55,7 @@ namespace VectorEditor.Core.ViewModels
             return true;
         }
 
-        bool RegionMouseUp(SKPoint p)
+        private bool RegionMouseUp(SKPoint p)
         {
             if (regionStart == null)
             {
@@ -67,7 +67,7 @@ namespace VectorEditor.Core.ViewModels
             return true;
         }
 
-        void RenderRegion(SKCanvas canvas, float scale)
+        private void RenderRegion(SKCanvas canvas, float scale)
         {
             if (RegionSelectionCallback != null && !regionBeingDragged.IsEmpty)
             {

@@ -22,19 +22,19 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public partial class DrawingViewModel : ObservableObject
     {
-        readonly Stack<DrawingCheckpoint> undoStack = new Stack<DrawingCheckpoint>();
-        readonly Stack<DrawingCheckpoint> redoStack = new Stack<DrawingCheckpoint>();
+        private readonly Stack<DrawingCheckpoint> undoStack = new Stack<DrawingCheckpoint>();
+        private readonly Stack<DrawingCheckpoint> redoStack = new Stack<DrawingCheckpoint>();
 
-        DrawingModel drawing;
-        LayerViewModel activeLayer;
-        bool dirty;
-        string statusHelpText = "";
-        string undoDescription = "";
-        MouseCursorType mouseCursorType = MouseCursorType.Arrow;
-        SnapEnableMask enabledSnaps = SnapEnableMask.All;
-        bool panning;
-        SKPoint panStart;
-        Action lastAlignOperation;
+        private DrawingModel drawing;
+        private LayerViewModel activeLayer;
+        private bool dirty;
+        private string statusHelpText = "";
+        private string undoDescription = "";
+        private MouseCursorType mouseCursorType = MouseCursorType.Arrow;
+        private SnapEnableMask enabledSnaps = SnapEnableMask.All;
+        private bool panning;
+        private SKPoint panStart;
+        private Action lastAlignOperation;
 
         public DrawingViewModel(MainWindowViewModel mainWindowVM, DrawingModel drawing = null)
         {
@@ -151,7 +151,7 @@ namespace VectorEditor.Core.ViewModels
         }
 
         /// <summary>True when every text's font family is on this machine, or the person saves anyway.</summary>
-        bool ConfirmMissingFonts()
+        private bool ConfirmMissingFonts()
         {
             var missing = Texts(drawing.AllObjects).Select(t => t.FontFamily)
                 .Where(f => f != "" && !GlobalServices.FontManager.FontFaces.Contains(f)).Distinct().ToList();
@@ -163,7 +163,7 @@ namespace VectorEditor.Core.ViewModels
             return save;
         }
 
-        static IEnumerable<Text> Texts(IEnumerable<DrawableTreeNode> objects) =>
+        private static IEnumerable<Text> Texts(IEnumerable<DrawableTreeNode> objects) =>
             objects.OfType<Text>().Concat(objects.OfType<DrawableGroup>().SelectMany(g => Texts(g.Children)));
 
         /// <summary>The file the drawing was read from or last saved to, or "".</summary>
@@ -235,7 +235,7 @@ namespace VectorEditor.Core.ViewModels
             StepHistory(redoStack, undoStack);
         }
 
-        void StepHistory(Stack<DrawingCheckpoint> from, Stack<DrawingCheckpoint> to)
+        private void StepHistory(Stack<DrawingCheckpoint> from, Stack<DrawingCheckpoint> to)
         {
             if (from.Count == 0)
             {
@@ -349,7 +349,7 @@ namespace VectorEditor.Core.ViewModels
 
         #region Input
 
-        SKPoint ToDrawing(float x, float y) => Camera.InverseTransformPoint(x, y);
+        private SKPoint ToDrawing(float x, float y) => Camera.InverseTransformPoint(x, y);
 
         public bool MouseDown(MouseButton b, float x, float y)
         {
@@ -452,7 +452,7 @@ namespace VectorEditor.Core.ViewModels
         /// After a program or plugin changed the model: the view shows the new objects, and those
         /// no longer in the drawing leave the selection.
         /// </summary>
-        void ProgramDidRun()
+        private void ProgramDidRun()
         {
             SyncLayers();
             if (SelectionManager.SelectedObjects.Any(o => !drawing.AllObjects.Contains(o)))
@@ -508,7 +508,7 @@ namespace VectorEditor.Core.ViewModels
 
         public void MoveSelectionDownLayer() => MoveSelectionByLayers(-1, "Move down a layer");
 
-        void MoveSelectionByLayers(int step, string description)
+        private void MoveSelectionByLayers(int step, string description)
         {
             var selected = SelectionManager.SelectedObjects.ToList();
             if (selected.Count == 0)
@@ -588,7 +588,7 @@ namespace VectorEditor.Core.ViewModels
 
         public void MoveLayerDown(LayerViewModel layer) => MoveLayer(layer, -1);
 
-        void MoveLayer(LayerViewModel layer, int step)
+        private void MoveLayer(LayerViewModel layer, int step)
         {
             var from = drawing.Layers.IndexOf(layer.Model);
             var to = from + step;

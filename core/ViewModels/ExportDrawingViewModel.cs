@@ -28,19 +28,19 @@ namespace VectorEditor.Core.ViewModels
             Drawing
         }
 
-        const int PreviewSize = 200;
+        private const int PreviewSize = 200;
 
-        readonly DrawingViewModel drawing;
-        readonly Action closeWindow;
-        ExportModeType exportMode = ExportModeType.Drawing;
-        ExportFormatType exportFormat = ExportFormatType.Png;
-        int outputImageWidth;
-        int outputImageHeight;
-        int outsidePadding = 10;
-        bool applyOutsidePadding = true;
-        bool selectedObjectsOnly;
-        SKRect region;
-        SKImage previewImage;
+        private readonly DrawingViewModel drawing;
+        private readonly Action closeWindow;
+        private ExportModeType exportMode = ExportModeType.Drawing;
+        private ExportFormatType exportFormat = ExportFormatType.Png;
+        private int outputImageWidth;
+        private int outputImageHeight;
+        private int outsidePadding = 10;
+        private bool applyOutsidePadding = true;
+        private bool selectedObjectsOnly;
+        private SKRect region;
+        private SKImage previewImage;
 
         public ExportDrawingViewModel(DrawingViewModel drawing, Action closeWindow)
         {
@@ -139,7 +139,7 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        SKRect SelectedRegion
+        private SKRect SelectedRegion
         {
             set
             {
@@ -182,13 +182,13 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        void KeepProportion()
+        private void KeepProportion()
         {
             OutputImageWidth = outputImageWidth;
             UpdatePreview();
         }
 
-        void UpdatePreview()
+        private void UpdatePreview()
         {
             var area = SourceArea;
             var scale = PreviewSize / Math.Max(area.Width, area.Height);

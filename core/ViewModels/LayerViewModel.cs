@@ -7,7 +7,7 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public class LayerViewModel : ObservableObject
     {
-        readonly DrawingViewModel drawing;
+        private readonly DrawingViewModel drawing;
 
         public LayerViewModel(DrawingViewModel drawing, Layer model)
         {

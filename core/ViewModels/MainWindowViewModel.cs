@@ -15,7 +15,7 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public class MainWindowViewModel : ObservableObject
     {
-        DrawingViewModel activeDrawing;
+        private DrawingViewModel activeDrawing;
 
         public MainWindowViewModel()
         {

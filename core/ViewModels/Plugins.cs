@@ -41,10 +41,10 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public class PluginActionLuaViewModel : PluginViewModel
     {
-        AbstractLuaInterface lua;
-        DrawingViewModel drawing;
+        private AbstractLuaInterface lua;
+        private DrawingViewModel drawing;
 
-        PluginActionLuaViewModel(string folder)
+        private PluginActionLuaViewModel(string folder)
         {
             Folder = folder;
             EntryPointFile = new PluginEntryFile(System.IO.Path.Combine(folder, PluginEntryFile.FileName));
@@ -73,9 +73,9 @@ namespace VectorEditor.Core.ViewModels
             return plugin;
         }
 
-        ApplicationViewModel AppVm { get; set; }
+        private ApplicationViewModel AppVm { get; set; }
 
-        void ReadInfo(AbstractLuaInterface lua)
+        private void ReadInfo(AbstractLuaInterface lua)
         {
             Name = lua.ReadTableValue("plugin", "name", System.IO.Path.GetFileName(Folder));
             Author = lua.ReadTableValue("plugin", "author", "");

@@ -18,12 +18,12 @@ namespace VectorEditor.Core.ViewModels
     public class PrefabLibraryViewModel : ObservableObject
     {
         public const string UserCategoryName = "My Prefabs";
-        const string StateFileName = "library.json";
+        private const string StateFileName = "library.json";
 
-        PrefabCategoryViewModel selectedCategory;
-        bool isReloading;
-        bool isProcessing;
-        Tuple<double, double> processingProgress = Tuple.Create(0.0, 1.0);
+        private PrefabCategoryViewModel selectedCategory;
+        private bool isReloading;
+        private bool isProcessing;
+        private Tuple<double, double> processingProgress = Tuple.Create(0.0, 1.0);
 
         public static string LibraryDir => System.IO.Path.Combine(GlobalServices.ApplicationInfo.DataDir, "prefabs");
 
@@ -90,13 +90,13 @@ namespace VectorEditor.Core.ViewModels
             IsReloading = IsProcessing = false;
         }
 
-        void CountUserPrefabs()
+        private void CountUserPrefabs()
         {
             GlobalServices.LicenseManager.ApplicationLicenseLimits.PrefabCount =
                 PrefabsByCategory.Where(c => c.CategoryName == UserCategoryName).Sum(c => c.Prefabs.Count);
         }
 
-        PrefabCategoryViewModel UserCategory()
+        private PrefabCategoryViewModel UserCategory()
         {
             var category = PrefabsByCategory.FirstOrDefault(c => c.CategoryName == UserCategoryName);
             if (category == null)
@@ -135,7 +135,7 @@ namespace VectorEditor.Core.ViewModels
             return prefab;
         }
 
-        static string UniquePath(string folder, string name)
+        private static string UniquePath(string folder, string name)
         {
             var path = System.IO.Path.Combine(folder, name + SupportedFileFormatsHelpers.EvbevelExtension);
             for (int i = 2; File.Exists(path); i++)
@@ -201,7 +201,7 @@ namespace VectorEditor.Core.ViewModels
             File.WriteAllText(System.IO.Path.Combine(LibraryDir, StateFileName), System.Text.Json.JsonSerializer.Serialize(SelectedCategory?.CategoryName ?? ""));
         }
 
-        static string ReadState()
+        private static string ReadState()
         {
             var file = System.IO.Path.Combine(LibraryDir, StateFileName);
             try
@@ -217,7 +217,7 @@ namespace VectorEditor.Core.ViewModels
 
     public class PrefabCategoryViewModel : ObservableObject
     {
-        PrefabViewModel selectedPrefab;
+        private PrefabViewModel selectedPrefab;
 
         public PrefabCategoryViewModel(PrefabLibraryViewModel library, string folder)
         {

@@ -10,7 +10,7 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public class PreferencesWindowViewModel : ObservableObject
     {
-        static UserSettings Settings => GlobalServices.Settings;
+        private static UserSettings Settings => GlobalServices.Settings;
 
         public bool UseCustomLatexInstallation
         {

@@ -12,7 +12,7 @@ namespace VectorEditor.Core.ViewModels
     public partial class SelectionManager
     {
         /// <summary>Pasted objects land this far right and down of their originals.</summary>
-        const float PasteOffset = 10;
+        private const float PasteOffset = 10;
 
         #region Clipboard and duplicates
 
@@ -69,7 +69,7 @@ namespace VectorEditor.Core.ViewModels
             ReplaceEach(groups.ToDictionary(g => (DrawableTreeNode)g, Ungrouped), "Ungroup");
         }
 
-        static List<DrawableTreeNode> Ungrouped(DrawableGroup g)
+        private static List<DrawableTreeNode> Ungrouped(DrawableGroup g)
         {
             if (g is ArrayGroup array && array.Item != null)
             {
@@ -87,7 +87,7 @@ namespace VectorEditor.Core.ViewModels
         /// Replaces the objects with new ones at the place of the topmost, as one edit, and selects
         /// the new ones.
         /// </summary>
-        void ReplaceSelection(List<DrawableTreeNode> old, IList<DrawableTreeNode> replacements, string description)
+        private void ReplaceSelection(List<DrawableTreeNode> old, IList<DrawableTreeNode> replacements, string description)
         {
             var top = old.Last();
             ReplaceEach(old.ToDictionary(o => o, o => o == top ? replacements.ToList() : new List<DrawableTreeNode>()), description);
@@ -112,7 +112,7 @@ namespace VectorEditor.Core.ViewModels
 
         #region Paths
 
-        static Path ToPath(DrawableTreeNode o, SKPath geometry)
+        private static Path ToPath(DrawableTreeNode o, SKPath geometry)
         {
             var p = new Path(geometry);
             p.CopyStyleFrom(o);
@@ -192,7 +192,7 @@ namespace VectorEditor.Core.ViewModels
         /// Puts each object's replacements (none, one or several) at its place, as one edit, and
         /// selects them.
         /// </summary>
-        void ReplaceEach(Dictionary<DrawableTreeNode, List<DrawableTreeNode>> replacements, string description)
+        private void ReplaceEach(Dictionary<DrawableTreeNode, List<DrawableTreeNode>> replacements, string description)
         {
             drawing.RecordUndo(description, () =>
             {
@@ -292,7 +292,7 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        static SKPoint[] Points(Path p)
+        private static SKPoint[] Points(Path p)
         {
             using (var g = p.GetPath())
             {
@@ -300,7 +300,7 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        static SKPath Reversed(SKPath path)
+        private static SKPath Reversed(SKPath path)
         {
             var r = new SKPath();
             r.AddPathReverse(path);

@@ -27,14 +27,14 @@ namespace VectorEditor.Core.ViewModels
     /// </summary>
     public partial class SelectionManager : SelectionManagerViewModel
     {
-        static readonly string[] selectionPropertyNames = typeof(SelectionManager)
+        private static readonly string[] selectionPropertyNames = typeof(SelectionManager)
             .GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Where(p => p.Name.StartsWith("Selection") || p.Name.StartsWith("Can") || p.Name.EndsWith("IsSelected") || p.Name == nameof(ExactlyOneSelectedObject))
             .Select(p => p.Name).ToArray();
 
-        readonly DrawingViewModel drawing;
-        readonly List<DrawableTreeNode> selected = new List<DrawableTreeNode>();
-        DrawableTreeNode copiedStyle;
+        private readonly DrawingViewModel drawing;
+        private readonly List<DrawableTreeNode> selected = new List<DrawableTreeNode>();
+        private DrawableTreeNode copiedStyle;
 
         public SelectionManager(DrawingViewModel drawing)
         {
@@ -147,22 +147,22 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        static bool IsShape(DrawableTreeNode o) => !(o is Image) && !(o is DrawableGroup);
+        private static bool IsShape(DrawableTreeNode o) => !(o is Image) && !(o is DrawableGroup);
 
         #endregion
 
         #region Reading and writing the selection
 
-        T First<T>() where T : DrawableTreeNode => selected.OfType<T>().FirstOrDefault();
+        private T First<T>() where T : DrawableTreeNode => selected.OfType<T>().FirstOrDefault();
 
-        TValue Read<T, TValue>(Func<T, TValue> get, TValue none) where T : DrawableTreeNode
+        private TValue Read<T, TValue>(Func<T, TValue> get, TValue none) where T : DrawableTreeNode
         {
             var o = First<T>();
             return o == null ? none : get(o);
         }
 
         /// <summary>Writes to every selected object of the kind, as one edit, when one differs.</summary>
-        void Write<T>(string description, Func<T, bool> differs, Action<T> set) where T : DrawableTreeNode
+        private void Write<T>(string description, Func<T, bool> differs, Action<T> set) where T : DrawableTreeNode
         {
             var targets = selected.OfType<T>().Where(differs).ToList();
             if (targets.Count > 0)
@@ -173,7 +173,7 @@ namespace VectorEditor.Core.ViewModels
         }
 
         /// <summary>As Write, unless the copies it adds to the arrays would take the drawing past the trial's limit.</summary>
-        void WriteArray<T>(string description, Func<T, bool> differs, Action<T> set) where T : ArrayGroup
+        private void WriteArray<T>(string description, Func<T, bool> differs, Action<T> set) where T : ArrayGroup
         {
             var adding = selected.OfType<T>().Where(differs).Sum(a =>
             {
@@ -187,7 +187,7 @@ namespace VectorEditor.Core.ViewModels
             }
         }
 
-        void WriteFloat<T>(string description, Func<T, float> get, Action<T, float> set, float value) where T : DrawableTreeNode
+        private void WriteFloat<T>(string description, Func<T, float> get, Action<T, float> set, float value) where T : DrawableTreeNode
         {
             if (!float.IsNaN(value))
             {
@@ -506,7 +506,7 @@ namespace VectorEditor.Core.ViewModels
         }
 
         /// <summary>Style changes reach the objects inside groups and arrays.</summary>
-        static void ForEachLeaf(DrawableTreeNode o, Action<DrawableTreeNode> set)
+        private static void ForEachLeaf(DrawableTreeNode o, Action<DrawableTreeNode> set)
         {
             if (o is DrawableGroup g)
             {
@@ -535,7 +535,7 @@ namespace VectorEditor.Core.ViewModels
         /// <summary>Turns the selection about its centre; positive degrees turn clockwise.</summary>
         public void RotateSelection(float degrees) => RotateSelectionRadians(LineOps.Degrees2Radians(degrees));
 
-        void RotateSelectionRadians(float radians)
+        private void RotateSelectionRadians(float radians)
         {
             var b = SelectionBounds;
             if (b == null)
@@ -557,7 +557,7 @@ namespace VectorEditor.Core.ViewModels
             TransformSelection(m, horizontally ? "Flip horizontally" : "Flip vertically");
         }
 
-        void TransformSelection(SKMatrix m, string description)
+        private void TransformSelection(SKMatrix m, string description)
         {
             drawing.RecordUndo(description, () => selected.ForEach(o => o.ApplyTransform(m)));
             FireSelectionChanged();

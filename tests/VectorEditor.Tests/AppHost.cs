@@ -18,8 +18,8 @@ namespace VectorEditor.Tests
     /// </summary>
     public sealed class AppHost : IDisposable
     {
-        readonly Thread thread;
-        Exception failure;
+        private readonly Thread thread;
+        private Exception failure;
 
         public AppHost(string[] args = null, string input = "")
         {
@@ -82,7 +82,7 @@ namespace VectorEditor.Tests
 
         public static NSApplication App => NSApplication.SharedApplication;
 
-        static NSWindow EditorWindow => NSDocumentController.SharedDocumentController.Documents[0].WindowControllers[0].Window;
+        private static NSWindow EditorWindow => NSDocumentController.SharedDocumentController.Documents[0].WindowControllers[0].Window;
 
         public bool Exited => !thread.IsAlive;
 

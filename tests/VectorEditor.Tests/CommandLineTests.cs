@@ -9,7 +9,7 @@ namespace VectorEditor.Tests
     /// <summary>The app run from a terminal: it does what the arguments say, then quits.</summary>
     public class CommandLineTests
     {
-        static string RunApp(params string[] args)
+        private static string RunApp(params string[] args)
         {
             AppHost.ResetProcessState();
             var errors = new StringWriter();

@@ -14,7 +14,7 @@ namespace VectorEditor.Tests
     public class EquationTests
     {
         /// <summary>Chooses the equation tool, types the LaTeX and clicks the canvas; returns what was printed.</summary>
-        static string Place(AppHost app, string latex)
+        private static string Place(AppHost app, string latex)
         {
             var output = new StringWriter();
             var previous = Console.Out;
@@ -37,7 +37,7 @@ namespace VectorEditor.Tests
             return output.ToString();
         }
 
-        static Equation[] Equations(AppHost app) => app.Run(() => app.Editor.ViewModel.ActiveDrawing.Drawing.AllObjects.OfType<Equation>().ToArray());
+        private static Equation[] Equations(AppHost app) => app.Run(() => app.Editor.ViewModel.ActiveDrawing.Drawing.AllObjects.OfType<Equation>().ToArray());
 
         [Fact]
         public void AnEquationBecomesAnOutlinedObjectWhereClicked()

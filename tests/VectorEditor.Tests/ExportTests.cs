@@ -13,7 +13,7 @@ namespace VectorEditor.Tests
     public class ExportTests
     {
         /// <summary>Adds a red 40 × 30 rectangle at (10, 20) and opens the export window.</summary>
-        static (ExportDrawingViewController window, Rect rect) OpenExport(AppHost app)
+        private static (ExportDrawingViewController window, Rect rect) OpenExport(AppHost app)
         {
             var rect = new Rect { Width = 40, Height = 30, FillColor = SKColors.Red, StrokeWidth = 0 };
             rect.Translate(10, 20);
@@ -23,10 +23,10 @@ namespace VectorEditor.Tests
             return (window, rect);
         }
 
-        static ExportDrawingViewController[] ExportWindows(AppHost app) =>
+        private static ExportDrawingViewController[] ExportWindows(AppHost app) =>
             app.Editor.View.Window.ChildWindows.Select(w => w.ContentViewController).OfType<ExportDrawingViewController>().ToArray();
 
-        static void Export(AppHost app, ExportDrawingViewController window) =>
+        private static void Export(AppHost app, ExportDrawingViewController window) =>
             app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector("ExportButtonClick:"), window, null));
 
         [Fact]

@@ -13,7 +13,7 @@ namespace VectorEditor.Tests
     /// <summary>Lua: a drawing's program, and plugins from the Plugins menu and the plugin manager.</summary>
     public class LuaTests
     {
-        const string PluginSource = @"
+        private const string PluginSource = @"
 plugin = { name = 'Stamp', author = 'Test', description = 'Stamps squares.' }
 function plugin.setupUI()
   addRow()
@@ -26,7 +26,7 @@ end
 ";
 
         /// <summary>A plugin folder with main.lua, in a plugin folder of its own.</summary>
-        static string MakePlugin(string pluginDir, string source = PluginSource)
+        private static string MakePlugin(string pluginDir, string source = PluginSource)
         {
             var folder = Path.Combine(pluginDir, "stamp");
             Directory.CreateDirectory(folder);
@@ -35,7 +35,7 @@ end
         }
 
         /// <summary>Chooses the plugin from the Plugins menu and opens its output window; its window.</summary>
-        static PluginWindowViewController RunPlugin(AppHost app, string name = "Stamp", string source = PluginSource)
+        private static PluginWindowViewController RunPlugin(AppHost app, string name = "Stamp", string source = PluginSource)
         {
             var pluginDir = DocumentTests.TempDir();
             MakePlugin(pluginDir, source);
@@ -50,13 +50,13 @@ end
             return window;
         }
 
-        static NSView[] Controls(AppHost app, PluginWindowViewController window) =>
+        private static NSView[] Controls(AppHost app, PluginWindowViewController window) =>
             app.Run(() => window.PluginGrid.Subviews.SelectMany(row => row.Subviews).ToArray());
 
-        static string Output(AppHost app) => app.Run(() => SelectionTests.Outlet<NSTextView>(
+        private static string Output(AppHost app) => app.Run(() => SelectionTests.Outlet<NSTextView>(
             AppHost.App.Windows.Select(w => w.ContentViewController).OfType<PluginOutputWindowViewController>().Single(), "outputTextView").Value);
 
-        static void Click(AppHost app, NSView[] controls, string title) =>
+        private static void Click(AppHost app, NSView[] controls, string title) =>
             app.Run(() => controls.OfType<NSButton>().Single(b => b.Title == title).PerformClick(null));
 
         [Fact]

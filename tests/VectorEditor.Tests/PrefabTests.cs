@@ -20,7 +20,7 @@ namespace VectorEditor.Tests
     public class PrefabTests
     {
         /// <summary>A data folder whose prefabs folder has Animals (Cat, Dog) and Shapes (Square).</summary>
-        static string MakeLibrary()
+        private static string MakeLibrary()
         {
             var data = DocumentTests.TempDir();
             foreach (var (category, name) in new[] { ("Animals", "Cat"), ("Animals", "Dog"), ("Shapes", "Square") })
@@ -35,7 +35,7 @@ namespace VectorEditor.Tests
         }
 
         /// <summary>Starts the app on the library folder and opens the library window.</summary>
-        static (AppHost app, PrefabLibraryViewController library, string data) Open(string input = "")
+        private static (AppHost app, PrefabLibraryViewController library, string data) Open(string input = "")
         {
             var data = MakeLibrary();
             var app = new AppHost(input: input);
@@ -45,7 +45,7 @@ namespace VectorEditor.Tests
             return (app, library, data);
         }
 
-        static PrefabCategoryViewController Category(AppHost app, PrefabLibraryViewController library, string name) => app.Run(() =>
+        private static PrefabCategoryViewController Category(AppHost app, PrefabLibraryViewController library, string name) => app.Run(() =>
             (PrefabCategoryViewController)SelectionTests.Outlet<NSTabView>(library, "prefabTabView").Items.Single(i => i.Label == name).ViewController);
 
         [Fact]

@@ -15,9 +15,9 @@ namespace VectorEditor.Tests
         internal static T Outlet<T>(object controller, string name) =>
             (T)controller.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(controller);
 
-        static DrawingViewModel Drawing(AppHost app) => app.Run(() => app.Editor.ViewModel.ActiveDrawing);
+        private static DrawingViewModel Drawing(AppHost app) => app.Run(() => app.Editor.ViewModel.ActiveDrawing);
 
-        static Rect AddRect(AppHost app, float x, float y, float w = 40, float h = 30)
+        private static Rect AddRect(AppHost app, float x, float y, float w = 40, float h = 30)
         {
             var r = new Rect { Width = w, Height = h, FillColor = SKColors.Gray };
             r.Translate(x, y);
@@ -25,16 +25,16 @@ namespace VectorEditor.Tests
             return r;
         }
 
-        static NormalModeRightPanelViewController Panel(AppHost app) => app.Run(() => app.Editor.NormalModeRightPanelViewController);
+        private static NormalModeRightPanelViewController Panel(AppHost app) => app.Run(() => app.Editor.NormalModeRightPanelViewController);
 
         /// <summary>The person types into a field and leaves it.</summary>
-        static void Type(AppHost app, NSTextField field, string text) => app.Run(() =>
+        private static void Type(AppHost app, NSTextField field, string text) => app.Run(() =>
         {
             field.StringValue = text;
             field.TextDidEndEditing(null);
         });
 
-        static void Click(AppHost app, string panelAction) =>
+        private static void Click(AppHost app, string panelAction) =>
             app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector(panelAction), Panel(app), null));
 
         [Fact]

@@ -21,12 +21,12 @@ namespace VectorEditor.Tests
     public class ServiceTests
     {
         /// <summary>The web-service stand-in on a free local port, and the app's setting pointing at it.</summary>
-        sealed class Service : IDisposable
+        private sealed class Service : IDisposable
         {
             public readonly string Updates = DocumentTests.TempDir();
             public readonly string Reports = DocumentTests.TempDir();
-            readonly WebApiServer server;
-            readonly int port;
+            private readonly WebApiServer server;
+            private readonly int port;
 
             public Service()
             {
@@ -43,11 +43,11 @@ namespace VectorEditor.Tests
             public void Dispose() => server.Dispose();
         }
 
-        static T Window<T>() => AppHost.App.Windows.Select(w => w.ContentViewController).OfType<T>().SingleOrDefault();
+        private static T Window<T>() => AppHost.App.Windows.Select(w => w.ContentViewController).OfType<T>().SingleOrDefault();
 
-        static bool Eventually(Func<bool> condition) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(20));
+        private static bool Eventually(Func<bool> condition) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(20));
 
-        static void Send(AppHost app, string action, NSObject target) =>
+        private static void Send(AppHost app, string action, NSObject target) =>
             app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector(action), target, null));
 
         [Fact]
@@ -81,7 +81,7 @@ namespace VectorEditor.Tests
         }
 
         /// <summary>The person enters a name and key and clicks Activate; the service refuses and the error shows.</summary>
-        static void ActivationIsRefused(AppHost app, ActivationViewController activation)
+        private static void ActivationIsRefused(AppHost app, ActivationViewController activation)
         {
             app.Run(() =>
             {

@@ -10,7 +10,7 @@ namespace VectorEditor.Tests
     public class StoryboardTests
     {
         /// <summary>Every [Outlet] of the controller and of the controllers it embeds, once its view is loaded.</summary>
-        static IEnumerable<string> UnsetOutlets(NSViewController vc)
+        private static IEnumerable<string> UnsetOutlets(NSViewController vc)
         {
             var view = vc.View;
             var missing = vc.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)

@@ -12,7 +12,7 @@ namespace VectorEditor.Tests
     /// <summary>The tools, driven by the mouse and keys as the canvas hands them on (view points, camera at rest).</summary>
     public class ToolTests
     {
-        readonly DrawingViewModel drawing = new MainWindowViewModel().ActiveDrawing;
+        private readonly DrawingViewModel drawing = new MainWindowViewModel().ActiveDrawing;
 
         public ToolTests()
         {
@@ -20,9 +20,9 @@ namespace VectorEditor.Tests
             drawing.ToggleAllSnapping();
         }
 
-        void Use(ToolType tool) => drawing.ToolManager.ActiveToolType = tool;
+        private void Use(ToolType tool) => drawing.ToolManager.ActiveToolType = tool;
 
-        void Drag(float x0, float y0, float x1, float y1)
+        private void Drag(float x0, float y0, float x1, float y1)
         {
             drawing.MouseDown(MouseButton.Left, x0, y0);
             drawing.MouseMove((x0 + x1) / 2, (y0 + y1) / 2);
@@ -30,15 +30,15 @@ namespace VectorEditor.Tests
             drawing.MouseUp(MouseButton.Left, x1, y1);
         }
 
-        void Click(float x, float y)
+        private void Click(float x, float y)
         {
             drawing.MouseDown(MouseButton.Left, x, y);
             drawing.MouseUp(MouseButton.Left, x, y);
         }
 
-        DrawableTreeNode[] Objects => drawing.Drawing.AllObjects.ToArray();
+        private DrawableTreeNode[] Objects => drawing.Drawing.AllObjects.ToArray();
 
-        Rect AddRect(float x, float y, float w = 40, float h = 30)
+        private Rect AddRect(float x, float y, float w = 40, float h = 30)
         {
             var r = new Rect { Width = w, Height = h, FillColor = SKColors.Gray };
             r.Translate(x, y);

@@ -26,9 +26,9 @@ namespace VectorEditor.Core.Drawing.Tools
     /// </summary>
     public class ToolManager : ObservableObject
     {
-        readonly Dictionary<ToolType, Tool> tools;
-        ToolType activeToolType;
-        string equationToolText = "";
+        private readonly Dictionary<ToolType, Tool> tools;
+        private ToolType activeToolType;
+        private string equationToolText = "";
 
         public ToolManager(DrawingViewModel drawing)
         {

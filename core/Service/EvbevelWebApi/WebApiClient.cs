@@ -21,7 +21,7 @@ namespace VectorEditor.Core.Service.EvbevelWebApi
     /// </summary>
     public class WebApiClient
     {
-        static readonly HttpClient http = new HttpClient();
+        private static readonly HttpClient http = new HttpClient();
 
         public static string PathOf(ApiEndpoint endpoint)
         {

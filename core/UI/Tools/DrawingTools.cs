@@ -15,8 +15,8 @@ namespace VectorEditor.Core.UI.Tools
     /// </summary>
     public abstract class DragShapeTool : Tool
     {
-        SKPoint? start;
-        SKPoint end;
+        private SKPoint? start;
+        private SKPoint end;
 
         protected DragShapeTool(DrawingViewModel drawing) : base(drawing)
         {
@@ -165,11 +165,11 @@ namespace VectorEditor.Core.UI.Tools
     /// </summary>
     public class PolylineTool : Tool
     {
-        readonly bool curves;
-        readonly List<SKPoint> points = new List<SKPoint>();
-        readonly List<SKPoint> tangents = new List<SKPoint>();
-        SKPoint hover;
-        bool dragging;
+        private readonly bool curves;
+        private readonly List<SKPoint> points = new List<SKPoint>();
+        private readonly List<SKPoint> tangents = new List<SKPoint>();
+        private SKPoint hover;
+        private bool dragging;
 
         public PolylineTool(DrawingViewModel drawing, bool curves) : base(drawing)
         {
@@ -236,7 +236,7 @@ namespace VectorEditor.Core.UI.Tools
             return base.KeyDown(key);
         }
 
-        SKPath Build(bool withHover)
+        private SKPath Build(bool withHover)
         {
             var path = new SKPath();
             path.MoveTo(points[0]);
@@ -296,8 +296,8 @@ namespace VectorEditor.Core.UI.Tools
     /// <summary>A click sets where the text starts; typing enters it; a click elsewhere or another tool ends it.</summary>
     public class TextTool : Tool
     {
-        SKPoint? at;
-        string typed = "";
+        private SKPoint? at;
+        private string typed = "";
 
         public TextTool(DrawingViewModel drawing) : base(drawing)
         {
@@ -349,7 +349,7 @@ namespace VectorEditor.Core.UI.Tools
             return false;
         }
 
-        Text Make()
+        private Text Make()
         {
             var t = new Text { Content = typed, FontFamily = GlobalServices.FontManager?.DefaultTypeface?.FamilyName ?? "", FontSize = 24 };
             t.StrokeColor = GlobalServices.Settings.DefaultStrokeColor;
@@ -392,7 +392,7 @@ namespace VectorEditor.Core.UI.Tools
     /// <summary>A click makes the selection an array: a grid, or copies around the clicked centre.</summary>
     public class ArrayTool : Tool
     {
-        readonly bool circular;
+        private readonly bool circular;
 
         public ArrayTool(DrawingViewModel drawing, bool circular) : base(drawing)
         {
@@ -430,10 +430,10 @@ namespace VectorEditor.Core.UI.Tools
     /// </summary>
     public class AutoLineTool : Tool
     {
-        SKPoint? start;
-        DrawableTreeNode startObject;
-        SKPoint hover;
-        float bend;
+        private SKPoint? start;
+        private DrawableTreeNode startObject;
+        private SKPoint hover;
+        private float bend;
 
         public AutoLineTool(DrawingViewModel drawing) : base(drawing)
         {
@@ -485,7 +485,7 @@ namespace VectorEditor.Core.UI.Tools
             return true;
         }
 
-        SKPath Build(SKPoint a, DrawableTreeNode objectA, SKPoint b, DrawableTreeNode objectB)
+        private SKPath Build(SKPoint a, DrawableTreeNode objectA, SKPoint b, DrawableTreeNode objectB)
         {
             var from = objectA == null ? a : Edge(objectA.Bounds.Rect, b, a);
             var to = objectB == null ? b : Edge(objectB.Bounds.Rect, a, b);
@@ -499,7 +499,7 @@ namespace VectorEditor.Core.UI.Tools
         }
 
         /// <summary>Where the line from outside toward the centre enters the box.</summary>
-        static SKPoint Edge(SKRect box, SKPoint outside, SKPoint centre)
+        private static SKPoint Edge(SKRect box, SKPoint outside, SKPoint centre)
         {
             var dx = outside.X - centre.X;
             var dy = outside.Y - centre.Y;

@@ -15,12 +15,12 @@ namespace VectorEditor.Core.UI.Tools
     /// </summary>
     public class EditPathsTool : Tool
     {
-        const float NodeSize = 6;
+        private const float NodeSize = 6;
 
-        Path editing;
-        int node = -1;
-        DrawingCheckpoint before;
-        bool moved;
+        private Path editing;
+        private int node = -1;
+        private DrawingCheckpoint before;
+        private bool moved;
 
         public EditPathsTool(DrawingViewModel drawing) : base(drawing)
         {
@@ -28,7 +28,7 @@ namespace VectorEditor.Core.UI.Tools
 
         public override string HelpText => "Click a path to show its nodes, then drag a node to move it.";
 
-        Path SelectedPath => Drawing.SelectionManager.SelectedObjects.OfType<Path>().FirstOrDefault();
+        private Path SelectedPath => Drawing.SelectionManager.SelectedObjects.OfType<Path>().FirstOrDefault();
 
         public override bool MouseDown(MouseButton button, SKPoint p)
         {

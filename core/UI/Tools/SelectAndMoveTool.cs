@@ -17,19 +17,19 @@ namespace VectorEditor.Core.UI.Tools
     /// </summary>
     public class SelectAndMoveTool : Tool
     {
-        enum Mode { None, Moving, RubberBand, Resizing, Rotating }
+        private enum Mode { None, Moving, RubberBand, Resizing, Rotating }
 
-        const float HandleSize = 7;
-        const float RotateHandleDistance = 20;
+        private const float HandleSize = 7;
+        private const float RotateHandleDistance = 20;
 
-        Mode mode;
-        DrawingCheckpoint before;
-        SKPoint start;
-        SKPoint last;
-        SKMatrix applied = SKMatrix.Identity;
-        int handle;
-        SKPoint fixedPoint;
-        SKRect startBounds;
+        private Mode mode;
+        private DrawingCheckpoint before;
+        private SKPoint start;
+        private SKPoint last;
+        private SKMatrix applied = SKMatrix.Identity;
+        private int handle;
+        private SKPoint fixedPoint;
+        private SKRect startBounds;
 
         public SelectAndMoveTool(DrawingViewModel drawing) : base(drawing)
         {
@@ -37,10 +37,10 @@ namespace VectorEditor.Core.UI.Tools
 
         public override string HelpText => "Click to select, drag to move; drag the handles to resize or turn. Shift-click adds to the selection.";
 
-        SelectionManager Selection => Drawing.SelectionManager;
+        private SelectionManager Selection => Drawing.SelectionManager;
 
         /// <summary>The eight resize handles from the top left, clockwise, then the rotate handle.</summary>
-        static SKPoint[] Handles(SKRect r, float scale)
+        private static SKPoint[] Handles(SKRect r, float scale)
         {
             return new[]
             {
@@ -50,7 +50,7 @@ namespace VectorEditor.Core.UI.Tools
             };
         }
 
-        int HandleAt(SKPoint p)
+        private int HandleAt(SKPoint p)
         {
             var bounds = Selection.SelectionBounds;
             if (bounds == null)
@@ -147,7 +147,7 @@ namespace VectorEditor.Core.UI.Tools
         }
 
         /// <summary>Scales from the opposite handle so that the dragged handle follows the mouse.</summary>
-        void Resize(SKPoint p)
+        private void Resize(SKPoint p)
         {
             var handles = Handles(startBounds, Drawing.Camera.Scale);
             var grabbed = handles[handle];
@@ -176,7 +176,7 @@ namespace VectorEditor.Core.UI.Tools
             Selection.FireSelectionChanged();
         }
 
-        void Apply(SKMatrix m)
+        private void Apply(SKMatrix m)
         {
             foreach (var o in Selection.SelectedObjects)
             {
@@ -186,7 +186,7 @@ namespace VectorEditor.Core.UI.Tools
             Selection.FireSelectionChanged();
         }
 
-        MouseCursorType HoverCursor(SKPoint p)
+        private MouseCursorType HoverCursor(SKPoint p)
         {
             switch (HandleAt(p))
             {
@@ -230,7 +230,7 @@ namespace VectorEditor.Core.UI.Tools
             return true;
         }
 
-        SKRect Band(SKPoint p) => new SKRect(Math.Min(start.X, p.X), Math.Min(start.Y, p.Y), Math.Max(start.X, p.X), Math.Max(start.Y, p.Y));
+        private SKRect Band(SKPoint p) => new SKRect(Math.Min(start.X, p.X), Math.Min(start.Y, p.Y), Math.Max(start.X, p.X), Math.Max(start.Y, p.Y));
 
         /// <summary>A drag in progress is taken back.</summary>
         public override void Cancel()

@@ -48,7 +48,7 @@ namespace VectorEditor.Core.UI.Tools
         }
 
         /// <summary>The corners and centre of an object's bounds.</summary>
-        static IEnumerable<SKPoint> KeyPoints(DrawableTreeNode o)
+        private static IEnumerable<SKPoint> KeyPoints(DrawableTreeNode o)
         {
             var r = o.Bounds.Rect;
             return new[] { new SKPoint(r.Left, r.Top), new SKPoint(r.Right, r.Top), new SKPoint(r.Left, r.Bottom), new SKPoint(r.Right, r.Bottom), new SKPoint(r.MidX, r.MidY) };

@@ -13,7 +13,7 @@ namespace VectorEditor.Core.ViewModels.Loaders
     {
         public const string FileName = "settings.json";
 
-        static readonly JsonSerializerOptions options = new JsonSerializerOptions
+        private static readonly JsonSerializerOptions options = new JsonSerializerOptions
         {
             WriteIndented = true,
             Converters = { new SKColorJsonConverter() }
