@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using SkiaSharp;
 using VectorEditor.Core.Scripting.UI;
-using VectorEditor.Core.Service.SelectionManager;
 using VectorEditor.Core.ViewModels;
 
 namespace VectorEditor.Core.Service
@@ -40,43 +39,20 @@ namespace VectorEditor.Core.Service
     /// </summary>
     public interface IDialogOpener
     {
-        string ShowImportDialog(string initialDirectory, string fileName, string filter, int filterIndex, string title);
-        string ShowOpenDialog(string initialDirectory, string fileName, string filter, int filterIndex);
-        string ShowSaveDialog(string initialDirectory, string fileName, string filter, int filterIndex);
         void ShowErrorDialog(string message);
         void ShowWarningDialog(string message);
-        bool ShowYesNoDialog(string title, string message);
         string ShowChooseDirectoryDialog(string initialDirectory, string fileName);
         void ShowFilePickerForImport(string title, string prompt, Action<string> callback);
-        void ShowFilePickerForOpen(string title, string prompt, Action<string> callback);
         void ShowSaveDialog(string title, string prompt, string suggestedFileName, Action<(string saveFilename, EvbevelFileFormat format)?> callback);
-        void ShowFolderPicker(string title, string prompt, Action<string> callback);
         void ShowMissingFontsWarning(List<string> familyNames, Action<bool> callback);
-        void ShowMissingObjectsSvgWarning(string fileType, Action<bool> callback);
-        void ShowMissingImagesWarning(List<string> imagePaths, Action<bool> callback);
     }
 
     public interface IFileOperator
     {
-        char DirectorySeparatorChar { get; }
         void CreateDirectory(string dirPath);
-        Stream CreateFileReadStream(string path);
         Stream CreateFileWriteStream(string path, FileMode mode);
         void Delete(string path);
-        bool DirectoryExists(string dirPath);
-        IEnumerable<string> EnumerateDirectories(string dirPath, bool recursive = false);
-        IEnumerable<string> EnumerateFiles(string dirPath, bool recursive);
-        bool Exists(string path);
-        bool IsDirectory(string path);
-        void Move(string srcPath, string destPath);
-        void Copy(string srcPath, string destPath);
-        void RemoveFileAttribute(string path, FileAttributes attribute);
-        void SetFileAttribute(string path, FileAttributes attribute);
         void RecursiveCopy(string sourcePath, string destPath);
-        void RecursiveMurder(string path);
-        bool TryRecursiveMurder(string path, out Exception e);
-        bool TryRecursiveCopy(string sourcePath, string destPath, out Exception e);
-        void RecursiveChmod(string path, uint requiredPermissions);
         bool TryRecursiveChmod(string path, uint requiredPermissions, out Exception e);
     }
 
@@ -84,21 +60,15 @@ namespace VectorEditor.Core.Service
     {
         SKTypeface DefaultTypeface { get; }
         IEnumerable<string> FontFaces { get; }
-        SKTypeface GetTypeface(string name);
     }
 
     public interface ILatexExeRunner
     {
         string DvisvgmCacheDir { get; }
-        string TmpDirectory { get; }
         string RunLatexExe(string arguments, params string[] deleteFiles);
         string RunDvisvgm(string arguments, params string[] deleteFiles);
         string WriteToTmpFile(string contents);
         bool CheckTexInstallationDir(string path);
-        void RunLatex(string input, string output, bool handleErrors, Action<string> outputHandler, Action<string> errorHandler, Action doneHandler, Action canceledHandler, Action<Exception> exceptionHandler);
-        bool IsLatexInstalled();
-        void UnzipLatex(string outputZip, Action<string> outputHandler, Action<string> errorHandler, Action doneHandler, Action canceledHandler, Action<Exception> exceptionHandler);
-        void CancelProcess();
     }
 
     /// <summary>
@@ -107,11 +77,8 @@ namespace VectorEditor.Core.Service
     /// </summary>
     public interface ILuaInterfaceUI
     {
-        Action RenderActiveDrawingCallback { get; set; }
-        Action<PluginDialogViewModel, Action<object>> OpenDialogCallback { get; set; }
         T GetNativeObjectProperty<T>(UIElement elt, object nativeObj, string propName);
         void SetNativeObjectProperty<T>(UIElement elt, object nativeObj, string propName, T value);
-        bool WindowIsVisible(object window);
         void WindowShow(object window);
         int WindowAddRow(object window, int height = -1);
         object WindowAddLabel(object window, string text, int rowIdx, int colIdx, int colSpan);
@@ -123,26 +90,14 @@ namespace VectorEditor.Core.Service
         object WindowAddSlider(object window, Slider luaCtrl, float min, float max, float step, int rowIdx, int colIdx, int colSpan);
         object RadioGroupAddOption(object nativeObj, RadioGroup parent, int id, string label);
         void RadioGroupSelectOption(object nativeObj, RadioGroup parent, int id);
-        void HandleCoroutineUI(Action modalHandle, Action<object> handleResult);
         void ShowDialog(PluginDialogViewModel pluginDialog, Action<object> onClose);
         void CallRenderActiveDrawingCallback();
-        void PlasteObjects(DrawingViewModel drawing, SelectionManagerClipboard clipboard);
-        bool ConfirmDocumentEdit();
     }
 
     public interface ISystemClipboard
     {
-        bool IsEmpty { get; }
-        void Clear();
-        bool ContainsBitmap();
-        bool ContainsData(ClipboardDataFormat format);
         bool ContainsText();
-        SKBitmap GetBitmap();
-        object GetData(ClipboardDataFormat format);
         string GetText();
-        void SetBitmap(SKBitmap bmp);
-        void SetText(string text);
-        void SetData(ClipboardDataFormat format, object data);
     }
 
     /// <summary>
