@@ -10,17 +10,13 @@ namespace Mono.Unix
     [Flags]
     public enum FilePermissions : uint
     {
-        S_IXOTH = 0x0001, S_IWOTH = 0x0002, S_IROTH = 0x0004,
-        S_IXGRP = 0x0008, S_IWGRP = 0x0010, S_IRGRP = 0x0020,
-        S_IXUSR = 0x0040, S_IWUSR = 0x0080, S_IRUSR = 0x0100,
+        S_IWUSR = 0x0080,
     }
 
     [Flags]
     public enum FileAccessPermissions : uint
     {
-        OtherExecute = 0x0001, OtherWrite = 0x0002, OtherRead = 0x0004,
-        GroupExecute = 0x0008, GroupWrite = 0x0010, GroupRead = 0x0020,
-        UserExecute = 0x0040, UserWrite = 0x0080, UserRead = 0x0100,
+        OtherWrite = 0x0002, GroupWrite = 0x0010,
     }
 }
 

@@ -20,7 +20,6 @@ namespace AppKit
 
 		public virtual NSResponder NextResponder { get; set; }
 		public virtual NSMenu Menu { get; set; }
-		public virtual NSUndoManager UndoManager => NextResponder?.UndoManager;
 
 		public virtual void KeyDown (NSEvent theEvent) { NextResponder?.KeyDown (theEvent); }
 		public virtual void KeyUp (NSEvent theEvent) { NextResponder?.KeyUp (theEvent); }
@@ -72,8 +71,6 @@ namespace AppKit
 
 	public class NSApplicationDelegate : NSObject
 	{
-		public NSApplicationDelegate () { }
-		protected NSApplicationDelegate (IntPtr handle) : base (handle) { }
 		public virtual void DidFinishLaunching (NSNotification notification) { }
 		public virtual void WillTerminate (NSNotification notification) { }
 		public virtual void DidBecomeActive (NSNotification notification) { }
@@ -262,7 +259,7 @@ namespace AppKit
 
 	public enum NSWindowLevel : long { Normal = 0, Floating = 3 }
 
-	public enum NSWindowOrderingMode : long { Below = -1, Out = 0, Above = 1 }
+	public enum NSWindowOrderingMode : long { Out = 0, Above = 1 }
 
 	public class NSToolbar : NSObject
 	{
@@ -273,7 +270,6 @@ namespace AppKit
 	{
 		public static NSScreen MainScreen { get; } = new NSScreen ();
 		public CGRect VisibleFrame => new CGRect (0, 0, 1920, 1080);
-		public CGRect Frame => VisibleFrame;
 	}
 
 	public class NSButtonCell : NSObject
@@ -292,7 +288,6 @@ namespace AppKit
 		public NSWindow () { contentView = new NSView (); }
 		protected NSWindow (IntPtr handle) : base (handle) { contentView = new NSView (); }
 		public NSWindow (NSCoder coder) : base (coder) { contentView = new NSView (); }
-		public NSWindow (CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : this () { Frame = contentRect; }
 
 		public event EventHandler WillClose;
 
@@ -311,7 +306,6 @@ namespace AppKit
 		public NSToolbar Toolbar { get; set; } = new NSToolbar ();
 		public NSWindowController WindowController { get; internal set; }
 		public NSButtonCell DefaultButtonCell { get; } = new NSButtonCell ();
-		public override NSUndoManager UndoManager => Delegate?.WillReturnUndoManager (this) ?? WindowController?.Document?.UndoManager;
 
 		public NSViewController ContentViewController {
 			get => contentViewController;
@@ -469,14 +463,11 @@ namespace AppKit
 		}
 	}
 
-	public enum NSWindowStyle : ulong { Titled = 1, Closable = 2, Resizable = 8 }
-	public enum NSBackingStore : ulong { Buffered = 2 }
 
 	public class NSPanel : NSWindow
 	{
 		public NSPanel () { }
 		protected NSPanel (IntPtr handle) : base (handle) { }
-		public NSPanel (NSCoder coder) : base (coder) { }
 		public bool FloatingPanel { get; set; }
 	}
 
@@ -522,8 +513,6 @@ namespace AppKit
 
 		public NSWindowController () { }
 		protected NSWindowController (IntPtr handle) : base (handle) { }
-		public NSWindowController (NSCoder coder) : base (coder) { }
-		public NSWindowController (NSWindow window) { Window = window; }
 
 		public NSWindow Window {
 			get => window;

@@ -183,7 +183,6 @@ namespace AppKit
 		readonly List<NSWindowController> windowControllers = new List<NSWindowController> ();
 		int changeCount;
 
-		public NSDocument () : this (IntPtr.Zero) { }
 
 		protected NSDocument (IntPtr handle) : base (handle)
 		{

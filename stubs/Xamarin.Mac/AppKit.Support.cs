@@ -19,12 +19,10 @@ namespace AppKit
 		internal readonly List<NSMenuItem> Items = new List<NSMenuItem> ();
 
 		public NSMenu () { }
-		public NSMenu (string title) { Title = title; }
 
 		public string Title { get; set; }
 		public NSObject Delegate { get; set; }
 		public NSMenuItem [] ItemArray () { return Items.ToArray (); }
-		public nint Count => Items.Count;
 
 		public void AddItem (NSMenuItem item)
 		{
@@ -67,7 +65,6 @@ namespace AppKit
 		public NSMenuItem () { }
 		public NSMenuItem (string title) { Title = title; }
 		public NSMenuItem (string title, EventHandler handler) : this (title) { Activated += handler; }
-		public NSMenuItem (string title, Selector selectorAction, string charCode) : this (title) { Action = selectorAction; }
 
 		public event EventHandler Activated;
 
@@ -102,7 +99,6 @@ namespace AppKit
 
 		public NSPasteboardItem () { }
 		public bool SetStringForType (string str, string type) { Strings [type] = str; return true; }
-		public string [] Types => Strings.Keys.ToArray ();
 	}
 
 	/// <summary>An in-memory pasteboard.</summary>
@@ -158,11 +154,10 @@ namespace AppKit
 	}
 
 	[Flags]
-	public enum NSDragOperation : ulong { None = 0, Copy = 1, Link = 2, Generic = 4, Private = 8, Move = 16, Delete = 32, Every = ulong.MaxValue }
+	public enum NSDragOperation : ulong { None = 0, Copy = 1, Every = ulong.MaxValue }
 
 	public class NSDraggingInfo : NSObject
 	{
-		public NSDraggingInfo () { }
 		public NSDraggingInfo (NSPasteboard pasteboard, CGPoint location) { DraggingPasteboard = pasteboard; DraggingLocation = location; }
 		public NSPasteboard DraggingPasteboard { get; set; }
 		public CGPoint DraggingLocation { get; set; }
@@ -185,7 +180,6 @@ namespace AppKit
 		NSColor (nfloat r, nfloat g, nfloat b, nfloat a) { RedComponent = r; GreenComponent = g; BlueComponent = b; AlphaComponent = a; }
 
 		public static NSColor Black { get; } = FromRgba (0, 0, 0, 1.0);
-		public static NSColor White { get; } = FromRgba (1.0, 1, 1, 1);
 		public static NSColor Blue { get; } = FromRgba (0, 0, 1.0, 1);
 		public static NSColor Clear { get; } = FromRgba (0, 0, 0, 0.0);
 		public static NSColor Control { get; } = FromRgba (0.93, 0.93, 0.93, 1);
@@ -259,7 +253,7 @@ namespace AppKit
 	}
 
 	[Flags]
-	public enum NSFontTraitMask : ulong { Italic = 1, Bold = 2 }
+	public enum NSFontTraitMask : ulong { Italic = 1 }
 
 	public class NSFontManager : NSObject
 	{
@@ -286,7 +280,7 @@ namespace AppKit
 		public static NSString BaselineOffset { get; } = new NSString ("NSBaselineOffset");
 	}
 
-	public enum NSUnderlineStyle : long { None = 0, Single = 1, Thick = 2, Double = 9 }
+	public enum NSUnderlineStyle : long { Single = 1 }
 
 	public class NSBezierPath : NSObject
 	{
@@ -430,12 +424,6 @@ namespace AppKit
 		}
 	}
 
-	public enum NSEventType : ulong
-	{
-		LeftMouseDown = 1, LeftMouseUp = 2, RightMouseDown = 3, RightMouseUp = 4, MouseMoved = 5, LeftMouseDragged = 6,
-		RightMouseDragged = 7, KeyDown = 10, KeyUp = 11, FlagsChanged = 12, ScrollWheel = 22, OtherMouseDown = 25, OtherMouseUp = 26,
-	}
-
 	[Flags]
 	public enum NSEventModifierMask : ulong
 	{
@@ -443,13 +431,11 @@ namespace AppKit
 	}
 
 	[Flags]
-	public enum NSEventMask : ulong { LeftMouseDown = 1 << 1, RightMouseDown = 1 << 3, RightMouseDragged = 1 << 7 }
+	public enum NSEventMask : ulong { RightMouseDown = 1 << 3, RightMouseDragged = 1 << 7 }
 
 	/// <summary>An input event; a test makes one with the values the person's action would have.</summary>
 	public class NSEvent : NSObject
 	{
-		public NSEvent () { }
-		public NSEventType Type { get; set; }
 		public ushort KeyCode { get; set; }
 		public string Characters { get; set; } = "";
 		public NSEventModifierMask ModifierFlags { get; set; }
@@ -464,7 +450,7 @@ namespace AppKit
 	public enum NSKey : ushort
 	{
 		A = 0, S = 1, D = 2, F = 3, H = 4, G = 5, Z = 6, X = 7, C = 8, V = 9, B = 11, Q = 12, W = 13, E = 14, R = 15, Y = 16, T = 17,
-		N1 = 18, N2 = 19, N3 = 20, N4 = 21, N6 = 22, N5 = 23, Equal = 24, N9 = 25, N7 = 26, Minus = 27, N8 = 28, N0 = 29, O = 31, U = 32, I = 34, P = 35,
+		N1 = 18, N2 = 19, N3 = 20, N4 = 21, N6 = 22, N5 = 23, N9 = 25, N7 = 26, N8 = 28, N0 = 29, O = 31, U = 32, I = 34, P = 35,
 		L = 37, J = 38, K = 40, N = 45, M = 46, Return = 36, Tab = 48, Space = 49, Delete = 51, Escape = 53, Command = 55, Shift = 56,
 		CapsLock = 57, Option = 58, Control = 59, RightShift = 60, RightOption = 61, RightControl = 62,
 		Home = 115, PageUp = 116, ForwardDelete = 117, End = 119, PageDown = 121, LeftArrow = 123, RightArrow = 124, DownArrow = 125, UpArrow = 126,

@@ -161,7 +161,6 @@ namespace AppKit
 		public NSControl () { }
 		public NSControl (CGRect frame) : base (frame) { }
 		protected NSControl (IntPtr handle) : base (handle) { }
-		public NSControl (NSCoder coder) : base (coder) { }
 
 		public event EventHandler Activated;
 
@@ -175,7 +174,6 @@ namespace AppKit
 		public NSControlSize ControlSize { get; set; }
 		public NSObject Target { get; set; }
 		public Selector Action { get; set; }
-		public NSTextAlignment Alignment { get; set; }
 
 		double ParseValue ()
 		{
@@ -196,17 +194,16 @@ namespace AppKit
 		}
 	}
 
-	public enum NSCellStateValue : long { Mixed = -1, Off = 0, On = 1 }
+	public enum NSCellStateValue : long { Off = 0, On = 1 }
 	public enum NSBezelStyle : ulong { Rounded = 1, RegularSquare = 2 }
-	public enum NSButtonType : ulong { MomentaryLightButton = 0, PushOnPushOff = 1, Toggle = 2, Switch = 3, Radio = 4, MomentaryChange = 5, OnOff = 6, MomentaryPushIn = 7 }
-	public enum NSControlSize : ulong { Regular = 0, Small = 1, Mini = 2 }
+	public enum NSButtonType : ulong { PushOnPushOff = 1, Toggle = 2, Switch = 3, Radio = 4, OnOff = 6, MomentaryPushIn = 7 }
+	public enum NSControlSize : ulong { Small = 1 }
 
 	public class NSButton : NSControl
 	{
 		public NSButton () { }
 		public NSButton (CGRect frameRect) : base (frameRect) { }
 		protected NSButton (IntPtr handle) : base (handle) { }
-		public NSButton (NSCoder coder) : base (coder) { }
 
 		public NSCellStateValue State { get; set; }
 		public string Title { get; set; } = "";
@@ -235,30 +232,23 @@ namespace AppKit
 		NSMenuItem selected;
 
 		public NSPopUpButton () { }
-		protected NSPopUpButton (IntPtr handle) : base (handle) { }
-		public NSPopUpButton (NSCoder coder) : base (coder) { }
 
 		public override NSMenu Menu { get; set; } = new NSMenu ();
 		public NSMenuItem SelectedItem => selected != null && Menu.Items.Contains (selected) ? selected : Menu.Items.FirstOrDefault ();
 		public string TitleOfSelectedItem => SelectedItem?.Title;
 
 		public void SelectItem (NSMenuItem item) { selected = item; }
-		public void SelectItem (nint index) { selected = Menu.Items [(int)index]; }
-		public void AddItem (string title) { Menu.AddItem (new NSMenuItem (title)); }
 	}
 
 	public class NSTextField : NSControl
 	{
 		public NSTextField () { }
-		public NSTextField (CGRect frame) : base (frame) { }
 		protected NSTextField (IntPtr handle) : base (handle) { }
-		public NSTextField (NSCoder coder) : base (coder) { }
 
 		public event EventHandler Changed;
 		public event EventHandler EditingEnded;
 
 		public NSColor BackgroundColor { get; set; }
-		public NSColor TextColor { get; set; }
 		public bool Editable { get; set; } = true;
 		public bool Bezeled { get; set; } = true;
 		public bool DrawsBackground { get; set; }
@@ -284,15 +274,12 @@ namespace AppKit
 
 	public class NSTextFieldDelegate : NSObject
 	{
-		public NSTextFieldDelegate () { }
 		public virtual void EditingEnded (NSNotification notification) { }
 	}
 
 	public class NSSearchField : NSTextField
 	{
 		public NSSearchField () { }
-		protected NSSearchField (IntPtr handle) : base (handle) { }
-		public NSSearchField (NSCoder coder) : base (coder) { }
 	}
 
 	public class NSSearchFieldCell : NSObject { }
@@ -300,8 +287,6 @@ namespace AppKit
 	public class NSStepper : NSControl
 	{
 		public NSStepper () { }
-		protected NSStepper (IntPtr handle) : base (handle) { }
-		public NSStepper (NSCoder coder) : base (coder) { }
 		public double MinValue { get; set; }
 		public double MaxValue { get; set; } = 100;
 	}
@@ -318,18 +303,13 @@ namespace AppKit
 	public class NSImageView : NSControl
 	{
 		public NSImageView () { }
-		protected NSImageView (IntPtr handle) : base (handle) { }
-		public NSImageView (NSCoder coder) : base (coder) { }
 		public NSImage Image { get; set; }
 	}
 
 	public class NSProgressIndicator : NSView
 	{
 		public NSProgressIndicator () { }
-		protected NSProgressIndicator (IntPtr handle) : base (handle) { }
-		public NSProgressIndicator (NSCoder coder) : base (coder) { }
 		public double DoubleValue { get; set; }
-		public double MinValue { get; set; }
 		public double MaxValue { get; set; } = 100;
 		public bool IsAnimating { get; private set; }
 		public void StartAnimation (NSObject sender) { IsAnimating = true; }
@@ -339,8 +319,6 @@ namespace AppKit
 	public class NSBox : NSView
 	{
 		public NSBox () { }
-		protected NSBox (IntPtr handle) : base (handle) { }
-		public NSBox (NSCoder coder) : base (coder) { }
 		public NSColor FillColor { get; set; }
 		public string Title { get; set; }
 	}
@@ -349,10 +327,9 @@ namespace AppKit
 	{
 		public NSText () { }
 		protected NSText (IntPtr handle) : base (handle) { }
-		public NSText (NSCoder coder) : base (coder) { }
 	}
 
-	public enum NSTextAlignment : ulong { Left = 0, Right = 1, Center = 2, Justified = 3, Natural = 4 }
+	public enum NSTextAlignment : ulong { Left = 0, Right = 1, Center = 2 }
 
 	public class NSTextStorageEventArgs : EventArgs
 	{
@@ -383,7 +360,6 @@ namespace AppKit
 	{
 		public NSTextView () { }
 		protected NSTextView (IntPtr handle) : base (handle) { }
-		public NSTextView (NSCoder coder) : base (coder) { }
 
 		public event EventHandler TextDidChange;
 
@@ -448,7 +424,6 @@ namespace AppKit
 	{
 		public NSScrollView () { AddSubview (ContentView); }
 		protected NSScrollView (IntPtr handle) : base (handle) { AddSubview (ContentView); }
-		public NSScrollView (NSCoder coder) : base (coder) { AddSubview (ContentView); }
 
 		public NSClipView ContentView { get; } = new NSClipView ();
 		public NSView DocumentView {
@@ -458,14 +433,12 @@ namespace AppKit
 		public void ReflectScrolledClipView (NSClipView clipView) { }
 	}
 
-	public enum NSStackViewGravity : long { Top = 1, Leading = 1, Center = 2, Bottom = 3, Trailing = 3 }
+	public enum NSStackViewGravity : long { Leading = 1 }
 	public enum NSUserInterfaceLayoutOrientation : long { Horizontal = 0, Vertical = 1 }
 
 	public class NSStackView : NSView
 	{
 		public NSStackView () { }
-		protected NSStackView (IntPtr handle) : base (handle) { }
-		public NSStackView (NSCoder coder) : base (coder) { }
 
 		public NSUserInterfaceLayoutOrientation Orientation { get; set; }
 		public NSView [] Views => Subviews;
@@ -473,8 +446,8 @@ namespace AppKit
 		public void RemoveView (NSView view) { view.RemoveFromSuperview (); }
 	}
 
-	public enum NSLayoutAttribute : long { NoAttribute = 0, Left, Right, Top, Bottom, Leading, Trailing, Width, Height, CenterX, CenterY }
-	public enum NSLayoutRelation : long { LessThanOrEqual = -1, Equal = 0, GreaterThanOrEqual = 1 }
+	public enum NSLayoutAttribute : long { Top = 3, Bottom = 4, Leading = 5, Height = 8, CenterY = 10 }
+	public enum NSLayoutRelation : long { Equal = 0 }
 
 	public class NSLayoutConstraint : NSObject
 	{
@@ -522,8 +495,6 @@ namespace AppKit
 		readonly List<NSTabViewItem> items = new List<NSTabViewItem> ();
 
 		public NSTabView () { }
-		protected NSTabView (IntPtr handle) : base (handle) { }
-		public NSTabView (NSCoder coder) : base (coder) { }
 
 		public event EventHandler<NSTabViewItemEventArgs> DidSelect;
 
@@ -588,16 +559,12 @@ namespace AppKit
 
 	public class NSTableViewDataSource : NSObject
 	{
-		public NSTableViewDataSource () { }
-		protected NSTableViewDataSource (IntPtr handle) : base (handle) { }
 		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
 		public virtual NSObject GetObjectValue (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
 	}
 
 	public class NSTableViewDelegate : NSObject
 	{
-		public NSTableViewDelegate () { }
-		protected NSTableViewDelegate (IntPtr handle) : base (handle) { }
 		public virtual NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
 	}
 
@@ -608,8 +575,6 @@ namespace AppKit
 		protected readonly List<NSView []> rowViews = new List<NSView []> ();
 
 		public NSTableView () { }
-		protected NSTableView (IntPtr handle) : base (handle) { }
-		public NSTableView (NSCoder coder) : base (coder) { }
 
 		public NSTableViewDataSource DataSource { get; set; }
 		public NSTableViewDelegate Delegate { get; set; }
@@ -644,8 +609,6 @@ namespace AppKit
 
 	public class NSOutlineViewDataSource : NSObject
 	{
-		public NSOutlineViewDataSource () { }
-		protected NSOutlineViewDataSource (IntPtr handle) : base (handle) { }
 		public virtual nint GetChildrenCount (NSOutlineView outlineView, NSObject item) { return 0; }
 		public virtual NSObject GetChild (NSOutlineView outlineView, nint childIndex, NSObject item) { return null; }
 		public virtual bool ItemExpandable (NSOutlineView outlineView, NSObject item) { return false; }
@@ -653,8 +616,6 @@ namespace AppKit
 
 	public class NSOutlineViewDelegate : NSObject
 	{
-		public NSOutlineViewDelegate () { }
-		protected NSOutlineViewDelegate (IntPtr handle) : base (handle) { }
 		public virtual NSView GetView (NSOutlineView outlineView, NSTableColumn tableColumn, NSObject item) { return null; }
 	}
 
@@ -664,8 +625,6 @@ namespace AppKit
 		readonly List<NSObject> rowItems = new List<NSObject> ();
 
 		public NSOutlineView () { }
-		protected NSOutlineView (IntPtr handle) : base (handle) { }
-		public NSOutlineView (NSCoder coder) : base (coder) { }
 
 		public new NSOutlineViewDataSource DataSource { get; set; }
 		public new NSOutlineViewDelegate Delegate { get; set; }
@@ -716,8 +675,6 @@ namespace AppKit
 
 	public class NSCollectionViewDataSource : NSObject
 	{
-		public NSCollectionViewDataSource () { }
-		protected NSCollectionViewDataSource (IntPtr handle) : base (handle) { }
 		public virtual NSCollectionViewItem GetItem (NSCollectionView collectionView, NSIndexPath indexPath) { return null; }
 		public virtual nint GetNumberOfSections (NSCollectionView collectionView) { return 1; }
 		public virtual nint GetNumberofItems (NSCollectionView collectionView, nint section) { return 0; }
@@ -725,14 +682,10 @@ namespace AppKit
 
 	public class NSCollectionViewDelegate : NSObject
 	{
-		public NSCollectionViewDelegate () { }
-		protected NSCollectionViewDelegate (IntPtr handle) : base (handle) { }
 	}
 
 	public class NSCollectionViewDelegateFlowLayout : NSCollectionViewDelegate
 	{
-		public NSCollectionViewDelegateFlowLayout () { }
-		protected NSCollectionViewDelegateFlowLayout (IntPtr handle) : base (handle) { }
 		public virtual CGSize SizeForItem (NSCollectionView collectionView, NSCollectionViewLayout collectionViewLayout, NSIndexPath indexPath) { return CGSize.Empty; }
 		public virtual bool CanDragItems (NSCollectionView collectionView, NSIndexSet indexes, NSEvent evt) { return false; }
 		public virtual INSPasteboardWriting PasteboardWriterForItem (NSCollectionView collectionView, nuint index) { return null; }
@@ -748,12 +701,10 @@ namespace AppKit
 
 		public NSCollectionView () { }
 		protected NSCollectionView (IntPtr handle) : base (handle) { }
-		public NSCollectionView (NSCoder coder) : base (coder) { }
 
 		public NSCollectionViewDelegate Delegate { get; set; }
 		public NSCollectionViewDataSource DataSource { get; set; }
 		public NSCollectionViewLayout CollectionViewLayout { get; set; }
-		public NSCollectionViewItem [] Items => items.ToArray ();
 		public NSDragOperation DraggingSourceOperationMask { get; private set; }
 
 		public void RegisterClassForItem (Type itemClass, string identifier) { itemClasses [identifier] = itemClass; }
@@ -781,7 +732,7 @@ namespace AppKit
 		public void SetDraggingSource (NSDragOperation operationMask, bool localDestination) { DraggingSourceOperationMask = operationMask; }
 	}
 
-	public enum NSGestureRecognizerState : long { Possible = 0, Began, Changed, Ended, Cancelled, Failed }
+	public enum NSGestureRecognizerState : long { Changed = 2 }
 
 	public class NSGestureRecognizer : NSObject
 	{
@@ -803,7 +754,7 @@ namespace AppKit
 	}
 
 	[Flags]
-	public enum NSTrackingAreaOptions : ulong { MouseEnteredAndExited = 1, MouseMoved = 2, ActiveInKeyWindow = 0x20, ActiveAlways = 0x80 }
+	public enum NSTrackingAreaOptions : ulong { MouseEnteredAndExited = 1, ActiveInKeyWindow = 0x20 }
 
 	public class NSTrackingArea : NSObject
 	{

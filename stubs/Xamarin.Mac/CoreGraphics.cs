@@ -10,7 +10,6 @@ namespace CoreGraphics
 	public struct CGPoint
 	{
 		public CGPoint (nfloat x, nfloat y) { X = x; Y = y; }
-		public CGPoint (double x, double y) { X = (nfloat)x; Y = (nfloat)y; }
 		public nfloat X { get; set; }
 		public nfloat Y { get; set; }
 		public static CGPoint Empty => new CGPoint (0, 0);
@@ -43,10 +42,8 @@ namespace CoreGraphics
 		public nfloat Right => X + Width;
 		public nfloat Top => Y;
 		public nfloat Bottom => Y + Height;
-		public static CGRect Empty => new CGRect (0, 0, 0, 0);
 
 		public CGRect Inset (nfloat dx, nfloat dy) { return new CGRect (X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy); }
-		public bool Contains (CGPoint p) { return p.X >= X && p.X < X + Width && p.Y >= Y && p.Y < Y + Height; }
 		internal SKRect ToSK () { return new SKRect ((float)X, (float)Y, (float)(X + Width), (float)(Y + Height)); }
 		public override string ToString () { return $"{{{{{X}, {Y}}}, {{{Width}, {Height}}}}}"; }
 	}
@@ -68,7 +65,6 @@ namespace CoreGraphics
 	[Flags]
 	public enum CGBitmapFlags : uint
 	{
-		None = 0,
 		PremultipliedLast = 1,
 		PremultipliedFirst = 2,
 		ByteOrder32Little = 2 << 12,
@@ -130,9 +126,6 @@ namespace CoreGraphics
 			}
 		}
 
-		internal SKColor FillSK { get => fill; set => fill = value; }
-		internal SKColor StrokeSK { get => stroke; set => stroke = value; }
-		internal float LineWidth { get => lineWidth; set => lineWidth = value; }
 
 		public void SetFillColor (CGColor color) { fill = color.ToSK (); }
 		public void SetStrokeColor (CGColor color) { stroke = color.ToSK (); }

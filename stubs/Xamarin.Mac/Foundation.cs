@@ -29,8 +29,6 @@ namespace Foundation
 	public class OutletAttribute : Attribute
 	{
 		public OutletAttribute () { }
-		public OutletAttribute (string name) { Name = name; }
-		public string Name { get; }
 	}
 
 	[AttributeUsage (AttributeTargets.Method)]
@@ -114,7 +112,7 @@ namespace Foundation
 	public class NSObservedChange { }
 
 	[Flags]
-	public enum NSKeyValueObservingOptions : ulong { New = 1, Old = 2 }
+	public enum NSKeyValueObservingOptions : ulong { New = 1 }
 
 	public class NSCoder : NSObject { }
 
@@ -166,7 +164,6 @@ namespace Foundation
 
 		public nfloat NFloatValue => (nfloat)Value;
 		public int Int32Value => (int)Value;
-		public double DoubleValue => Value;
 
 		public override string ToString () { return Value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
 	}
@@ -197,8 +194,6 @@ namespace Foundation
 
 	public class NSIndexSet : NSObject
 	{
-		public NSIndexSet (params nuint [] indexes) { Indexes = indexes; }
-		public nuint [] Indexes { get; }
 	}
 
 	public class NSDictionary : NSObject
