@@ -153,8 +153,8 @@ namespace VectorEditor.Core.ViewModels
         /// <summary>True when every text's font family is on this machine, or the person saves anyway.</summary>
         private bool ConfirmMissingFonts()
         {
-            var missing = Texts(drawing.AllObjects).Select(t => t.FontFamily)
-                .Where(f => f != "" && !GlobalServices.FontManager.FontFaces.Contains(f)).Distinct().ToList();
+            var missing = Texts(drawing.AllObjects).Select(t => t.FontFamily).Distinct()
+                .Where(f => f != "" && !GlobalServices.FontManager.FontFaces.Contains(f)).ToList();
             var save = true;
             if (missing.Count > 0)
             {
