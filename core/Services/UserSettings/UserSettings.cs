@@ -33,6 +33,6 @@ namespace VectorEditor.Core.Services.UserSettings
         public bool AllowLuaFileInput { get; set; }
         public string LuaFileInputDirectory { get; set; } = "";
 
-        public string WebApiBaseUrl { get; set; } = "http://localhost:5080/";
+        public string WebApiBaseUrl { get; set; } = "http://127.0.0.1:5080/";
     }
 }
