@@ -99,9 +99,11 @@ namespace AppKit
 
 		public static void Main (string [] args)
 		{
-			var app = SharedApplication = new NSApplication ();
 			mainThread = Thread.CurrentThread;
+			// Work an earlier run left is dropped before the new application is published, so
+			// nothing sent to the new one is dropped with it.
 			while (queue.TryTake (out _)) { }
+			var app = SharedApplication = new NSApplication ();
 			NSProcessInfo.MainArguments = args ?? new string [0];
 			NSDocumentController.SharedDocumentController = new NSDocumentController ();
 
