@@ -455,7 +455,7 @@ namespace VectorEditor.Core.ViewModels
         private void ProgramDidRun()
         {
             SyncLayers();
-            if (SelectionManager.SelectedObjects.Any(o => !drawing.AllObjects.Contains(o)))
+            if (SelectionManager.SelectionNonEmpty)
             {
                 SelectionManager.FireSelectionChanged();
             }

@@ -143,9 +143,12 @@ function plugin.setupUI()
   addButton('Clear', function() clear() end, 0, 1, 1)
 end");
                 var drawing = app.Run(() => app.Editor.ViewModel.ActiveDrawing);
-                app.Run(() => drawing.AddObjects(new[] { new Rect { Width = 4, Height = 3 } }, "Rectangle"));
+                app.Run(() => drawing.AddAndSelectObjects(new[] { new Rect { Width = 40, Height = 30 } }, "Rectangle"));
                 Click(app, Controls(app, window), "Clear");
                 Assert.Equal((0, false), app.Run(() => (drawing.Drawing.AllObjects.Count(), drawing.SelectionManager.SelectionNonEmpty)));
+                var canvas = app.Run(() => DocumentTests.Find<DrawingView>(app.Editor.View));
+                app.Run(() => canvas.Display());
+                Assert.All(DocumentTests.Pixels(app.Run(() => canvas.DisplayedImage)).Pixels, p => Assert.Equal(SkiaSharp.SKColors.White, p));
                 Click(app, Controls(app, window), "Ask");
                 Assert.Equal("1000\n", Output(app));
             }
