@@ -84,7 +84,8 @@ namespace AppKit
 			if (view.NextResponder == null || view.NextResponder is NSView)
 				view.NextResponder = this;
 			view.ViewDidMoveToSuperview ();
-			view.ViewDidMoveToWindow ();
+			if (Window != null)
+				view.MovedToWindow ();
 		}
 
 		public void RemoveFromSuperview ()

@@ -268,6 +268,29 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
+        public void APinchZoomsTheCanvasKeepingThePointUnderTheFingers()
+        {
+            using (var app = new AppHost())
+            {
+                var (scale, before, after) = app.Run(() =>
+                {
+                    var canvas = Find<DrawingView>(app.Editor.View);
+                    var pinch = (NSMagnificationGestureRecognizer)canvas.GestureRecognizers.Single();
+                    var camera = app.Editor.ViewModel.ActiveDrawing.Camera;
+                    var fingers = camera.InverseTransformPoint(100, (float)canvas.Frame.Height - 50);
+                    pinch.State = NSGestureRecognizerState.Changed;
+                    pinch.Location = new CoreGraphics.CGPoint(100, 50);
+                    pinch.Magnification = 0.5f;
+                    pinch.Recognize();
+                    return (camera.Scale, fingers, camera.InverseTransformPoint(100, (float)canvas.Frame.Height - 50));
+                });
+                Assert.Equal(1.5f, scale);
+                Assert.Equal(before.X, after.X, 3);
+                Assert.Equal(before.Y, after.Y, 3);
+            }
+        }
+
+        [Fact]
         public void AMalformedFileIsRefusedWithAReadError()
         {
             var file = Path.Combine(TempDir(), "broken.vex");
