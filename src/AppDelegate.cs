@@ -328,7 +328,7 @@ namespace VectorEditor.Mac
             onClose((long)alert.RunModal());
         }
 
-                private ApplicationInfo GetApplicationInfo()
+        private ApplicationInfo GetApplicationInfo()
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
