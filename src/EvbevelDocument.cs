@@ -123,6 +123,9 @@ namespace VectorEditor.Mac
             if (cleanupOnDrawingChange != null) cleanupOnDrawingChange();
 
             dataBindingManager.Dispose();
+            // The observers' handlers hold this document, so they go with its window.
+            NSNotificationCenter.DefaultCenter.RemoveObservers (undoMgrObservers);
+            undoMgrObservers.Clear();
             base.Close();
         }
 

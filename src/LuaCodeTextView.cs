@@ -132,7 +132,9 @@ namespace VectorEditor.Mac
 		}
 
 		private void IncreaseSelectedTextIndent() {
-			Regex lineStart = new Regex ("^", RegexOptions.Multiline);
+			// The end of the text is no line start, so the line after a trailing newline is left
+			// alone.
+			Regex lineStart = new Regex ("^(?!\\z)", RegexOptions.Multiline);
 			// Whole lines covering the selection are re-indented, even when they are only partly
 			// selected.
 			NSRange selectedLines = ((NSString)TextStorage.MutableString).LineRangeForRange (SelectedRange);

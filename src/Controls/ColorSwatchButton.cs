@@ -35,7 +35,7 @@ namespace VectorEditor.Mac.Controls
         public float PaddingX { get; set; } = 1;
         public float PaddingY { get; set; } = 2;
 
-        CGColor transparentExColor = new CGColor ((byte)Math.Round (0.6980392f), (byte)Math.Round (0.1333333f), (byte)Math.Round (0.1333333f));
+        CGColor transparentExColor = new CGColor (0.6980392f, 0.1333333f, 0.1333333f);
 
         public ColorSwatchButton() {
             Initialize();

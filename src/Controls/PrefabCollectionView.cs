@@ -83,10 +83,11 @@ namespace VectorEditor.Mac.Controls
 
         /// <summary>
         /// Each NSString path is copied into a plain string array, and true is returned only when
-        /// at least one filename was present.
+        /// at least one filename was present. The drop ends the highlight, since no exit follows it.
         /// </summary>
         public override bool PerformDragOperation(NSDraggingInfo sender)
         {
+            IsReceivingDrop = false;
             if (sender.DraggingPasteboard.GetPropertyListForType(NSPasteboard.NSFilenamesType) is NSArray filenames)
             {
                 if (filenames.Count > 0)
@@ -113,10 +114,12 @@ namespace VectorEditor.Mac.Controls
             {
                 NSColor.SelectedControl.Set();
 
-                // This sets the shared default line width for NSBezierPath, which other drawing
-                // code also picks up.
+                // The shared default line width for NSBezierPath is restored afterwards, so other
+                // drawing code does not pick it up.
+                var defaultLineWidth = NSBezierPath.DefaultLineWidth;
                 NSBezierPath.DefaultLineWidth = 5;
                 NSBezierPath.StrokeRect(Bounds);
+                NSBezierPath.DefaultLineWidth = defaultLineWidth;
             }
         }
     }

@@ -45,6 +45,10 @@ namespace VectorEditor.Mac.Controls
                     drawing = new Drawing();
                     drawing.ActiveLayer.AddChild(viewModel);
                 }
+                else
+                {
+                    drawing = null;
+                }
 
                 // The new drawing has no camera size yet, so the next DrawRect must size it and
                 // zoom to fit.

@@ -23,6 +23,10 @@ namespace VectorEditor.Mac.Controls
 				// Stops observing the previous view before switching, so that only one source
 				// drives this view.
 				StopSynchronizing();
+				// Null only stops following.
+				if (value == null) {
+					return;
+				}
 				synchronizedScrollView = value;
 				NSView clipView = synchronizedScrollView.ContentView;
 				clipView.PostsFrameChangedNotifications = true;

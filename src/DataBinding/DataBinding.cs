@@ -330,8 +330,8 @@ namespace VectorEditor.Mac.DataBinding
 			}			
 			if (obj is NSObject) {
 				var nss = new NSString (propertyName);
-				// Only NSString and NSNumber results can be unboxed; any other key-value result
-				// throws when read.
+				// Only nil, NSString and NSNumber results can be unboxed; any other key-value
+				// result throws when read.
 				return o => UnboxNSObject ((o as NSObject).ValueForKey (nss));
 			}
 			//Reflection
@@ -446,10 +446,25 @@ namespace VectorEditor.Mac.DataBinding
 
 		private static object UnboxNSObject (NSObject nsobj)
 		{
+			if (nsobj == null)
+				return null;
 			if (nsobj is NSString)
 				return (nsobj as NSString).ToString ();
-			if (nsobj is NSNumber)
-				return (nsobj as NSNumber).Int32Value;
+			if (nsobj is NSNumber) {
+				// The number keeps its own type, so fractions and booleans reach the other side.
+				var number = nsobj as NSNumber;
+				switch (number.ObjCType) {
+				case "c":
+				case "B":
+					return number.BoolValue;
+				case "f":
+					return number.FloatValue;
+				case "d":
+					return number.DoubleValue;
+				default:
+					return number.Int32Value;
+				}
+			}
 
 			throw new ArgumentException (string.Format ("Unboxing error from NS type {0}", nsobj.GetType ()));
 		}

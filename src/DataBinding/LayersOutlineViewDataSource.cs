@@ -136,9 +136,11 @@ namespace VectorEditor.Mac.DataBinding
 
 		public void VisibilityDidChangeForLayer(LayerViewModelNativeWrapper layer)
 		{
-			// Throws if no cell has been shown for this layer yet.
-			var button = layerToButtonMap[layer];
-			SetButtonStateForLayerVisibility(layer, button);
+			// A layer with no cell showing it has no button to update.
+			if (layerToButtonMap.TryGetValue(layer, out var button))
+			{
+				SetButtonStateForLayerVisibility(layer, button);
+			}
 		}
 
 		#region Generate view helpers
@@ -149,6 +151,8 @@ namespace VectorEditor.Mac.DataBinding
 		{
 			if (buttonToLayerMap.ContainsKey(button))
 			{
+				// The layer the reused button showed before no longer owns it.
+				layerToButtonMap.Remove(buttonToLayerMap[button]);
 				buttonToLayerMap[button] = layer;
 			} else
 			{

@@ -207,10 +207,10 @@ namespace VectorEditor.Mac.DataBinding {
 
         public object ConvertBack(object arg) {
             var item = (T)arg;
-            // The null item is tested before the reverse map, because it was never added there.
-            // While no null item is set it is default(T), so ConvertBack of default(T) returns
-            // null.
-            if (Object.Equals(item, nullItem)) {
+            // The null item was never added to the reverse map, so it is tested for only when
+            // the item is not mapped. While no null item is set it is default(T), so a mapped
+            // default(T) still reverses to its source.
+            if (Object.Equals(item, nullItem) && !reverseMap.ContainsKey(item)) {
                 return null;
             }
             

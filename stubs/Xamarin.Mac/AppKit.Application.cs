@@ -476,7 +476,8 @@ namespace AppKit
 	/// <summary>The shared colour panel sends its action to its target with itself as the argument.</summary>
 	public class NSColorPanel : NSPanel
 	{
-		NSObject target;
+		// Like AppKit's, the panel does not keep its target alive.
+		WeakReference<NSObject> target;
 		Selector action;
 		NSColor color = NSColor.Black;
 
@@ -488,12 +489,12 @@ namespace AppKit
 			get => color;
 			set {
 				color = value;
-				if (target != null && action != null)
-					Runtime.TrySendMessage (target, action.Name, this, out _);
+				if (target != null && target.TryGetTarget (out var receiver) && action != null)
+					Runtime.TrySendMessage (receiver, action.Name, this, out _);
 			}
 		}
 
-		public void SetTarget (NSObject target) { this.target = target; }
+		public void SetTarget (NSObject target) { this.target = new WeakReference<NSObject> (target); }
 		public void SetAction (Selector action) { this.action = action; }
 	}
 

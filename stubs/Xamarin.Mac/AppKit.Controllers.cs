@@ -182,15 +182,17 @@ namespace AppKit
 	{
 		readonly List<NSWindowController> windowControllers = new List<NSWindowController> ();
 		int changeCount;
-
+		readonly NSObject [] undoObservers;
 
 		protected NSDocument (IntPtr handle) : base (handle)
 		{
 			UndoManager = new NSUndoManager ();
 			var center = NSNotificationCenter.DefaultCenter;
-			center.AddObserver (NSUndoManager.DidCloseUndoGroupNotification, n => changeCount++, UndoManager);
-			center.AddObserver (NSUndoManager.DidRedoChangeNotification, n => changeCount++, UndoManager);
-			center.AddObserver (NSUndoManager.DidUndoChangeNotification, n => changeCount--, UndoManager);
+			undoObservers = new [] {
+				center.AddObserver (NSUndoManager.DidCloseUndoGroupNotification, n => changeCount++, UndoManager),
+				center.AddObserver (NSUndoManager.DidRedoChangeNotification, n => changeCount++, UndoManager),
+				center.AddObserver (NSUndoManager.DidUndoChangeNotification, n => changeCount--, UndoManager),
+			};
 		}
 
 		public NSWindowController [] WindowControllers => windowControllers.ToArray ();
@@ -221,10 +223,12 @@ namespace AppKit
 		public virtual void Close ()
 		{
 			NSDocumentController.SharedDocumentController.RemoveDocument (this);
+			NSNotificationCenter.DefaultCenter.RemoveObservers (undoObservers);
 			foreach (var wc in windowControllers.ToList ()) {
 				windowControllers.Remove (wc);
 				if (wc.Window != null && wc.Window.IsVisible)
 					wc.Window.Close ();
+				wc.Document = null;
 			}
 		}
 

@@ -87,7 +87,9 @@ namespace Foundation
 			case null: return null;
 			case NSObject o: return o;
 			case string s: return new NSString (s);
-			case bool b: return new NSNumber (b ? 1 : 0);
+			case bool b: return new NSNumber (b);
+			case int i: return new NSNumber (i);
+			case float f: return new NSNumber (f);
 			case Enum e: return new NSNumber (Convert.ToDouble (e));
 			case IConvertible c: return new NSNumber (c.ToDouble (null));
 			case nfloat f: return new NSNumber ((double)f);
@@ -156,14 +158,22 @@ namespace Foundation
 	{
 		internal double Value { get; }
 
-		public NSNumber (int value) { Value = value; }
-		public NSNumber (double value) { Value = value; }
+		public NSNumber (int value) { Value = value; ObjCType = "i"; }
+		public NSNumber (double value) { Value = value; ObjCType = "d"; }
+		public NSNumber (float value) { Value = value; ObjCType = "f"; }
+		public NSNumber (bool value) { Value = value ? 1 : 0; ObjCType = "c"; }
+
+		/// <summary>The Objective-C type code of the value the number was made from.</summary>
+		public string ObjCType { get; }
 
 		public static NSNumber FromInt32 (int value) { return new NSNumber (value); }
 		public static NSNumber FromNFloat (nfloat value) { return new NSNumber ((double)value); }
 
 		public nfloat NFloatValue => (nfloat)Value;
 		public int Int32Value => (int)Value;
+		public bool BoolValue => Value != 0;
+		public float FloatValue => (float)Value;
+		public double DoubleValue => Value;
 
 		public override string ToString () { return Value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
 	}

@@ -206,6 +206,21 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
+        public void AClosedDrawingIsLetGo()
+        {
+            using (var app = new AppHost(input: MakeDrawingFile(TempDir()) + "\n"))
+            {
+                app.Menu("openDocument:");
+                var doc = app.Run(() => new WeakReference(NSDocumentController.SharedDocumentController.Documents.Last()));
+                app.Run(() => ((NSDocument)doc.Target).WindowControllers[0].Window.PerformClose(null));
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                Assert.False(doc.IsAlive);
+            }
+        }
+
+        [Fact]
         public void TheEditMenuNamesWhatUndoAndRedoDo()
         {
             using (var app = new AppHost())

@@ -82,6 +82,14 @@ end
                 Assert.Equal((204, 255), app.Run(() => ((int)(status.FillColor.RedComponent * 255 + 0.5), (int)(status.FillColor.GreenComponent * 255 + 0.5))));
                 Assert.Equal(code.Value, drawing.CommandModeCommands);
 
+                // Tab indents the selected lines, and only those.
+                app.Run(() =>
+                {
+                    code.SelectedRange = new Foundation.NSRange(3, 20);
+                    code.KeyDown(new NSEvent { KeyCode = (ushort)NSKey.Tab });
+                });
+                Assert.Equal("  fill(255, 0, 0)\n  for i = 0, 2 do rect(i * 30, 0, 20, 20) end\nellipse(100, 100, 10, 5)", app.Run(() => code.Value));
+
                 app.Run(() =>
                 {
                     code.Value = "rect(0, 0, 10";

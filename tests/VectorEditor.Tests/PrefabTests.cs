@@ -144,7 +144,12 @@ namespace VectorEditor.Tests
                         var grid = SelectionTests.Outlet<NSCollectionView>(Category(app, library, "Shapes"), "collectionView");
                         var pasteboard = new NSPasteboard();
                         pasteboard.SetPropertyListForType(new NSArray(new NSObject[] { new NSString(notADrawing) }), NSPasteboard.NSFilenamesType);
-                        Assert.True(grid.PerformDragOperation(new NSDraggingInfo(pasteboard, CGPoint.Empty)));
+                        var drop = new NSDraggingInfo(pasteboard, CGPoint.Empty);
+                        grid.DraggingEntered(drop);
+                        Assert.True(grid.PerformDragOperation(drop));
+                        // The drop ends the highlight.
+                        grid.Display();
+                        Assert.All(DocumentTests.Pixels(grid.DisplayedImage).Pixels, p => Assert.Equal(0, p.Alpha));
                     });
                 }
                 finally
