@@ -98,7 +98,7 @@ namespace VectorEditor.Core.Service
         }
 
         /// <summary>A text field of a global table, or the default.</summary>
-        public string ReadTableValue(string tableName, string key, string defaultValue) => GetTableValueOrDefault(tableName, key, defaultValue) ?? defaultValue;
+        public string ReadTableValue(string tableName, string key, string defaultValue) => GetTableValueOrDefault(tableName, key, defaultValue);
 
         /// <summary>
         /// Lua's io as the Scripting preferences allow it: none, or opening files for reading in

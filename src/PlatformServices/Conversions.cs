@@ -114,12 +114,12 @@ namespace VectorEditor.Mac.PlatformServices
         }
 
         /// <summary>
-        /// A new bitmap with default color info is filled by drawing the CGImage through a CG
-        /// context that writes straight into its pixels.
+        /// A new RGBA bitmap, the byte order the context's flags write, is filled by drawing the
+        /// CGImage through a CG context that writes straight into its pixels.
         /// </summary>
         public static SKBitmap CGImageToSKBitmap(CGImage cgImage)
         {
-            var bmp = new SKBitmap(new SKImageInfo((int)cgImage.Width, (int)cgImage.Height));
+            var bmp = new SKBitmap(new SKImageInfo((int)cgImage.Width, (int)cgImage.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
 
             using (var pixmap = bmp.PeekPixels())
             using (var cs = CGColorSpace.CreateDeviceRGB())

@@ -9,8 +9,8 @@ using UniformTypeIdentifiers;
 namespace VectorEditor.Mac.PlatformServices
 {
     /// <summary>
-    /// Wraps NSSavePanel for opening, saving and folder picking, plus modal NSAlert warnings. Every
-    /// method blocks until the user answers.
+    /// Wraps NSOpenPanel for opening and folder picking and NSSavePanel for saving, plus modal
+    /// NSAlert warnings. Every method blocks until the user answers.
     /// </summary>
     public partial class DialogOpener : IDialogOpener
     {
@@ -36,8 +36,7 @@ namespace VectorEditor.Mac.PlatformServices
             (string saveFilename, bool _) = RunNativeDialog((dialog) =>
             {
                 dialog.GetType().GetProperty("AllowedFileTypes").SetValue(dialog, allowedExtensions);
-                dialog.GetType().GetProperty("AllowedContentTypes").SetValue(dialog, allowedContentTypes.ToArray());
-            }, (dialog) => dialog.GetType().GetProperty("AllowedContentTypes").SetValue(dialog, allowedContentTypes.ToArray()), title, prompt, initialFileName: suggestedFileName);
+            }, (dialog) => dialog.GetType().GetProperty("AllowedContentTypes").SetValue(dialog, allowedContentTypes.ToArray()), title, prompt, initialFileName: suggestedFileName, save: true);
 
             if (string.IsNullOrEmpty(saveFilename))
             {
@@ -97,9 +96,8 @@ namespace VectorEditor.Mac.PlatformServices
         {
             NSAlert alert = new NSAlert();
 
-            // The paths are joined into the string before translation, so the whole message is
-            // looked up as a key.
-            alert.MessageText = TranslationServer.Translate("Missing linked images at paths:\n" + string.Join("\n", imagePaths));
+            // Only the fixed text is looked up as a key; the paths follow it untranslated.
+            alert.MessageText = TranslationServer.Translate("Missing linked images at paths:\n") + string.Join("\n", imagePaths);
             alert.InformativeText = TranslationServer.Translate("These paths could have been moved or deleted from their original location, causing this error. Continue closing document?");
             alert.AddButton(TranslationServer.Translate("Yes"));
             alert.AddButton(TranslationServer.Translate("No"));
@@ -113,11 +111,11 @@ namespace VectorEditor.Mac.PlatformServices
         /// <summary>
         /// Both option delegates set properties through reflection, so only the one suited to the
         /// OS version has to exist at runtime. Macs older than 12.0 get the extension list, newer
-        /// ones UTTypes.
+        /// ones UTTypes. A save shows a save panel, anything else an open panel.
         /// </summary>
-        private (string saveFilename, bool boolResult) RunNativeDialog(Action<NSSavePanel> optionsOS12, Action<NSSavePanel> optionsGreaterOS12, string title, string prompt, string initialDir = null, string initialFileName = null)
+        private (string saveFilename, bool boolResult) RunNativeDialog(Action<NSSavePanel> optionsOS12, Action<NSSavePanel> optionsGreaterOS12, string title, string prompt, string initialDir = null, string initialFileName = null, bool save = false)
         {
-            NSSavePanel dialog = NSSavePanel.SavePanel;
+            NSSavePanel dialog = save ? NSSavePanel.SavePanel : NSOpenPanel.OpenPanel;
 
             dialog.Title = title;
             dialog.Message = prompt;
@@ -144,11 +142,11 @@ namespace VectorEditor.Mac.PlatformServices
 
             nint result = dialog.RunModal();
 
-            // The panel's OK response is 1. Callers ignore this flag and rely on a null path
-            // instead.
+            // The panel's OK response is 1. The panel's URL can hold a path after a cancel too,
+            // so the path is null unless the user confirmed.
             bool boolResult = result == 1;
 
-            string saveFilename = dialog.Url?.Path;
+            string saveFilename = boolResult ? dialog.Url?.Path : null;
 
             return (saveFilename, boolResult);
         }

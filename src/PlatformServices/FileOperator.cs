@@ -27,10 +27,9 @@ namespace VectorEditor.Mac.PlatformServices
         {
             try
             {
-                MakeDirFilesWritable(path);
-
                 if (Directory.Exists(path))
                 {
+                    MakeDirFilesWritable(path);
                     Directory.Delete(path, true);
                 }
             }
@@ -48,9 +47,11 @@ namespace VectorEditor.Mac.PlatformServices
         {
             try
             {
-                // This runs before the existence check, so the destination's permission stat is
-                // made even when it does not exist yet.
-                MakeDirFilesWritable(destPath);
+                // Only a destination that already exists has permissions to set.
+                if (Directory.Exists(destPath))
+                {
+                    MakeDirFilesWritable(destPath);
+                }
 
                 if (!Directory.Exists(destPath))
                 {
@@ -151,8 +152,8 @@ namespace VectorEditor.Mac.PlatformServices
         }
 
         /// <summary>
-        /// Every entry under destination gets group and other write bits. They are removed again
-        /// only where the owner lacked write permission, and stat or chmod results are not checked.
+        /// Every entry under destination gets group and other write bits, and owner write where the
+        /// owner lacked it; stat or chmod results are not checked.
         /// </summary>
         private void MakeDirFilesWritable(string destination)
         {
@@ -165,7 +166,7 @@ namespace VectorEditor.Mac.PlatformServices
 
             if (!dirHasRequiredPermissions)
             {
-                Mono.Unix.Native.Syscall.chmod(destination, flags & ~Mono.Unix.FileAccessPermissions.GroupWrite & ~Mono.Unix.FileAccessPermissions.OtherWrite);
+                Mono.Unix.Native.Syscall.chmod(destination, flags | Mono.Unix.FileAccessPermissions.UserWrite | Mono.Unix.FileAccessPermissions.GroupWrite | Mono.Unix.FileAccessPermissions.OtherWrite);
             }
 
             foreach (var file in Directory.GetFiles(destination))
@@ -179,7 +180,7 @@ namespace VectorEditor.Mac.PlatformServices
 
                 if (!fileHasRequiredPermissions)
                 {
-                    Mono.Unix.Native.Syscall.chmod(file, fileFlags & ~Mono.Unix.FileAccessPermissions.GroupWrite & ~Mono.Unix.FileAccessPermissions.OtherWrite);
+                    Mono.Unix.Native.Syscall.chmod(file, fileFlags | Mono.Unix.FileAccessPermissions.UserWrite | Mono.Unix.FileAccessPermissions.GroupWrite | Mono.Unix.FileAccessPermissions.OtherWrite);
                 }
             }
 

@@ -89,13 +89,16 @@ namespace VectorEditor.Mac.PlatformServices
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.RedirectStandardError = true;
-            // The environment is cleared first, so the child sees only PATH and TEXMF, not the
-            // user's TeX variables.
+            // The environment is cleared first, so the child sees only PATH and the template's TeX
+            // variables, not the user's.
             p.StartInfo.EnvironmentVariables.Clear();
             p.StartInfo.EnvironmentVariables.Add("PATH", GetEnvironmentVariableCustomDir(GlobalServices.ApplicationInfo.LatexInstallationDir));
-            // All TeX settings are packed into one value under the name TEXMF, semicolons
-            // included, rather than set as separate variables.
-            p.StartInfo.EnvironmentVariables.Add("TEXMF", String.Format(environmentVariableTemplate, GlobalServices.ApplicationInfo.LatexInstallationDir));
+            // Each NAME=value of the template becomes a variable of its own.
+            foreach (var variable in String.Format(environmentVariableTemplate, GlobalServices.ApplicationInfo.LatexInstallationDir).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var nameAndValue = variable.Trim().Split(new[] { '=' }, 2);
+                p.StartInfo.EnvironmentVariables.Add(nameAndValue[0], nameAndValue[1]);
+            }
 
             return p;
         }
@@ -123,6 +126,8 @@ namespace VectorEditor.Mac.PlatformServices
 
         private void StartOutputtingProcess(Process p)
         {
+            // The previous run's process is let go here, since its handlers are replaced.
+            this.process?.Dispose();
             this.process = p;
 
             // Without this the Exited event never fires and no done, canceled or error handler
@@ -155,9 +160,10 @@ namespace VectorEditor.Mac.PlatformServices
                     {
                         doneHandler();
                     }
-                    else if (p.ExitCode == 9)
+                    else if (p.ExitCode == 9 || p.ExitCode == 128 + 9)
                     {
-                        // Exit code 9 is treated as cancellation.
+                        // Exit code 9, or the 128 + 9 of a process killed by SIGKILL, is treated
+                        // as cancellation.
                         canceledHandler();
                     }
                     else
@@ -193,9 +199,9 @@ namespace VectorEditor.Mac.PlatformServices
             {
                 Process p = new Process();
                 p.StartInfo.FileName = "kill";
-                // A negative id makes kill target the whole process group instead of a single pid,
-                // e.g. pid 4321 becomes "-4321".
-                p.StartInfo.Arguments = (-1 * process.Id).ToString();
+                // SIGKILL to the running process itself, e.g. "-9 4321"; the exit that follows
+                // is the cancellation.
+                p.StartInfo.Arguments = "-9 " + process.Id;
 
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.WorkingDirectory = "";

@@ -119,7 +119,7 @@ namespace VectorEditor.Mac.PlatformServices
             try
             {
                 LuaTable tbl = (LuaTable)luaState[tableName];
-                return (string)tbl[key];
+                return (string)tbl[key] ?? defaultValue;
             }
             catch (Exception)
             {

@@ -14,6 +14,8 @@ namespace VectorEditor.Mac.PlatformServices
             this.plugin = plugin;
             this.appVm = appVm;
 
+            // The state the constructor made is closed before the fresh one replaces it.
+            if (luaState != null) luaState.Close();
             luaState = new Lua();
             SetGlobalCallback(luaState);
             LoadCommonInterface(luaState);

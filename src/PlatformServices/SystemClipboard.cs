@@ -162,7 +162,8 @@ namespace VectorEditor.Mac.PlatformServices
             var size = new CGSize(cgImage.Width, cgImage.Height);
 
             NSImage image = new NSImage(cgImage, size);
-            // WriteObjects adds to the current contents and does not clear them first.
+            // WriteObjects adds to the current contents, so they are cleared first.
+            NSPasteboard.GeneralPasteboard.ClearContents();
             NSPasteboard.GeneralPasteboard.WriteObjects(new NSImage[] { image });
         }
 
@@ -172,6 +173,7 @@ namespace VectorEditor.Mac.PlatformServices
         /// <param name="text"></param>
         public void SetText(string text)
         {
+            NSPasteboard.GeneralPasteboard.ClearContents();
             NSPasteboard.GeneralPasteboard.WriteObjects(new NSString[] { new NSString(text) });
         }
 

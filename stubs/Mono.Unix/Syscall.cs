@@ -16,7 +16,7 @@ namespace Mono.Unix
     [Flags]
     public enum FileAccessPermissions : uint
     {
-        OtherWrite = 0x0002, GroupWrite = 0x0010,
+        OtherWrite = 0x0002, GroupWrite = 0x0010, UserWrite = 0x0080,
     }
 }
 

@@ -516,7 +516,11 @@ namespace AppKit
 		public string NameFieldStringValue { get; set; }
 		public string [] AllowedFileTypes { get; set; }
 		public UTType [] AllowedContentTypes { get; set; }
-		public NSUrl Url { get; private set; }
+		NSUrl chosen;
+
+		/// <summary>The chosen file; as in AppKit, the name field's file in the panel's folder until one is chosen.</summary>
+		public NSUrl Url => chosen ?? (string.IsNullOrEmpty (NameFieldStringValue) ? null
+			: NSUrl.FromFilename (Path.Combine (DirectoryUrl?.Path ?? Environment.CurrentDirectory, NameFieldStringValue)));
 
 		public nint RunModal ()
 		{
@@ -524,7 +528,7 @@ namespace AppKit
 			var line = Console.In.ReadLine ()?.Trim ();
 			if (string.IsNullOrEmpty (line))
 				return 0;
-			Url = NSUrl.FromFilename (line);
+			chosen = NSUrl.FromFilename (line);
 			return 1;
 		}
 	}

@@ -126,8 +126,9 @@ end
         {
             using (var app = new AppHost())
             {
-                var window = RunPlugin(app, "Slide", @"
-plugin = { name = 'Slide' }
+                // A plugin that gives no name goes by its folder's.
+                var window = RunPlugin(app, "stamp", @"
+plugin = { }
 function plugin.setupUI()
   addRow()
   local s = addSlider(0, 100, 25, function() end, 0, 0, 1)

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using SkiaSharp;
 using VectorEditor.Mac.PlatformServices;
 
 namespace VectorEditor.Tests
@@ -35,6 +36,9 @@ namespace VectorEditor.Tests
             files.RecursiveCopy(src, Path.Combine(root, "dest"));
             Assert.Equal("b", File.ReadAllText(Path.Combine(root, "dest", "sub", "b.txt")));
             Assert.Throws<System.ArgumentException>(() => files.RecursiveCopy(src, Path.Combine(root, "dest")));
+            Assert.True(files.TryRecursiveCopy(src, Path.Combine(root, "new", "dest"), out _));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(root, "new", "dest", "sub", "b.txt")));
+            Assert.True(files.TryRecursiveMurder(Path.Combine(root, "missing"), out _));
 
             var file = Path.Combine(root, "dest", "a.txt");
             File.SetUnixFileMode(file, UnixFileMode.UserRead);
@@ -61,7 +65,7 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
-        public void SystemClipboardHoldsText()
+        public void SystemClipboardHoldsWhatWasPutOnItLast()
         {
             var clipboard = new SystemClipboard();
 
@@ -70,6 +74,14 @@ namespace VectorEditor.Tests
             clipboard.SetText("AAAAA-BBBBB");
             Assert.True(clipboard.ContainsText());
             Assert.Equal("AAAAA-BBBBB", clipboard.GetText());
+            clipboard.SetText("CCCCC-DDDDD");
+            Assert.Equal("CCCCC-DDDDD", clipboard.GetText());
+
+            var red = new SKBitmap(2, 2, SKColorType.Rgba8888, SKAlphaType.Premul);
+            red.Erase(SKColors.Red);
+            clipboard.SetBitmap(red);
+            Assert.False(clipboard.ContainsText());
+            Assert.Equal(SKColors.Red, clipboard.GetBitmap().GetPixel(1, 1));
         }
     }
 }
