@@ -48,7 +48,7 @@ namespace VectorEditor.Mac.ViewControllers
             base.ViewDidAppear();
 
             // Discarding the task is acceptable here because StartUpdateCheckAsync catches
-            // failures of the check itself.
+            // failures and cancellation of the check itself.
             _ = StartUpdateCheckAsync();
         }
 
@@ -76,6 +76,11 @@ namespace VectorEditor.Mac.ViewControllers
             try
             {
                 updateAvailable = await viewModel.IsUpdateAvailableAsync();
+            }
+            catch (OperationCanceledException)
+            {
+                // Cancelling closed the window, which stays closed.
+                return;
             }
             catch
             {

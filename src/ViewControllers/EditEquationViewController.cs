@@ -54,6 +54,7 @@ namespace VectorEditor.Mac.ViewControllers {
 
             // If the view disappears without having appeared, the manager is still null here.
             this.dataBindingManager.Dispose();
+            this.equationTextField.Changed -= this.EquationTextField_Changed;
         }
 
         [Export("cancelOperation:")]
@@ -63,20 +64,23 @@ namespace VectorEditor.Mac.ViewControllers {
         }
 
         /// <summary>
-        /// The Changed handler pushes each keystroke to the tool; a new handler is added on every
-        /// appearance without the old one being removed.
+        /// The Changed handler pushes each keystroke to the tool; it is added on every appearance
+        /// and removed when the view disappears.
         /// </summary>
         private void InitBindings()
         {
             this.dataBindingManager = new DataBindingManager();
 
             this.dataBindingManager.Bind(this.Drawing.ToolManager, "EquationToolText", equationTextField, "StringValue", DataBindingMode.TwoWay);
-            this.equationTextField.Changed += (sender, e) => {
-                this.Drawing.ToolManager.EquationToolText = this.equationTextField.StringValue;
-            };
+            this.equationTextField.Changed += this.EquationTextField_Changed;
 
             // Sets the field directly so it shows the current text even before the binding fires.
             this.equationTextField.StringValue = this.Drawing.ToolManager.EquationToolText;
+        }
+
+        private void EquationTextField_Changed(object sender, EventArgs e)
+        {
+            this.Drawing.ToolManager.EquationToolText = this.equationTextField.StringValue;
         }
 
         #region Actions

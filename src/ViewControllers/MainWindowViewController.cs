@@ -447,7 +447,8 @@ namespace VectorEditor.Mac.ViewControllers
         /// <summary>
         /// The window is clamped to the main screen's visible frame with a 10-point margin. For
         /// example, a window 900 high on a screen with a visible height of 800 becomes 780 high
-        /// with its origin Y at 10. An axis that already fits keeps its size and origin.
+        /// with its origin Y 10 above the visible frame's. An axis that already fits keeps its
+        /// size and origin.
         /// </summary>
         private void ResizeWindowForScreenResolution()
         {
@@ -458,12 +459,12 @@ namespace VectorEditor.Mac.ViewControllers
             if(windowFrame.Height > screenFrame.Height)
             {
                 windowFrame.Height = screenFrame.Height - 20;
-                windowOrigin.Y = 10;
+                windowOrigin.Y = screenFrame.Y + 10;
             }
             if(windowFrame.Width > screenFrame.Width)
             {
                 windowFrame.Width = screenFrame.Width - 20;
-                windowOrigin.X = 10;
+                windowOrigin.X = screenFrame.X + 10;
             }
             windowFrame.Location = windowOrigin;
             View.Window.SetFrame(windowFrame, true, false);

@@ -28,16 +28,17 @@ namespace VectorEditor.Mac.ViewControllers {
         public DrawingViewModel Drawing {
             get { return this.drawing; }
             // Old bindings must be removed before the field changes, because the cleanup actions
-            // captured the old drawing's objects.
+            // captured the old drawing's objects. There are none until they were made.
             set {
-                if (this.drawing != null) {
+                if (this.drawing != null && this.bindingsHaveBeenInitialized) {
                     this.RemoveDrawingBindings();
                 }
 
                 this.drawing = value;
 
-                // Before the view loads, the outlets are null; ViewDidLoad binds later instead.
-                if (this.ViewLoaded) {
+                // Before the view loads, the outlets are null; ViewDidLoad binds later instead. A
+                // null drawing has nothing to bind.
+                if (this.ViewLoaded && this.drawing != null) {
                     this.InitBindings();
                     this.ForceBindingUpdates();
                 }

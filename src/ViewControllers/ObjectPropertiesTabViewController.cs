@@ -46,8 +46,9 @@ namespace VectorEditor.Mac.ViewControllers
                 this.drawing = value;
 
                 // Binding waits for ViewDidLoad when the view is not loaded yet, since the tab
-                // items and converter entries do not exist before then.
-                if (this.ViewLoaded)
+                // items and converter entries do not exist before then. A null drawing has
+                // nothing to bind.
+                if (this.ViewLoaded && this.drawing != null)
                 {
                     this.InitBindings();
                     this.ForceBindingUpdates();

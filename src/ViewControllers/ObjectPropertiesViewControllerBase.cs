@@ -43,8 +43,9 @@ namespace VectorEditor.Mac.ViewControllers
 
                 this.drawing = value;
 
-                // Before the view loads the outlets are null, so binding waits for ViewDidLoad.
-                if (this.ViewLoaded)
+                // Before the view loads the outlets are null, so binding waits for ViewDidLoad. A
+                // null drawing has nothing to bind.
+                if (this.ViewLoaded && this.drawing != null)
                 {
                     this.InitBindings();
                     this.ForceBindingUpdates();

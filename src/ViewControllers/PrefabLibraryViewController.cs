@@ -38,12 +38,16 @@ namespace VectorEditor.Mac.ViewControllers
             get { return viewModel; }
             set
             {
+                // The handler moves from an earlier view model to this one, so it is never added
+                // twice.
+                if (viewModel != null)
+                {
+                    viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                }
                 viewModel = value;
-                // The handler is added on every assignment and never removed from an earlier view
-                // model, so assign this only once.
                 viewModel.PropertyChanged += ViewModel_PropertyChanged;
 
-                if (ViewLoaded)
+                if (ViewLoaded && !bindingsHaveBeenInitialized)
                 {
                     InitializeBindings();
                     ForceBindingUpdates();
@@ -244,11 +248,11 @@ namespace VectorEditor.Mac.ViewControllers
         /// </summary>
         void HandleCategoryChange()
         {
-            if (viewModel.SelectedCategory != null)
+            // At this point SelectedCategory is already the new value, so the handler is taken off
+            // every category, the old one among them.
+            foreach (var category in viewModel.PrefabsByCategory)
             {
-                // At this point SelectedCategory is already the new value, so this removes a
-                // handler from the new category, not the old one.
-                viewModel.SelectedCategory.PropertyChanged -= SelectedCategory_PropertyChanged;
+                category.PropertyChanged -= SelectedCategory_PropertyChanged;
             }
             RemoveCategoryBindings();
             InitCategoryBindings();
@@ -432,9 +436,8 @@ namespace VectorEditor.Mac.ViewControllers
         [Action("deletePrefabButtonClick:")]
         void deletePrefabButtonClick(NSButton sender)
         {
-            // Throws if no category is selected, since SelectedCategory is used here without a
-            // null check.
-            if (viewModel.SelectedCategory.SelectedPrefab != null)
+            // With no category selected there is nothing to delete.
+            if (viewModel.SelectedCategory?.SelectedPrefab != null)
             {
                 viewModel.DeletePrefab(viewModel.SelectedCategory.SelectedPrefab);
             }

@@ -87,6 +87,7 @@ namespace VectorEditor.Mac.ViewControllers
         {
             this.cleanupBindings?.Invoke();
             this.dataBindingManager.Dispose();
+            this.dataBindingManager = new DataBindingManager();
 
             this.cleanupBindings = null;
             this.bindingsHaveBeenInitialized = false;

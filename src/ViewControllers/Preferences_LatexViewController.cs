@@ -120,6 +120,7 @@ namespace VectorEditor.Mac.ViewControllers
         {
             cleanupBindings?.Invoke();
             dataBindingManager.Dispose();
+            dataBindingManager = new DataBindingManager();
 
             cleanupBindings = null;
             bindingsHaveBeenInitialized = false;

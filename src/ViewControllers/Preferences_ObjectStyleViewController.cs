@@ -127,8 +127,9 @@ namespace VectorEditor.Mac.ViewControllers
         {
             cleanupBindings?.Invoke();
             // The manager is disposed after its bindings are removed, so it is not reused for a
-            // later model.
+            // later model; a fresh one takes the next model's bindings.
             dataBindingManager.Dispose();
+            dataBindingManager = new DataBindingManager();
 
             cleanupBindings = null;
             bindingsHaveBeenInitialized = false;

@@ -93,9 +93,10 @@ namespace VectorEditor.Mac.ViewControllers
         private void RemoveBindings(PreferencesWindowViewModel vm)
         {
             this.cleanupBindings?.Invoke();
-            // Disposes the manager after the individual removals; the same manager instance is
-            // reused by the next InitBindings.
+            // Disposes the manager after the individual removals; a fresh one takes the next
+            // InitBindings.
             this.dataBindingManager.Dispose();
+            this.dataBindingManager = new DataBindingManager();
 
             this.cleanupBindings = null;
             this.bindingsHaveBeenInitialized = false;

@@ -111,6 +111,7 @@ namespace VectorEditor.Mac.ViewControllers
         {
             cleanupBindings?.Invoke();
             dataBindingManager.Dispose();
+            dataBindingManager = new DataBindingManager();
 
             cleanupBindings = null;
             bindingsHaveBeenInitialized = false;
@@ -118,8 +119,9 @@ namespace VectorEditor.Mac.ViewControllers
 
         void ForceBindingUpdates()
         {
-            // Only the day count is re-raised; the checkbox and container bindings are not
-            // refreshed here.
+            // The automatic-check flag refreshes the checkbox and container, the day count its
+            // field and stepper.
+            viewModel.AutoUpdatesEnabled = viewModel.AutoUpdatesEnabled;
             viewModel.DaysBetweenAutoUpdateCheck = viewModel.DaysBetweenAutoUpdateCheck;
         }
 

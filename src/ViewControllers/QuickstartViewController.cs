@@ -63,16 +63,16 @@ namespace VectorEditor.Mac.ViewControllers {
             if (windowFrame.Height > visibleScreenBounds.Height)
             {
                 // Leaves a 10-point margin. For example, a 740-high visible area gives a 720-high
-                // window placed at y = 10.
+                // window placed 10 above the visible area's bottom.
                 windowFrame.Height = visibleScreenBounds.Height - 20;
-                location.Y = 10;
+                location.Y = visibleScreenBounds.Y + 10;
             }
 
             //Compensate on width
             if (windowFrame.Width > visibleScreenBounds.Width)
             {
                 windowFrame.Width = visibleScreenBounds.Width - 20;
-                location.X = 10;
+                location.X = visibleScreenBounds.X + 10;
             }
 
             //Update the location

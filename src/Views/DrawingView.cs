@@ -71,6 +71,10 @@ namespace VectorEditor.Mac.Views {
             // dimensions are set here as well as in the ViewModel setter.
             SetCameraVisualDimensions();
 
+            // A move to another window replaces the recognizer, so a pinch zooms once.
+            if (zoomGestureRecognizer != null) {
+                RemoveGestureRecognizer(zoomGestureRecognizer);
+            }
             zoomGestureRecognizer = new NSMagnificationGestureRecognizer(obj => {
                 if (obj.State == NSGestureRecognizerState.Changed) {
                     var loc = obj.LocationInView(this);
@@ -198,7 +202,7 @@ namespace VectorEditor.Mac.Views {
             var flags = theEvent.AssociatedEventsMask;
             // Only a right-button press or drag opens the tool path; if the view model handles the
             // release, no context menu is shown.
-            if (flags.HasFlag(NSEventMask.RightMouseDown | NSEventMask.RightMouseDragged)) {
+            if ((flags & (NSEventMask.RightMouseDown | NSEventMask.RightMouseDragged)) != 0) {
                 if (!MouseUpHelper(theEvent.LocationInWindow, MouseButton.Right))
                     return base.MenuForEvent(theEvent);
                 else

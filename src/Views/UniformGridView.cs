@@ -151,8 +151,9 @@ namespace VectorEditor.Mac.Views {
                     if (v is NSStackView) {
                         var verticalCenter = stackviewConstraints[v as NSStackView];
                         // The stored constraint is activated here, not at creation, so it applies
-                        // only once the view has a laid-out frame.
-                        verticalCenter.Constant = r.Left;
+                        // only once the view has a laid-out frame. Its offset from the row's
+                        // centre is the frame's.
+                        verticalCenter.Constant = r.MidY - rowView.Frame.Height / 2;
                         verticalCenter.Active = true;
                     }
                 }

@@ -109,6 +109,7 @@ namespace AppKit
 		public void RemoveTrackingArea (NSTrackingArea area) { trackingAreas.Remove (area); }
 		public NSTrackingArea [] TrackingAreas () { return trackingAreas.ToArray (); }
 		public void AddGestureRecognizer (NSGestureRecognizer recognizer) { GestureRecognizers = GestureRecognizers.Append (recognizer).ToArray (); }
+		public void RemoveGestureRecognizer (NSGestureRecognizer recognizer) { GestureRecognizers = GestureRecognizers.Where (r => r != recognizer).ToArray (); }
 
 		public virtual NSDragOperation DraggingEntered (NSDraggingInfo sender) { return NSDragOperation.None; }
 		public virtual NSDragOperation DraggingUpdated (NSDraggingInfo sender) { return NSDragOperation.None; }

@@ -306,6 +306,27 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
+        public void ARightClickThatAToolTakesOpensNoContextMenu()
+        {
+            using (var app = new AppHost())
+            {
+                var (idle, drawing) = app.Run(() =>
+                {
+                    var canvas = Find<DrawingView>(app.Editor.View);
+                    app.Editor.ViewModel.ActiveDrawing.ToolManager.ActiveToolType = Core.Drawing.Tools.ToolType.Polyline;
+                    var click = new NSEvent { LocationInWindow = new CoreGraphics.CGPoint(canvas.Frame.X + 100, canvas.Frame.Y + 100), AssociatedEventsMask = NSEventMask.RightMouseDown };
+                    var menu = canvas.MenuForEvent(click);
+                    canvas.MouseDown(click);
+                    canvas.MouseUp(click);
+                    return (menu, canvas.MenuForEvent(click));
+                });
+                Assert.NotNull(idle);
+                // The line being drawn takes the right-click.
+                Assert.Null(drawing);
+            }
+        }
+
+        [Fact]
         public void AMalformedFileIsRefusedWithAReadError()
         {
             var file = Path.Combine(TempDir(), "broken.vex");

@@ -104,6 +104,21 @@ namespace VectorEditor.Tests
         }
 
         [Fact]
+        public void DeleteInAnEmptyLibraryDoesNothing()
+        {
+            var data = DocumentTests.TempDir();
+            Directory.CreateDirectory(Path.Combine(data, "prefabs"));
+            using (var app = new AppHost())
+            {
+                app.Run(() => GlobalServices.ApplicationInfo.DataDir = data);
+                app.Menu("ShowPrefabLibrary:");
+                var library = app.Run(() => AppHost.App.Windows.Select(w => w.ContentViewController).OfType<PrefabLibraryViewController>().Single());
+                app.Run(() => AppHost.App.SendAction(new ObjCRuntime.Selector("deletePrefabButtonClick:"), library, null));
+                Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(data, "prefabs")));
+            }
+        }
+
+        [Fact]
         public void APrefabDroppedOnTheCanvasLandsAtTheDropPoint()
         {
             var (app, library, _) = Open();

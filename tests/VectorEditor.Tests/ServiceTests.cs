@@ -65,6 +65,15 @@ namespace VectorEditor.Tests
                     width.StringValue = "7";
                     width.TextDidEndEditing(null);
                 });
+                // The Updates tab shows the settings' automatic checks.
+                var updates = app.Run(() =>
+                {
+                    var tabs = (NSTabViewController)Window<EditPreferencesViewController>();
+                    var item = tabs.TabViewItems.Single(i => i.ViewController is Preferences_UpdatesViewController);
+                    tabs.TabView.Select(item);
+                    return item.ViewController;
+                });
+                Assert.Equal(NSCellStateValue.On, app.Run(() => SelectionTests.Outlet<NSButton>(updates, "automaticallyCheckCheckbox").State));
                 app.Menu("terminate:");
             }
             try
@@ -190,11 +199,22 @@ namespace VectorEditor.Tests
             using (var service = new Service())
             using (var app = new AppHost())
             {
+                // A check cancelled while the service has not answered closes the window for good.
+                var silent = new TcpListener(IPAddress.Loopback, 0);
+                silent.Start();
+                GlobalServices.Settings.WebApiBaseUrl = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/";
+                app.Menu("CheckForUpdates:");
+                var check = app.Run(() => Window<CheckForUpdatesViewController>());
+                Send(app, "cancelCheckButtonClick:", check);
+                Thread.Sleep(1000);
+                Assert.Null(app.Run(() => Window<CheckForUpdatesViewController>()));
+                silent.Stop();
+
                 service.Use();
                 app.Run(() => GlobalServices.ApplicationInfo.DataDir = DocumentTests.TempDir());
                 File.WriteAllText(Path.Combine(service.Updates, "Evbevel-1.0.0.zip"), "current");
                 app.Menu("CheckForUpdates:");
-                var check = app.Run(() => Window<CheckForUpdatesViewController>());
+                check = app.Run(() => Window<CheckForUpdatesViewController>());
                 var tabs = SelectionTests.Outlet<NSTabView>(check, "mainTabView");
                 Assert.True(Eventually(() => app.Run(() => tabs.Selected.Label) == "None"));
                 Send(app, "noUpdatesCloseButtonClick:", check);
