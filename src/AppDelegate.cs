@@ -585,7 +585,6 @@ namespace VectorEditor.Mac
             {
                 NSStoryboard storyboard = NSStoryboard.FromName("Main", null);
                 pluginManagerWindowController = (NSWindowController)storyboard.InstantiateControllerWithIdentifier(PluginManagerWindowControllerIdentifier);
-                var pcv = (PluginManagerViewController)pluginManagerWindowController.ContentViewController;
                 pluginManagerWindowController.Window.Level = NSWindowLevel.Floating;
                 pluginManagerWindowController.ShowWindow(this);
                 // Clearing the field on close lets the next request build a fresh window.

@@ -102,8 +102,8 @@ namespace VectorEditor.Mac
 
         public override void MakeWindowControllers()
         {
-            var vc = AppKit.NSStoryboard.FromName ("Main", null).InstantiateControllerWithIdentifier ("MainWindowController") as ViewControllers.MainWindowController;
-            var drawingViewController = vc.ContentViewController as ViewControllers.MainWindowViewController;
+            var windowController = AppKit.NSStoryboard.FromName ("Main", null).InstantiateControllerWithIdentifier ("MainWindowController") as ViewControllers.MainWindowController;
+            var drawingViewController = windowController.ContentViewController as ViewControllers.MainWindowViewController;
 
             // A document read from a file already has a view model, which is pushed into the new
             // window. A new untitled document takes the drawing that the freshly created view
@@ -114,7 +114,7 @@ namespace VectorEditor.Mac
             else {
                 drawingViewController.ReplaceDrawing (viewModel);
             }
-            AddWindowController (vc);
+            AddWindowController (windowController);
         }
 
         public override void Close()

@@ -162,11 +162,11 @@ namespace VectorEditor.Mac
 
 		private void DecreaseCurrentLineIndent() {
 			NSRange selectedLines = ((NSString)TextStorage.MutableString).LineRangeForRange (SelectedRange);
-			NSRange tempRange = new NSRange (selectedLines.Location, tabEquivalent.Length);
+			NSRange indentRange = new NSRange (selectedLines.Location, tabEquivalent.Length);
 			// Only removes text when the line really starts with two spaces. A single space or a
 			// tab is left alone.
-			if (tempRange.Location >= 0 && tempRange.Location + tempRange.Length <= TextStorage.Length && TextStorage.Substring (tempRange.Location, tempRange.Length).Value == tabEquivalent) {
-				TextStorage.Replace (tempRange, "");
+			if (indentRange.Location >= 0 && indentRange.Location + indentRange.Length <= TextStorage.Length && TextStorage.Substring (indentRange.Location, indentRange.Length).Value == tabEquivalent) {
+				TextStorage.Replace (indentRange, "");
 				DidChangeText();
 			}
 		}

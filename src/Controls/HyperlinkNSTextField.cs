@@ -24,18 +24,18 @@ namespace VectorEditor.Mac.Controls
 		public override void AwakeFromNib() {
 			base.AwakeFromNib();
 
-			NSMutableAttributedString tempAttrString = new NSMutableAttributedString (this.AttributedStringValue);
-			NSRange tempRange = new NSRange (0, (tempAttrString as NSAttributedString).Value.Length);
-			url = new NSUrl ((tempAttrString as NSAttributedString).Value);
+			NSMutableAttributedString linkString = new NSMutableAttributedString (this.AttributedStringValue);
+			NSRange wholeRange = new NSRange (0, linkString.Value.Length);
+			url = new NSUrl (linkString.Value);
 
-			tempAttrString.BeginEditing();
+			linkString.BeginEditing();
 
-			tempAttrString.AddAttribute (NSStringAttributeKey.Link, (NSString)url.AbsoluteString, tempRange);
-			tempAttrString.AddAttribute (NSStringAttributeKey.ForegroundColor, NSColor.Blue, tempRange);
-			tempAttrString.AddAttribute (NSStringAttributeKey.UnderlineStyle, new NSNumber (1), tempRange);
+			linkString.AddAttribute (NSStringAttributeKey.Link, (NSString)url.AbsoluteString, wholeRange);
+			linkString.AddAttribute (NSStringAttributeKey.ForegroundColor, NSColor.Blue, wholeRange);
+			linkString.AddAttribute (NSStringAttributeKey.UnderlineStyle, new NSNumber (1), wholeRange);
 
-			tempAttrString.EndEditing();
-			AttributedStringValue = tempAttrString;
+			linkString.EndEditing();
+			AttributedStringValue = linkString;
 			// The tracking area is built once, from the bounds at nib load.
 			AddTrackingArea (GetTrackingArea());
 		}

@@ -99,11 +99,11 @@ namespace VectorEditor.Mac.Controls
             if (drawing != null)
             {
                 var c = drawing.Camera;
-                float macScale = (float)Window.BackingScaleFactor;
+                float pixelScaleX = (float)Window.BackingScaleFactor;
                 float pixelScaleY = (float)Window.BackingScaleFactor;
                 c.ScreenWidth = (float)Bounds.Size.Width;
                 c.ScreenHeight = (float)Bounds.Size.Height;
-                c.ScreenPixelWidth = (int)(c.ScreenWidth * macScale);
+                c.ScreenPixelWidth = (int)(c.ScreenWidth * pixelScaleX);
                 c.ScreenPixelHeight = (int)(c.ScreenHeight * pixelScaleY);
             }
         }

@@ -433,10 +433,7 @@ namespace VectorEditor.Mac.DataBinding
 
 					// The reflection setter writes only when the value differs, so setting an
 					// equal value raises no change notification that could start another round.
-					bool tmp1 = v == null && oldVal != null;
-					bool tmp2 = v != null && oldVal == null;
-					bool tmp3 = oldVal == null || oldVal.Equals (v);
-					if (tmp1 || tmp2 || !tmp3)
+					if (!object.Equals (oldVal, v))
 						prop.SetValue (o, v);
 
 				};

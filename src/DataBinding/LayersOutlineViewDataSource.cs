@@ -105,16 +105,15 @@ namespace VectorEditor.Mac.DataBinding
 		public override NSView GetView(NSOutlineView outlineView, NSTableColumn tableColumn, NSObject item)
 		{
 			var layer = (LayerViewModelNativeWrapper)item;
-			var cellIdentifier = CellIdentifier;
 
 			// Reuses a cell by identifier; a new one is created only if none is available.
-			var view = (LayerListTableCellView)outlineView.MakeView(cellIdentifier, this);
+			var view = (LayerListTableCellView)outlineView.MakeView(CellIdentifier, this);
 
 			//Has not been defined yet
 			if (view == null)
 			{
 				view = new LayerListTableCellView();
-				view.Identifier = cellIdentifier;
+				view.Identifier = CellIdentifier;
 			}
 
 			//Set layer name

@@ -116,10 +116,10 @@ namespace VectorEditor.Mac.DataBinding {
             }
             
             var dashStyle = DashStyleFactory.Create(dashType);
-            var dashStrings = new NSImage(imageSize);
+            var dashImage = new NSImage(imageSize);
             // Drawing goes into the image only between LockFocus and UnlockFocus. Stroking after
             // UnlockFocus would draw into whatever context is current.
-            dashStrings.LockFocus();
+            dashImage.LockFocus();
             var line = new NSBezierPath();
             line.MoveTo(lineStart);
             line.LineTo(lineEnd);
@@ -135,8 +135,8 @@ namespace VectorEditor.Mac.DataBinding {
                 line.SetLineDash(intervals, (nfloat)dashStyle.Offset);
             }
             line.Stroke();
-            dashStrings.UnlockFocus();
-            return dashStrings;
+            dashImage.UnlockFocus();
+            return dashImage;
         }
 
         public object ConvertBack(object arg) {
