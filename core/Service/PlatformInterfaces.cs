@@ -118,7 +118,7 @@ namespace VectorEditor.Core.Service
         /// <summary>
         /// The extension picks the format; null when it is none of svg, pdf, png or jpg.
         /// </summary>
-        public static (string saveFilename, EvbevelFileFormat format)? GetLResultFromFileName(string fileName)
+        public static (string saveFilename, EvbevelFileFormat format)? GetSaveResultFromFileName(string fileName)
         {
             if (string.IsNullOrEmpty(fileName))
             {

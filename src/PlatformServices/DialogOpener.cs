@@ -45,7 +45,7 @@ namespace VectorEditor.Mac.PlatformServices
             }
 
             // Maps the chosen file name to its path and format; the extension picks the format.
-            callback(AbstractDialogOpener.GetLResultFromFileName(saveFilename));
+            callback(AbstractDialogOpener.GetSaveResultFromFileName(saveFilename));
         }
 
         public void ShowFolderPicker(string title, string prompt, Action<string> callback)
@@ -113,7 +113,7 @@ namespace VectorEditor.Mac.PlatformServices
         /// OS version has to exist at runtime. Macs older than 12.0 get the extension list, newer
         /// ones UTTypes. A save shows a save panel, anything else an open panel.
         /// </summary>
-        private (string saveFilename, bool boolResult) RunNativeDialog(Action<NSSavePanel> optionsOS12, Action<NSSavePanel> optionsGreaterOS12, string title, string prompt, string initialDir = null, string initialFileName = null, bool save = false)
+        private (string saveFilename, bool confirmed) RunNativeDialog(Action<NSSavePanel> optionsBeforeOS12, Action<NSSavePanel> optionsFromOS12, string title, string prompt, string initialDir = null, string initialFileName = null, bool save = false)
         {
             NSSavePanel dialog = save ? NSSavePanel.SavePanel : NSOpenPanel.OpenPanel;
 
@@ -122,11 +122,11 @@ namespace VectorEditor.Mac.PlatformServices
 
             if (!PlatformHelper.IsMinimumOSVersion(12, 0))
             {
-                optionsOS12(dialog);
+                optionsBeforeOS12(dialog);
             }
             else
             {
-                optionsGreaterOS12(dialog);
+                optionsFromOS12(dialog);
             }
 
             dialog.ShowsTagField = false;
@@ -144,11 +144,11 @@ namespace VectorEditor.Mac.PlatformServices
 
             // The panel's OK response is 1. The panel's URL can hold a path after a cancel too,
             // so the path is null unless the user confirmed.
-            bool boolResult = result == 1;
+            bool confirmed = result == 1;
 
-            string saveFilename = boolResult ? dialog.Url?.Path : null;
+            string saveFilename = confirmed ? dialog.Url?.Path : null;
 
-            return (saveFilename, boolResult);
+            return (saveFilename, confirmed);
         }
     }
 }

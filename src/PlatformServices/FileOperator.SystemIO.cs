@@ -104,9 +104,9 @@ namespace VectorEditor.Mac.PlatformServices
                 }
                 catch { }
 
-                foreach (var subDir in Directory.EnumerateFiles(dir))
+                foreach (var file in Directory.EnumerateFiles(dir))
                 {
-                    yield return subDir;
+                    yield return file;
                 }
             }
 
@@ -143,17 +143,17 @@ namespace VectorEditor.Mac.PlatformServices
         public void RemoveFileAttribute(string path, Core.Service.FileAttributes attribute)
         {
             FileAttributes attributes = File.GetAttributes(path);
-            FileAttributes newAttribitues;
+            FileAttributes newAttributes;
             switch (attribute)
             {
                 case Core.Service.FileAttributes.Hidden:
-                    newAttribitues = attributes & ~FileAttributes.Hidden;
+                    newAttributes = attributes & ~FileAttributes.Hidden;
                     break;
 
                 default:
                     throw new ArgumentException(String.Format("Unknown file attribute {0}", attribute));
             }
-            File.SetAttributes(path, newAttribitues);
+            File.SetAttributes(path, newAttributes);
         }
 
         public void SetFileAttribute(string path, Core.Service.FileAttributes attribute)
@@ -194,8 +194,8 @@ namespace VectorEditor.Mac.PlatformServices
 
                 foreach (var file in EnumerateFiles(dir, false))
                 {
-                    var srcFilePath = Path.Combine(destDirPath, Path.GetFileName(file));
-                    File.Copy(file, srcFilePath);
+                    var destFilePath = Path.Combine(destDirPath, Path.GetFileName(file));
+                    File.Copy(file, destFilePath);
                 }
             }
 

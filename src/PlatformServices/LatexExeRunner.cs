@@ -92,7 +92,7 @@ namespace VectorEditor.Mac.PlatformServices
             // The environment is cleared first, so the child sees only PATH and the template's TeX
             // variables, not the user's.
             p.StartInfo.EnvironmentVariables.Clear();
-            p.StartInfo.EnvironmentVariables.Add("PATH", GetEnvironmentVariableCustomDir(GlobalServices.ApplicationInfo.LatexInstallationDir));
+            p.StartInfo.EnvironmentVariables.Add("PATH", GetPathVariableWithDir(GlobalServices.ApplicationInfo.LatexInstallationDir));
             // Each NAME=value of the template becomes a variable of its own.
             foreach (var variable in String.Format(environmentVariableTemplate, GlobalServices.ApplicationInfo.LatexInstallationDir).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -119,7 +119,7 @@ namespace VectorEditor.Mac.PlatformServices
             p.StartInfo.EnvironmentVariables.Clear();
             // With no extra directories this is just the parent PATH, which keeps unzip findable
             // after the environment is cleared.
-            p.StartInfo.EnvironmentVariables.Add("PATH", GetEnvironmentVariable());
+            p.StartInfo.EnvironmentVariables.Add("PATH", GetPathVariable());
 
             return p;
         }
@@ -216,7 +216,7 @@ namespace VectorEditor.Mac.PlatformServices
         /// <summary>
         /// Extra directories go ahead of the inherited PATH, so their executables take precedence.
         /// </summary>
-        private string GetEnvironmentVariable(params string[] additionalPaths)
+        private string GetPathVariable(params string[] additionalPaths)
         {
             var paths = new List<string>();
 
@@ -225,14 +225,14 @@ namespace VectorEditor.Mac.PlatformServices
             return String.Join(Path.PathSeparator.ToString(), paths.ToArray());
         }
 
-        private string GetEnvironmentVariableCustomDir(string customDir)
+        private string GetPathVariableWithDir(string customDir)
         {
             var currentPath = Environment.GetEnvironmentVariable("PATH");
             // This is a substring test, so a PATH holding a longer path that contains customDir
             // counts as already present.
             if (!currentPath.Contains(customDir))
             {
-                return GetEnvironmentVariable(customDir);
+                return GetPathVariable(customDir);
             }
 
             return currentPath;

@@ -55,7 +55,7 @@ namespace VectorEditor.Mac.PlatformServices
             object[] returnValues = func?.Call();
             if (returnValues != null && returnValues.Length > 0)
             {
-                return returnValues[0] as object;
+                return returnValues[0];
             }
             return null;
         }

@@ -43,7 +43,7 @@ namespace VectorEditor.Mac.PlatformServices
             RenderActiveDrawingCallback?.Invoke();
         }
 
-        public void PlasteObjects(DrawingViewModel drawing, SelectionManagerClipboard clipboard)
+        public void PasteObjects(DrawingViewModel drawing, SelectionManagerClipboard clipboard)
         {
 
         }
