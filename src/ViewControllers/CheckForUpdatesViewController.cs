@@ -145,10 +145,10 @@ namespace VectorEditor.Mac.ViewControllers
                 DataBindingMode.OneWay, null);
             cleanupOnClose += () => dataBindingManager.RemoveBinding(dlProgressBarCurr_binding);
 
-            var dlProgressTest_binding = dataBindingManager.Bind(viewModel, nameof(viewModel.ProgressBarText),
+            var dlProgressText_binding = dataBindingManager.Bind(viewModel, nameof(viewModel.ProgressBarText),
                 downloadingProgressLabel, nameof(downloadingProgressLabel.StringValue),
                 DataBindingMode.OneWay, null);
-            cleanupOnClose += () => dataBindingManager.RemoveBinding(dlProgressTest_binding);
+            cleanupOnClose += () => dataBindingManager.RemoveBinding(dlProgressText_binding);
         }
 
         /// <summary>

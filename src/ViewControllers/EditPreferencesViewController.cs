@@ -53,9 +53,9 @@ namespace VectorEditor.Mac.ViewControllers
 		void SetTabViewItemViewModel(NSTabViewItem item)
 		{
 			// Tabs whose controller does not implement IPrefsWindowTabItem are left untouched.
-			var vc_IPrefsWindowTabItem = item.ViewController as IPrefsWindowTabItem;
-			if (vc_IPrefsWindowTabItem != null) {
-				vc_IPrefsWindowTabItem.ViewModel = viewModel;
+			var prefsTabItem = item.ViewController as IPrefsWindowTabItem;
+			if (prefsTabItem != null) {
+				prefsTabItem.ViewModel = viewModel;
 			}
 		}
 	}

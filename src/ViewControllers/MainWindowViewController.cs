@@ -166,7 +166,6 @@ namespace VectorEditor.Mac.ViewControllers
         {
             var storyboard = NSStoryboard.FromName(MainStoryboardName, null);
             var windowController = (NSWindowController)storyboard.InstantiateControllerWithIdentifier(AboutWindowControllerIdentifier);
-            var viewController = (AboutWindowViewController)windowController.ContentViewController;
             View.Window.AddChildWindow(windowController.Window, NSWindowOrderingMode.Above);
             windowController.ShowWindow(this);
         }
@@ -178,7 +177,6 @@ namespace VectorEditor.Mac.ViewControllers
         {
             var storyboard = NSStoryboard.FromName(MainStoryboardName, null);
             var windowController = (NSWindowController)storyboard.InstantiateControllerWithIdentifier(EulaWindowControllerIdentifier);
-            var viewController = (EulaViewController)windowController.ContentViewController;
             View.Window.BeginSheet(windowController.Window, (nint code) => { });
         }
 
@@ -195,7 +193,6 @@ namespace VectorEditor.Mac.ViewControllers
         {
             var storyboard = NSStoryboard.FromName(MainStoryboardName, null);
             var windowController = (NSWindowController)storyboard.InstantiateControllerWithIdentifier(QuickstartWindowControllerIdentifier);
-            var viewController = (QuickstartViewController)windowController.ContentViewController;
             View.Window.AddChildWindow(windowController.Window, NSWindowOrderingMode.Above);
             windowController.ShowWindow(this);
         }

@@ -118,7 +118,7 @@ namespace VectorEditor.Mac.ViewControllers
 		{
 			// Covers both characters of the two-character "X2" titles; only valid for strings of
 			// length 2 or more.
-			NSRange italicRange = new NSRange (0, 2);
+			NSRange twoCharacterTitleRange = new NSRange (0, 2);
 			NSRange regularItemRange = new NSRange (0, 1);
 			// Selects only the second character, so the smaller font and offset apply to the "2"
 			// alone.
@@ -163,8 +163,8 @@ namespace VectorEditor.Mac.ViewControllers
 			NSMutableAttributedString attributedSuperscriptString = new NSMutableAttributedString ("X2");
 
 			attributedSuperscriptString.BeginEditing ();
-			attributedSuperscriptString.AddAttribute (NSStringAttributeKey.Font, NSFont.SystemFontOfSize (defaultFontSize), italicRange);
-			attributedSuperscriptString.AddAttribute (NSStringAttributeKey.ParagraphStyle, centeredParagraph, italicRange);
+			attributedSuperscriptString.AddAttribute (NSStringAttributeKey.Font, NSFont.SystemFontOfSize (defaultFontSize), twoCharacterTitleRange);
+			attributedSuperscriptString.AddAttribute (NSStringAttributeKey.ParagraphStyle, centeredParagraph, twoCharacterTitleRange);
 			// A positive baseline offset raises the "2" by 3 points. The subscript title gets no
 			// offset and relies on the smaller font only.
 			attributedSuperscriptString.AddAttribute (NSStringAttributeKey.BaselineOffset, NSNumber.FromNFloat (subSuperYOffset), subSuperItemRange);
@@ -179,8 +179,8 @@ namespace VectorEditor.Mac.ViewControllers
 			NSMutableAttributedString attributedSubscriptString = new NSMutableAttributedString ("X2");
 			
 			attributedSubscriptString.BeginEditing ();
-			attributedSubscriptString.AddAttribute (NSStringAttributeKey.Font, NSFont.SystemFontOfSize (defaultFontSize), italicRange);
-			attributedSubscriptString.AddAttribute (NSStringAttributeKey.ParagraphStyle, centeredParagraph, italicRange);
+			attributedSubscriptString.AddAttribute (NSStringAttributeKey.Font, NSFont.SystemFontOfSize (defaultFontSize), twoCharacterTitleRange);
+			attributedSubscriptString.AddAttribute (NSStringAttributeKey.ParagraphStyle, centeredParagraph, twoCharacterTitleRange);
 			// No baseline offset here: the subscript digit sits on the baseline and differs from
 			// the superscript title only by that omission.
 			attributedSubscriptString.AddAttribute (NSStringAttributeKey.Font, NSFont.SystemFontOfSize (subSuperFontSize), subSuperItemRange);

@@ -454,8 +454,8 @@ namespace VectorEditor.Mac.ViewControllers
         {
             // Search applies only to the tab of the selected category; the other tabs keep their
             // old filter.
-            var tabView = (NSTabViewItem)categoryToNSTabViewItemConverter.Convert(viewModel.SelectedCategory);
-            var viewController = (PrefabCategoryViewController)tabView.ViewController;
+            var tabItem = (NSTabViewItem)categoryToNSTabViewItemConverter.Convert(viewModel.SelectedCategory);
+            var viewController = (PrefabCategoryViewController)tabItem.ViewController;
             viewController.SearchText = searchField.StringValue;
         }
 
