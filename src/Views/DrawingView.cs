@@ -61,7 +61,7 @@ namespace VectorEditor.Mac.Views {
         public DrawingView(IntPtr handle) : base(handle) {
             // Only prefab items and file paths are accepted as drops; other drags never reach
             // PerformDragOperation.
-            RegisterForDraggedTypes(new string[] { PrefabItemController.NSPasteboardTypeID, (string)NSPasteboard.NSFilenamesType });
+            RegisterForDraggedTypes(new string[] { PrefabItemController.NSPasteboardTypeID, NSPasteboard.NSFilenamesType });
         }
 
         public override void ViewDidMoveToWindow() {
@@ -143,7 +143,7 @@ namespace VectorEditor.Mac.Views {
         public override bool PerformDragOperation(NSDraggingInfo sender) {
             var pasteboard = sender.DraggingPasteboard;
             // https://developer.apple.com/documentation/appkit/nspasteboard/1533514-nspasteboarddynamicresource?language=objc
-            var resourcePath = (pasteboard.GetPropertyListForType((string)NSPasteboard.NSFilenamesType) as NSArray);
+            var filenames = pasteboard.GetPropertyListForType(NSPasteboard.NSFilenamesType) as NSArray;
 
             // Drop location is taken into camera space so the prefab or imported file lands where
             // the cursor was released.
@@ -163,11 +163,11 @@ namespace VectorEditor.Mac.Views {
             }
 
             // 2. The thing dragged is a file
-            if (resourcePath != null && resourcePath.Count > 0) {
+            if (filenames != null && filenames.Count > 0) {
                 // Each file is imported at the same drop point; unknown formats are skipped, yet
                 // the drop still counts as handled.
-                for (nuint i = 0; i < resourcePath.Count; i++) {
-                    var filePath = (string)resourcePath.GetItem<NSString>(i);
+                for (nuint i = 0; i < filenames.Count; i++) {
+                    var filePath = (string)filenames.GetItem<NSString>(i);
                     var format = SupportedFileFormatsHelpers.FormatFromFilePath(filePath);
 
                     // Ignore unknown file formats
@@ -217,10 +217,10 @@ namespace VectorEditor.Mac.Views {
             // A double-click sends MouseDown first, then MouseDoubleClick; either one handling it
             // triggers a redraw.
             if (clickCount == 2) { // Double-click
-                bool v = viewModel.MouseDown(button, pt.X, pt.Y);
-                v |= viewModel.MouseDoubleClick(button, pt.X, pt.Y);
-                if (v) { Redraw(); }
-                return v;
+                bool handled = viewModel.MouseDown(button, pt.X, pt.Y);
+                handled |= viewModel.MouseDoubleClick(button, pt.X, pt.Y);
+                if (handled) { Redraw(); }
+                return handled;
             }
             else { // 1 Click or Greater then 2 clicks
                 if (viewModel.MouseDown(button, pt.X, pt.Y)) {
@@ -312,14 +312,14 @@ namespace VectorEditor.Mac.Views {
         private void SetCameraVisualDimensions() {
             if (viewModel != null && Window != null) {
                 var cam = viewModel.Camera;
-                var ssWidth = (float)Window.BackingScaleFactor;
-                var ssHeight = (float)Window.BackingScaleFactor;
+                var pixelScaleX = (float)Window.BackingScaleFactor;
+                var pixelScaleY = (float)Window.BackingScaleFactor;
                 cam.ScreenWidth = (float)Bounds.Size.Width;
                 cam.ScreenHeight = (float)Bounds.Size.Height;
                 // Pixel size is point size times backing scale, e.g. 800 points at scale 2 gives
                 // 1600 pixels.
-                cam.ScreenPixelWidth = (int)(cam.ScreenWidth * ssWidth);
-                cam.ScreenPixelHeight = (int)(cam.ScreenHeight * ssHeight);
+                cam.ScreenPixelWidth = (int)(cam.ScreenWidth * pixelScaleX);
+                cam.ScreenPixelHeight = (int)(cam.ScreenHeight * pixelScaleY);
             }
         }
 
@@ -331,16 +331,16 @@ namespace VectorEditor.Mac.Views {
             base.DrawRect(dirtyRect);
 
             // Because of retina displays, you need to render at twice the scene view resolution.
-            var ssWidth = (float)Window.BackingScaleFactor;
-            var ssHeight = (float)Window.BackingScaleFactor;
+            var scaleX = (float)Window.BackingScaleFactor;
+            var scaleY = (float)Window.BackingScaleFactor;
 
             // CGRect exists insde a convient CoordinateSystem. You can ask the rect to tell you its width or height.
             var width = (int)Bounds.Width;
             var height = (int)Bounds.Height;
 
             // Our render view needs to be the same resolution as the screen itself in this case.
-            var pixelWidth = (int)Math.Round(width * ssWidth);
-            var pixelHeight = (int)Math.Round(height * ssHeight);
+            var pixelWidth = (int)Math.Round(width * scaleX);
+            var pixelHeight = (int)Math.Round(height * scaleY);
 
             int rowBytes = pixelWidth * bytesPerPixel;
             // e.g. 1600x1200 pixels at 4 bytes each gives 7,680,000 bytes.
@@ -360,7 +360,7 @@ namespace VectorEditor.Mac.Views {
                 var canvas = surface.Canvas;
                 // The canvas is scaled by the backing factor so the view model draws in points
                 // while the surface holds device pixels.
-                canvas.Scale(ssWidth, ssHeight);
+                canvas.Scale(scaleX, scaleY);
 
                 ViewModel.Render(canvas, pixelWidth, pixelHeight);
             }

@@ -49,8 +49,8 @@ namespace VectorEditor.Mac.Views {
 
         public override void MouseMoved(NSEvent theEvent) {
             base.MouseMoved(theEvent);
-            var menu = (MainWindowViewController)ContentViewController;
-            menu.HandleMouseMoved(theEvent);
+            var viewController = (MainWindowViewController)ContentViewController;
+            viewController.HandleMouseMoved(theEvent);
         }
 
         public override void KeyUp(NSEvent theEvent) {
@@ -186,26 +186,26 @@ namespace VectorEditor.Mac.Views {
         /// Selectors carry no separate release, so each one sends a full press and release.
         /// </summary>
         void KeyDownUp(NSKey key) {
-            var menu = (MainWindowViewController)ContentViewController;
-            menu.HandleKeyDown(key);
-            menu.HandleKeyUp(key);
+            var viewController = (MainWindowViewController)ContentViewController;
+            viewController.HandleKeyDown(key);
+            viewController.HandleKeyUp(key);
         }
 
         [Export("insertText:")]
         public void InsertText(NSString s) {
-            var menu = (MainWindowViewController)ContentViewController;
+            var viewController = (MainWindowViewController)ContentViewController;
 
             // HandleKeyUp may clear the key's down state; it is noted here and restored below so a
             // key still held stays down.
-            var oldTabState = GlobalServices.KeyboardState.IsKeyDown(Conversions.Key(keyDownKey));
+            var keyWasDown = GlobalServices.KeyboardState.IsKeyDown(Conversions.Key(keyDownKey));
 
             // Non-short-circuit OR so both the down and up handlers always run; text is inserted
             // only if neither handled the key.
-            if (!(menu.HandleKeyDown(keyDownKey) | menu.HandleKeyUp(keyDownKey))) {
-                menu.HandleInsertText(s);
+            if (!(viewController.HandleKeyDown(keyDownKey) | viewController.HandleKeyUp(keyDownKey))) {
+                viewController.HandleInsertText(s);
             }
 
-            if (oldTabState) {
+            if (keyWasDown) {
                 GlobalServices.KeyboardState.KeyDown(Conversions.Key(keyDownKey));
             }
         }
@@ -229,7 +229,7 @@ namespace VectorEditor.Mac.Views {
         public override void FlagsChanged(NSEvent theEvent) {
             base.FlagsChanged(theEvent);
 
-            var menu = (MainWindowViewController)ContentViewController;
+            var viewController = (MainWindowViewController)ContentViewController;
             var currentModifiers = theEvent.ModifierFlags;
 
             // Modifier keys send FlagsChanged instead of KeyDown/KeyUp, so presses and releases
@@ -239,9 +239,9 @@ namespace VectorEditor.Mac.Views {
                 var key = kvp.Value;
 
                 if (!previousModifiers.HasFlag(mask) && currentModifiers.HasFlag(mask)) {
-                    menu.HandleKeyDown(key);
+                    viewController.HandleKeyDown(key);
                 } else if (previousModifiers.HasFlag(mask) && !currentModifiers.HasFlag(mask)) {
-                    menu.HandleKeyUp(key);
+                    viewController.HandleKeyUp(key);
                 }
             }
 
